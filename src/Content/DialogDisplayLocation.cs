@@ -1,0 +1,8 @@
+namespace Shipwreck.Content
+{
+	public enum DialogDisplayLocation
+	{
+		Top,
+		Bottom
+	}
+}

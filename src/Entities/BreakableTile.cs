@@ -1,0 +1,101 @@
+using Microsoft.Xna.Framework;
+using Shipwreck.Audio;
+using Shipwreck.Content;
+using Shipwreck.Entities.EntityItems;
+using Shipwreck.Graphics;
+using Shipwreck.Layers;
+using Shipwreck.Physics;
+using Shipwreck.State;
+using Shipwreck.Utility;
+
+namespace Shipwreck.Entities;
+
+internal class BreakableTile : Entity
+{
+    private readonly bool isDoor;
+
+    private readonly string triggerRemove;
+
+    private readonly string triggerSent;
+
+    [MapConstructor]
+    public BreakableTile(string id, Rectangle bounds, string tileset, int tile, [Optional("")] string triggerSent, [Optional("")] string triggerRemove, [Optional(false)] bool isDoor)
+    {
+        Name = id;
+        Mask = 32840;
+        Position = bounds.Center.ToVector2();
+        this.triggerSent = triggerSent;
+        this.triggerRemove = triggerRemove;
+        this.isDoor = isDoor;
+        AtlasTexture texture = TextureDB.GetTexture(tileset);
+        Graphic = new Sprite(texture.Texture)
+        {
+            Origin = new Point(8, 8),
+            SourceRect = texture.GetFrameRect(tile)
+        };
+        Collider = new SpriteCollider(Graphic as Sprite);
+    }
+
+    public override void OnMessageReceived(Entity sender, int messageId, object messageData)
+    {
+        // Only pickaxe damage breaks the tile; door tiles never drop loot.
+        if (messageId == 2 && ((DamageData)messageData).Weapon is Pickaxe)
+        {
+            if (!isDoor)
+            {
+                DropInfo? dropInfo = DropAlgorithm.NextDrop(this);
+                if (dropInfo.HasValue)
+                {
+                    Vector2 position = Position;
+                    // Loot pops upward, within 45 degrees either side of straight up.
+                    Vector2 original = new Vector2(0f, -1f);
+                    int num = 4;
+                    Vector2 vector;
+                    switch (dropInfo.Value.Item)
+                    {
+                        case DropItem.Apple:
+                            vector = original.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+                            World.SpawnApple(position, num, vector, attractMode: false);
+                            break;
+                        case DropItem.Coin:
+                            for (int i = 0; i < dropInfo.Value.Count; i++)
+                            {
+                                vector = original.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+                                World.SpawnCoin(position, num, vector, attractMode: false);
+                            }
+                            break;
+                    }
+                }
+            }
+            Sfx.Play("rock_break");
+            World.SpawnPoof(Position);
+            Remove();
+            if (!string.IsNullOrEmpty(triggerSent))
+            {
+                SendMessage(1, triggerSent);
+            }
+        }
+        // A broadcast trigger matching triggerRemove removes the tile without a drop or effect.
+        if (messageId == 1 && (string)messageData == triggerRemove)
+        {
+            Remove();
+        }
+    }
+
+    private void Remove()
+    {
+        GameStateManager.CurrentState.MapState.EntityRemoved(Name);
+        World.Remove(this);
+        // Door tiles also hide the four orthogonally adjacent tiles of the doorway layer, in
+        // 16-pixel tile units.
+        if (isDoor && GameLayer.Instance.TileLayers.TryGetValue("BREAKABLE DOORWAYS", out TileLayer value))
+        {
+            int col = (int)Position.X / 16;
+            int row = (int)Position.Y / 16;
+            value.HideTile(col - 1, row);
+            value.HideTile(col + 1, row);
+            value.HideTile(col, row - 1);
+            value.HideTile(col, row + 1);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using Shipwreck.Maps;
+using Shipwreck.Physics;
+using Shipwreck.Graphics;
+using Microsoft.Xna.Framework; using Vector2 = Microsoft.Xna.Framework.Vector2; using Point = Microsoft.Xna.Framework.Point; using Rectangle = Microsoft.Xna.Framework.Rectangle; using Color = Microsoft.Xna.Framework.Color;
+
+namespace Shipwreck.Entities
+{
+	internal class TileObject : Entity
+	{
+		[MapConstructor]
+		public TileObject(string id, Rectangle bounds, string tileset, int tile)
+		{
+			Name = id;
+			Mask = Masks.None;
+			// Placed at the bounds' top-left corner, unlike the other objects here, which use the
+			// centre.
+			Position = new Vector2(bounds.X, bounds.Y);
+			var atlasTexture = TextureDB.GetTexture(tileset);
+			Graphic = new Sprite(atlasTexture.Texture) {SourceRect = atlasTexture.GetFrameRect(tile) };
+		}
+	}
+}

@@ -1,0 +1,8 @@
+namespace Shipwreck.Utility
+{
+	public enum StopBehavior
+	{
+		AsIs,
+		ForceComplete
+	}
+}

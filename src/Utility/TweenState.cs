@@ -1,0 +1,12 @@
+namespace Shipwreck.Utility
+{
+	/// <summary>
+	/// Lifecycle of a tween.
+	/// </summary>
+	public enum TweenState
+	{
+		Running,
+		Paused,
+		Stopped
+	}
+}
