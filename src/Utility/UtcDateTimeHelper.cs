@@ -1,0 +1,9 @@
+using System;
+
+namespace Shipwreck.Utility
+{
+	public class UtcDateTimeHelper : IDateTimeHelper
+	{
+		public DateTime Now => DateTime.UtcNow;
+	}
+}
