@@ -51,7 +51,7 @@ namespace Shipwreck.Audio
 			if( name != "menu_item_change" && CueTimers.TryGetValue( name, out timer ) && timer > 0 ) return;
 
 			SoundEffect sfx;
-			if( SoundEffects.TryGetValue( name, out sfx ) ) sfx.Play( _volume, 0f, 0f );
+			if( EnablePlaying && SoundEffects.TryGetValue( name, out sfx ) ) sfx.Play( _volume, 0f, 0f );
 			// The cooldown is set even when the name is unknown, so the lookup is skipped for the
 			// next few updates as well.
 			CueTimers[ name ] = CueCooldown;

@@ -43,7 +43,7 @@ namespace Shipwreck.Content
 		/// Only purely horizontal or vertical movement picks a direction; diagonal or zero movement
 		/// returns Right.
 		/// </summary>
-		public static Direction GetDirectionFromVector(Vector2 movement)
+		public static Direction GetDirectionFromVector(this Vector2 movement)
 		{
 			if (movement.Y == 0)
 			{

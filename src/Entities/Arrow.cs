@@ -36,7 +36,7 @@ namespace Shipwreck.Entities
 		
 		public Arrow()
 		{
-			this.Mask = (int)Masks.Projectiles;
+			this.Mask = (int)Masks.Projectile;
 		    var texture = TextureDB.GetTexture("arrow_right");
 		    this.Graphic = this.sprite = new Sprite(texture.Texture)
 		                                         {
@@ -213,7 +213,7 @@ namespace Shipwreck.Entities
 			// motion handling.
 			if ((this.attackMask & collider.Entity.Mask) != 0)
 			{
-				collider.Entity.OnMessageReceived(this.Shooter, Messages.TAKEDAMAGE, new DamageData()
+				collider.Entity.OnMessageReceived(this.Shooter, Messages.Damage, new DamageData()
 				                                                                         {
 																							 Weapon = this,
 																							 DamageAmount = 1,
@@ -224,10 +224,10 @@ namespace Shipwreck.Entities
 				return false;
 			}
 
-            if ((collider.Entity.Mask & (int)(Masks.BreakableObject | Masks.BreakableTile)) != 0)
+            if ((collider.Entity.Mask & (int)Masks.BreakableObject) != 0)
             {
                 // we're hitting something that can break, send the damage without knockback and continue on.
-                collider.Entity.OnMessageReceived(this.Shooter, Messages.TAKEDAMAGE, new DamageData()
+                collider.Entity.OnMessageReceived(this.Shooter, Messages.Damage, new DamageData()
                 {
                     Weapon = this,
                 });
@@ -239,7 +239,7 @@ namespace Shipwreck.Entities
 		    {
                 Sfx.Play("arrow_hit");
                 // The switch gets null data, so its handler must not cast it to DamageData.
-                collider.Entity.OnMessageReceived(this.Shooter, Messages.TAKEDAMAGE, null);
+                collider.Entity.OnMessageReceived(this.Shooter, Messages.Damage, null);
             }
             else
 		    {

@@ -55,13 +55,13 @@ namespace Shipwreck.Entities
 
 	    public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 	    {
-	        if (messageId == Messages.TAKEDAMAGE && this.IsActive)
+	        if (messageId == Messages.Damage && this.IsActive)
 	        {
 	            // Damage from anything other than an arrow is ignored; a target with no trigger
 	            // name does nothing.
 	            if (((DamageData) messageData).Weapon is Arrow && !string.IsNullOrEmpty(this.hitTriggerSent))
 	            {
-	                this.SendMessage(Messages.TRIGGER, this.hitTriggerSent);
+	                this.SendMessage(Messages.Trigger, this.hitTriggerSent);
 
 	                if (this.oneTime)
 	                {
@@ -75,7 +75,7 @@ namespace Shipwreck.Entities
 	                }
 	            }
 	        }
-            else if (messageId == Messages.TRIGGER)
+            else if (messageId == Messages.Trigger)
 	        {
 	            // An empty reset name never matches, so such targets cannot be reactivated this
 	            // way.

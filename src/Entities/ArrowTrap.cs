@@ -101,7 +101,7 @@ namespace Shipwreck.Entities
 		    if(this.firedThisFrame)
                 return;		 
 
-			if(messageId != Messages.TRIGGER)
+			if(messageId != Messages.Trigger)
 				return;
 
             if(this.cooldown > 0 && !this.ignoreCooldown)

@@ -119,7 +119,7 @@ namespace Shipwreck.Entities
 				}
 
 				// The 1-pixel unit vector is the per-frame flight speed.
-				this.Owner.Sweep(this.direction, (int)(Masks.Player | Masks.Impassable | Masks.Illusion));
+				this.Owner.Sweep(this.direction, (int)(Masks.Player | Masks.FlyingMobMovementBarriers));
 			}
 
 			private void PickDirection()

@@ -105,7 +105,7 @@ namespace Shipwreck.Entities
 					this.Owner.sprite.Offset = new Vector2(0f, -this.heightTween.CurrentValue);
 					// Normal hops only shift the sprite for height and sweep toward the tween
 					// point, so walls can shorten the hop.
-					this.Owner.Sweep(this.posTween.CurrentValue - this.Owner.Position, (int)(Masks.Player | Masks.NestedFakeWall | Masks.Enemy | Masks.Impassable));
+					this.Owner.Sweep(this.posTween.CurrentValue - this.Owner.Position, (int)(Masks.Player | Masks.MobSweepBarriers | Masks.Enemy));
 				}
 				if (this.posTween.State == TweenState.Stopped)
 				{
@@ -176,12 +176,12 @@ namespace Shipwreck.Entities
 			Vector2 unitToMe = (this.Position - sender.Position).NormalizedCopy();
 			float randAngle = MathHelper.Pi / 3f;
 			float vel = 3f;
-			this.World.Add(new SmallJelly(this, unitToMe.Rotate(Random.NextFloat(-randAngle, randAngle)) * vel));
-			this.World.Add(new SmallJelly(this, unitToMe.Rotate(Random.NextFloat(-randAngle, randAngle)) * vel));
+			this.World.Add(new SmallJelly(this, Vector2.Rotate(unitToMe, Random.NextFloat(-randAngle, randAngle)) * vel));
+			this.World.Add(new SmallJelly(this, Vector2.Rotate(unitToMe, Random.NextFloat(-randAngle, randAngle)) * vel));
 			// A third small jelly appears with the chance given by Random.Chance.
 			if (Random.Chance())
 			{
-				this.World.Add(new SmallJelly(this, unitToMe.Rotate(Random.NextFloat(-randAngle, randAngle)) * vel));
+				this.World.Add(new SmallJelly(this, Vector2.Rotate(unitToMe, Random.NextFloat(-randAngle, randAngle)) * vel));
 			}
 		}
 

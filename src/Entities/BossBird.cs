@@ -62,7 +62,7 @@ namespace Shipwreck.Entities
 			Name = id;
 			// Placed 5 px above the centre of the map rectangle.
 			Position = startingPosition = (bounds.Center.ToVector2() - new Vector2(0f, 5f));
-			Mask = CollisionMask.Enemy;
+			Mask = (int)Masks.Enemy;
 
 			// A 96x48 area centred horizontally on the start, with its top 13 px above it. Hops,
 			// hover targets, crow targets and the landing point are all chosen inside it.

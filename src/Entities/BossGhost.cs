@@ -12,6 +12,7 @@ using Shipwreck.Script.Sequences;
 using Shipwreck.State;
 using Shipwreck.Text;
 using Shipwreck.Utility;
+using Random = Shipwreck.Utility.Random;
 
 namespace Shipwreck.Entities
 {
@@ -78,7 +79,7 @@ namespace Shipwreck.Entities
         {
             Name = id;
             Position = startPos = bounds.Center.ToVector2();
-            Mask = MaskValues.Enemy | MaskValues.CanPush;
+            Mask = (int)(Masks.Enemy | Masks.Boss);
 
             AtlasTexture texture = TextureDB.GetTexture("boss_ghost");
             AnimatedSprite s = new AnimatedSprite(texture.Texture)
@@ -103,7 +104,7 @@ namespace Shipwreck.Entities
             bow = new Bow<BossGhost>(true)
                       {
                           Owner = this,
-                          AttackMask = MaskValues.Ally
+                          AttackMask = (int)Masks.Player
                       };
 
             stateMachine.Owner = this;
@@ -129,7 +130,7 @@ namespace Shipwreck.Entities
             // Damage is taken only when the cooldown has run out and the boss is still alive;
             // every other message id is ignored.
             if (damageCooldown <= 0 && health > 0 && messageId ==
-                MessageIds.DAMAGE)
+                Messages.Damage)
             {
                 DamageData data = (DamageData)messageData;
                 // Only a hit that starts at 6 or more health and ends below 6 arms the mid-fight
@@ -271,7 +272,7 @@ namespace Shipwreck.Entities
                     Collider.Collide(Collider, Player.Instance.SpriteCollider))
                 {
                     Player.Instance.OnMessageReceived(this,
-                                                      MessageIds.DAMAGE,
+                                                      Messages.Damage,
                                                       new DamageData
                                                           {
                                                               DamageAmount
@@ -765,7 +766,7 @@ namespace Shipwreck.Entities
             {
                 Position = position;
                 Name = "GhostMinion";
-                Mask = MaskValues.Enemy;
+                Mask = (int)Masks.Enemy;
                 DrawOrder = 10;
                 this.direction = direction;
                 startPos = position;

@@ -12,8 +12,6 @@ using Shipwreck.State;
 using Shipwreck.Layers;
 using Shipwreck.Audio;
 using Shipwreck.Utility;
-using Shipwreck.Graphics.Particles;
-using Shipwreck.Physics.Particles;
 
 using Vector4 = Shipwreck.Utility.Vector4;
 using Random = Shipwreck.Utility.Random;

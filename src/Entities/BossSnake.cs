@@ -10,6 +10,7 @@ using Shipwreck.Physics;
 using Shipwreck.Script.Sequences;
 using Shipwreck.State;
 using Shipwreck.Utility;
+using Random = Shipwreck.Utility.Random;
 
 namespace Shipwreck.Entities;
 

@@ -9,6 +9,7 @@ using Shipwreck.Physics;
 using Shipwreck.Script.Sequences;
 using Shipwreck.State;
 using Shipwreck.Utility;
+using Random = Shipwreck.Utility.Random;
 
 namespace Shipwreck.Entities;
 
@@ -158,7 +159,7 @@ internal class BossSwampMonster : Entity
             {
                 Sfx.Play("veiledcaverns_boss_shoot");
                 shootCount--;
-                Owner.World.Add(new SwampMonsterProjectile(Owner, Owner.Position, Vector2Ex.NormalizedCopy(Player.Instance.Position - Owner.Position) * 1.5f, 1, isBoss: true));
+                Owner.World.Add(new SwampMonsterProjectile(Owner, Owner.Position, Vector2Ex.NormalizedCopy(Player.Instance.Position - Owner.Position) * 1.5f, 1, boss: true));
                 shot = true;
             }
         }

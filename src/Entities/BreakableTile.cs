@@ -54,14 +54,14 @@ internal class BreakableTile : Entity
                     switch (dropInfo.Value.Item)
                     {
                         case DropItem.Apple:
-                            vector = original.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
-                            World.SpawnApple(position, num, vector, attractMode: false);
+                            vector = Vector2.Rotate(original, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+                            World.SpawnApple(position, num, vector, fromChest: false);
                             break;
                         case DropItem.Coin:
                             for (int i = 0; i < dropInfo.Value.Count; i++)
                             {
-                                vector = original.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
-                                World.SpawnCoin(position, num, vector, attractMode: false);
+                                vector = Vector2.Rotate(original, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+                                World.SpawnCoin(position, num, vector, fromChest: false);
                             }
                             break;
                     }

@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework;
 using Shipwreck.Graphics;
 using Shipwreck.Physics;
 using Shipwreck.Utility;
+using Random = Shipwreck.Utility.Random;
 
 namespace Shipwreck.Entities;
 

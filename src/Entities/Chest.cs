@@ -36,7 +36,7 @@ namespace Shipwreck.Entities
             Name = id;
             this.item = item;
 
-            Mask = ObjectMask.Chest;
+            Mask = (int)Masks.CollidableObjectLow;
             Position = new Vector2(bounds.X, bounds.Y);
 
             Collider = new RectangleCollider(new Rectangle(1, 3, 14, 13));
@@ -145,7 +145,7 @@ namespace Shipwreck.Entities
         {
             // Captures whether the player starts overlapping the chest, which enables the
             // pass-through filter.
-            isPlayerOn = Collide(ObjectMask.Player) != null;
+            isPlayerOn = Collide((int)Masks.Player) != null;
         }
 
         public override void Update()
@@ -155,7 +155,7 @@ namespace Shipwreck.Entities
                 // Forces the collider filter to report the player, so the overlap test works while
                 // pass-through is active; it is reset at once.
                 manualCollisionTest = true;
-                if (Collide(ObjectMask.Player) == null) isPlayerOn = false;
+                if (Collide((int)Masks.Player) == null) isPlayerOn = false;
                 manualCollisionTest = false;
             }
 
@@ -170,7 +170,7 @@ namespace Shipwreck.Entities
 
                     var spawnPos = Position + new Vector2(8, 8);
                     // Each coin launches upward within 45 degrees of vertical, at speed 1.25.
-                    var velocity = new Vector2(0, -1).Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+                    var velocity = Vector2.Rotate(new Vector2(0, -1), Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
                     velocity.Y *= 1.25f; velocity.X *= 1.25f;
                     var throwHeight = Random.Next(12, 20);
                     World.SpawnCoin(spawnPos, throwHeight, velocity, true);

@@ -21,7 +21,7 @@ namespace Shipwreck.Entities
         public ChestScripted(string id, Rectangle bounds) : base()
         {
             Name = id;
-            Mask = ObjectMask.Chest;
+            Mask = (int)Masks.CollidableObjectLow;
             Position = new Vector2(bounds.X, bounds.Y);
 
             var texture = TextureDB.GetTexture("chest");

@@ -55,11 +55,11 @@ namespace Shipwreck.Entities
 
                 if (align)
                 {
-                    Sweep(move, ObjectMask.Ground);
+                    Sweep(move, (int)Masks.MobSweepBarriers);
                 }
                 else
                 {
-                    Sweep(move * 0.5f, ObjectMask.Ground);
+                    Sweep(move * 0.5f, (int)Masks.MobSweepBarriers);
                 }
 
                 if (!align)
@@ -137,8 +137,8 @@ namespace Shipwreck.Entities
         {
             possibleMoveVectors.Clear();
 
-            var turn1 = CleanMoveVector(move.Rotate(-MathHelper.PiOver2));
-            var turn2 = CleanMoveVector(move.Rotate(MathHelper.PiOver2));
+            var turn1 = CleanMoveVector(Vector2.Rotate(move, -MathHelper.PiOver2));
+            var turn2 = CleanMoveVector(Vector2.Rotate(move, MathHelper.PiOver2));
             var turnAround = CleanMoveVector(-move);
 
             // Side turns are tried first, in random order, and turning around only when both are
@@ -164,7 +164,7 @@ namespace Shipwreck.Entities
                     testingNewDirection = true;
                     // Each candidate is tried with a one-pixel sweep, which is undone when it
                     // succeeds so the trial does not move the crab.
-                    var blocked = Sweep(dir, ObjectMask.Ground);
+                    var blocked = Sweep(dir, (int)Masks.MobSweepBarriers);
                     testingNewDirection = false;
                     if (blocked) continue;
                     Position -= dir;

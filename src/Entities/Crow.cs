@@ -165,7 +165,7 @@ namespace Shipwreck.Entities
             public override void OnUpdate()
             {
                 // Climbs up to 10 pixels, stopping early if something blocks it from above.
-                if (rise > 0 && !Owner.Sweep(new Vector2(0, -1), ObjectMask.Obstacle))
+                if (rise > 0 && !Owner.Sweep(new Vector2(0, -1), (int)Masks.FlyingMobMovementBarriers))
                 {
                     rise--;
                 }
@@ -209,7 +209,7 @@ namespace Shipwreck.Entities
                 }
                 else
                 {
-                    Owner.Sweep(driftDirection * 0.5f, ObjectMask.Obstacle);
+                    Owner.Sweep(driftDirection * 0.5f, (int)Masks.FlyingMobMovementBarriers);
                 }
             }
         }
@@ -248,7 +248,7 @@ namespace Shipwreck.Entities
                     Owner.sprite.Mirror = Graphics.Mirror.Horizontal;
                 }
 
-                Owner.Sweep(deltaPos * 1.5f, ObjectMask.Obstacle);
+                Owner.Sweep(deltaPos * 1.5f, (int)Masks.FlyingMobMovementBarriers);
             }
         }
 
@@ -334,7 +334,7 @@ namespace Shipwreck.Entities
                     Owner.sprite.Mirror = Graphics.Mirror.Horizontal;
                 }
 
-                Owner.Sweep(direction, ObjectMask.Obstacle);
+                Owner.Sweep(direction, (int)Masks.FlyingMobMovementBarriers);
             }
 
             private void PickDirection()

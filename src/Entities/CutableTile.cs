@@ -17,10 +17,10 @@ namespace Shipwreck.Entities
             [Optional(false)]bool isSolid, [Optional(0)]int boundsX, [Optional(0)]int boundsY,
             [Optional(16)]int boundsWidth, [Optional(16)]int boundsHeight, [Optional(true)]bool low) : base()
         {
-            Mask = ObjectMask.InteractableByEntity;
-            // Low solid tiles use the chest mask while tall ones use Solid, so they are treated
-            // like chests where masks are checked.
-            if (isSolid) Mask |= (low ? ObjectMask.Chest : ObjectMask.Solid);
+            Mask = (int)Masks.BreakableObject;
+            // Low solid tiles use the chest mask (CollidableObjectLow) while tall ones use
+            // CollidableObjectHigh, so low ones are treated like chests where masks are checked.
+            if (isSolid) Mask |= (int)(low ? Masks.CollidableObjectLow : Masks.CollidableObjectHigh);
             Name = id;
             Position = new Vector2(bounds.X, bounds.Y);
 
@@ -36,7 +36,7 @@ namespace Shipwreck.Entities
 
         public override void OnMessageReceived(Entity sender, int messageId, object messageData)
         {
-            if (messageId == MessageIDs.DAMAGE)
+            if (messageId == Messages.Damage)
             {
                 var data = (DamageData)messageData;
                 // Only swords cut it; other damage is ignored.
@@ -56,13 +56,13 @@ namespace Shipwreck.Entities
                         switch (drop.Value.Item)
                         {
                             case Content.DropItem.Apple:
-                                World.SpawnApple(spawnPos, throwHeight, up.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4)), false);
+                                World.SpawnApple(spawnPos, throwHeight, Vector2.Rotate(up, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4)), false);
                                 break;
 
                             case Content.DropItem.Coin:
                                 for (var i = 0; i < drop.Value.Count; i++)
                                 {
-                                    World.SpawnCoin(spawnPos, throwHeight, up.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4)), false);
+                                    World.SpawnCoin(spawnPos, throwHeight, Vector2.Rotate(up, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4)), false);
                                 }
                                 break;
                         }

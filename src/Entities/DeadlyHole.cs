@@ -32,7 +32,7 @@ namespace Shipwreck.Entities
                     player.Position = playerPos;
                     // Restores the scale the falling animation shrank.
                     player.Sprite.Scale = Vector2.One;
-                    player.OnMessageReceived(this, MessageIDs.DAMAGE, new DamageData
+                    player.OnMessageReceived(this, Messages.Damage, new DamageData
                     {
                         DamageAmount = 2,
                         SuppressScreenShake = true,
@@ -49,7 +49,7 @@ namespace Shipwreck.Entities
                     player.Facing = marker.Direction;
                     player.Position = marker.Position.ToVector2();
                     player.Sprite.Scale = Vector2.One;
-                    player.OnMessageReceived(this, MessageIDs.DAMAGE, new DamageData
+                    player.OnMessageReceived(this, Messages.Damage, new DamageData
                     {
                         DamageAmount = 2,
                         SuppressScreenShake = true,

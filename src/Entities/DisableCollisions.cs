@@ -25,7 +25,7 @@ namespace Shipwreck.Entities
 
         public override void OnMessageReceived(Entity sender, int messageId, object messageData)
         {
-            if (messageId == MessageIDs.TRIGGER && (string)messageData == trigger)
+            if (messageId == Messages.Trigger && (string)messageData == trigger)
             {
                 for (var y = bounds.Top; y < bounds.Bottom; y++)
                 {

@@ -25,7 +25,7 @@ namespace Shipwreck.Entities
         protected DoorBase(string id, Rectangle bounds, string tileset, int tile, bool extendUp, bool openToStart)
         {
             this.Name = id;
-            this.Mask = (int)EntityMask.Solid;
+            this.Mask = (int)Masks.Door;
             this.Position = bounds.Center.ToVector2();
             this.texture = TextureDB.GetTexture(tileset);
 
@@ -93,7 +93,7 @@ namespace Shipwreck.Entities
 
                     // Named "collides" but true when no player overlaps; the door only shuts once
                     // the player is clear, otherwise it stays open and retries every Update.
-                    bool collides = Collide((int)EntityMask.Player) == null;
+                    bool collides = Collide((int)Masks.Player) == null;
 
                     Collider.IsEnabled = c;
 

@@ -5,6 +5,7 @@ using Shipwreck.Content;
 using Shipwreck.Graphics;
 using Shipwreck.Physics;
 using Shipwreck.Utility;
+using Random = Shipwreck.Utility.Random;
 
 namespace Shipwreck.Entities
 {
@@ -52,7 +53,7 @@ namespace Shipwreck.Entities
         public override void OnMessageReceived(Entity sender, int messageId, object messageData)
         {
             // Hits are dropped while faded so the base handler never counts them.
-            if (messageId == (int)Message.WasHit &&
+            if (messageId == (int)Messages.Damage &&
                 (sender is Spikes ||
                  this.sprite.Color.A < 255))
             {

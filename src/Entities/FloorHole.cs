@@ -26,7 +26,7 @@ namespace Shipwreck.Entities
 				? String.Format("{0}_{1}", GameLayer.Instance.Map.BaseName, GameLayer.Instance.Map.Floor - 1)
 				: targetMap;
 
-			GameLayer.Instance.LoadMap(target);
+			GameLayer.Instance.LoadMap(target, string.Empty);
 		}
 	}
 }

@@ -43,7 +43,7 @@ namespace Shipwreck.Entities
         {
             this.Name = id;
             this.Position = bounds.Center.ToVector2();
-            this.Mask = Masks.ProjectileHittableObjects;
+            this.Mask = (int)Masks.ImpactSwitch;
             this.storeState = storeState;
             this.state1TriggerSent = state1TriggerSent;
             this.state2TriggerSent = state2TriggerSent;
@@ -78,11 +78,11 @@ namespace Shipwreck.Entities
 
         public override void OnMessageReceived(Entity sender, int messageId, object messageData)
         {
-            if (messageId == Messages.Damaged)
+            if (messageId == Messages.Damage)
             {
                 this.ToggleState();
             }
-            else if (messageId == Messages.TriggerSent && sender != this)
+            else if (messageId == Messages.Trigger && sender != this)
             {
                 // The visual-only trigger is checked first, so if both names match, the switch
                 // flips without sending its triggers.
@@ -113,14 +113,14 @@ namespace Shipwreck.Entities
                 {
                     if (!string.IsNullOrEmpty(this.state1TriggerSent))
                     {
-                        this.SendMessage(Messages.TriggerSent, this.state1TriggerSent);
+                        this.SendMessage(Messages.Trigger, this.state1TriggerSent);
                     }
                 }
                 else
                 {
                     if (!string.IsNullOrEmpty(this.state2TriggerSent))
                     {
-                        this.SendMessage(Messages.TriggerSent, this.state2TriggerSent);
+                        this.SendMessage(Messages.Trigger, this.state2TriggerSent);
                     }
                 }
             }

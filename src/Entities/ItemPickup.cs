@@ -28,7 +28,7 @@ namespace Shipwreck.Entities
             this.itemName = itemName;
             this.pickUpTriggerSent = pickUpTriggerSent;
 
-            this.Mask = Masks.Pickup;
+            this.Mask = (int)Masks.Pickup;
 
             var itemSpriteSheet = ItemDB.GetInGameTexture(itemName);
 
@@ -51,7 +51,7 @@ namespace Shipwreck.Entities
             // The trigger is sent before the pickup removes itself from the world.
             if (!string.IsNullOrEmpty(this.pickUpTriggerSent))
             {
-                this.SendMessage(Messages.TriggerSent, this.pickUpTriggerSent);
+                this.SendMessage(Messages.Trigger, this.pickUpTriggerSent);
             }
 
             this.World.Remove(this);
@@ -62,7 +62,7 @@ namespace Shipwreck.Entities
 
         public override void Update()
         {
-            if (this.Collide(Masks.Player) != null)
+            if (this.Collide((int)Masks.Player) != null)
             {
                 this.Pickup();
             }

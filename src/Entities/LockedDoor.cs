@@ -76,7 +76,7 @@ namespace Shipwreck.Entities
 
             if (!string.IsNullOrEmpty(this.triggerSent))
             {
-                this.SendMessage(Messages.TriggerSent, this.triggerSent);
+                this.SendMessage(Messages.Trigger, this.triggerSent);
             }
 
             // Records the removal by id so the door stays open when the map is loaded again.
@@ -91,7 +91,7 @@ namespace Shipwreck.Entities
                 return;
             }
 
-            var entity = this.World.FindEntityIntersectingArea(this.interactableBounds, Masks.Player);
+            var entity = this.World.FindEntityIntersectingArea(this.interactableBounds, (int)Masks.Player);
             if (entity == null)
             {
                 return;

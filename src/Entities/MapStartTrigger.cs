@@ -22,7 +22,7 @@ namespace Shipwreck.Entities
 
         public override void OnStart()
         {
-            this.SendMessage(Messages.TriggerSent, this.triggerSent);
+            this.SendMessage(Messages.Trigger, this.triggerSent);
             this.World.Remove(this);
             GameStateManager.CurrentState.MapState.EntityRemoved(this.Name);
         }

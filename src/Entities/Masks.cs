@@ -45,6 +45,7 @@ namespace Shipwreck.Entities
 		/// <summary>
 		/// CollidableObjectLow is left out so flying entities pass over low obstacles.
 		/// </summary>
-		FlyingMobMovementBarriers = Tiles | CollidableObjectHigh | ScreenBarrier | WorldEdge | Shield
+		FlyingMobMovementBarriers = Tiles | CollidableObjectHigh | ScreenBarrier | WorldEdge | Shield,
+		All                     = ~0
 	}
 }

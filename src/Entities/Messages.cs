@@ -7,6 +7,7 @@ namespace Shipwreck.Entities
 	{
 		public const int Collided     = 7;
 		public const int Damage       = 2;
+		public const int DoRoomReset  = 8;
 		public const int PlayerDied   = 3;
 		public const int PlayerPushed = 4;
 		public const int SpikeDamage  = 6;

@@ -37,7 +37,7 @@ namespace Shipwreck.Entities
         protected Mob(Vector2 position, DropItem item)
         {
             this.Name = string.Empty;
-            this.Mask = Masks.Mob;
+            this.Mask = (int)Masks.Enemy;
             this.Position = position;
 
             this.item = item;
@@ -46,7 +46,7 @@ namespace Shipwreck.Entities
         protected Mob(string id, Rectangle bounds, DropItem item)
         {
             this.Name = id;
-            this.Mask = Masks.Mob;
+            this.Mask = (int)Masks.Enemy;
             this.Position = bounds.Center.ToVector2();
 
             this.item = item;
@@ -130,7 +130,7 @@ namespace Shipwreck.Entities
 
             switch (messageId)
             {
-                case Messages.Damaged:
+                case Messages.Damage:
                     if (this.health > 0 && this.canBeDamaged)
                     {
                         var damage = (DamageData)messageData;
@@ -170,7 +170,7 @@ namespace Shipwreck.Entities
                     }
 
                     break;
-                case Messages.StunEntity:
+                case Messages.Stun:
                     if (this.CanBeStunned)
                     {
                         var data = (DamageData)messageData;
@@ -203,7 +203,7 @@ namespace Shipwreck.Entities
                 }
                 else
                 {
-                    this.Sweep(this.knockBackVelocity, this.IsFlying ? Masks.MobFlyingBlocking : Masks.MobBlocking);
+                    this.Sweep(this.knockBackVelocity, (int)(this.IsFlying ? Masks.FlyingMobMovementBarriers : Masks.MobMovementBarriers));
 
                     this.knockBackVelocity *= 0.9f;
                 }
@@ -240,7 +240,7 @@ namespace Shipwreck.Entities
 
             if (this.canDoDamage && this.damageCooldown <= 0)
             {
-                Collider damageCollider = this.World.Collide(this.SpriteCollider, Masks.Player);
+                Collider damageCollider = this.World.Collide(this.SpriteCollider, (int)Masks.Player);
 
                 // Only the player's sprite collider counts, so touching its other colliders does
                 // no damage.
@@ -248,7 +248,7 @@ namespace Shipwreck.Entities
                 {
                     damageCollider.Entity.OnMessageReceived(
                         this,
-                        Messages.Damaged,
+                        Messages.Damage,
                         new DamageData { DamageAmount = this.damageAmount, Knockback = true });
                 }
             }
@@ -284,14 +284,14 @@ namespace Shipwreck.Entities
                 };
                 this.OnMessageReceived(
                     collider.Entity,
-                    Messages.StunEntity,
+                    Messages.Stun,
                     data);
 
                 if (this.CanStunPlayer)
                 {
                     ((collider.Entity as Shield).Owner).OnMessageReceived(
                         this,
-                        Messages.Damaged,
+                        Messages.Damage,
                         data);
                 }
             }
@@ -310,14 +310,14 @@ namespace Shipwreck.Entities
                                        };
                 this.OnMessageReceived(
                     collider.Entity,
-                    Messages.StunEntity,
+                    Messages.Stun,
                     data);
 
                 if (this.CanStunPlayer)
                 {
                     ((collider.Entity as Shield).Owner).OnMessageReceived(
                         this,
-                        Messages.Damaged,
+                        Messages.Damage,
                         data);
                 }
             }
@@ -356,7 +356,7 @@ namespace Shipwreck.Entities
                     break;
 
                 case DropItem.Apple:
-                    Vector2 appleOffset = offset.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+                    Vector2 appleOffset = Vector2.Rotate(offset, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
                     this.World.SpawnApple(this.Position, this.itemDropHeight, appleOffset, false);
                     break;
 
@@ -367,7 +367,7 @@ namespace Shipwreck.Entities
                 case DropItem.Coin:
                     for (int i = 0; i < this.itemDropCount; i++)
                     {
-                        Vector2 coinOffset = offset.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+                        Vector2 coinOffset = Vector2.Rotate(offset, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
                         this.World.SpawnCoin(this.Position, this.itemDropHeight, coinOffset, false);
                     }
 

@@ -27,7 +27,7 @@ namespace Shipwreck.Entities
             bool storePosition)
         {
             this.Name = id;
-            this.Mask = Masks.Movable;
+            this.Mask = (int)(Masks.MovableObject | Masks.CollidableObject);
             this.Position = bounds.Center.ToVector2();
             this.HelpAroundCorners = true;
 
@@ -35,7 +35,7 @@ namespace Shipwreck.Entities
             this.Graphic = new Sprite(texture.Texture)
                                {
                                    SourceRect = texture.GetFrameRect(tile),
-                                   Origin = new Point(GameManager.TileSize / 2, GameManager.TileSize / 2)
+                                   Origin = new Point(Maps.MapConstants.TileSize / 2, Maps.MapConstants.TileSize / 2)
                                };
 
             bounds = new Rectangle(-bounds.Width / 2, -bounds.Height / 2, bounds.Width, bounds.Height);
@@ -54,7 +54,7 @@ namespace Shipwreck.Entities
 
         public override void OnMessageReceived(Entity sender, int messageId, object messageData)
         {
-            if (messageId == Messages.PlayerPush)
+            if (messageId == Messages.PlayerPushed)
             {
                 var data = (PlayerPushData)messageData;
 

@@ -26,10 +26,10 @@ namespace Shipwreck.Entities
             this.Position = bounds.Center.ToVector2();
 
             this.width = bounds.Right - bounds.Left;
-            this.widthCount = this.width / GameManager.TileSize;
+            this.widthCount = this.width / Maps.MapConstants.TileSize;
 
             this.height = bounds.Bottom - bounds.Top;
-            this.heightCount = this.height / GameManager.TileSize;
+            this.heightCount = this.height / Maps.MapConstants.TileSize;
         }
 
         public override void OnStart()
@@ -56,7 +56,7 @@ namespace Shipwreck.Entities
             var playerBound = Player.Instance.SpriteCollider.WorldBounds;
             // Widens the player box by half a tile per side so the floor appears before the player
             // steps on it.
-            playerBound.Inflate(GameManager.TileSize / 2, GameManager.TileSize / 2);
+            playerBound.Inflate(Maps.MapConstants.TileSize / 2, Maps.MapConstants.TileSize / 2);
             
             foreach (var hole in this.holes)
             {

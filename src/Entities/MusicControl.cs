@@ -28,7 +28,7 @@ namespace Shipwreck.Entities
 
         public override void OnMessageReceived(Entity sender, int messageId, object messageData)
         {
-            if (messageId != Messages.TriggerSent)
+            if (messageId != Messages.Trigger)
             {
                 return;
             }

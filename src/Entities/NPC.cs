@@ -81,7 +81,7 @@ namespace Shipwreck.Entities
             // an extension.
             textureName = Path.GetFileNameWithoutExtension(textureName);
 
-            Mask = ColliderMasks.NPC;
+            Mask = (int)Masks.NPC;
             Name = textureName;
             Collider = new RectangleCollider(new Rectangle(-7, -7, 14, 14));
 
@@ -148,7 +148,7 @@ namespace Shipwreck.Entities
             // far side of a counter.
             if (talkOverCounter)
             {
-                interactBounds.Height += Tile.Size;
+                interactBounds.Height += Maps.MapConstants.TileSize;
             }
 
             if (!interactBounds.Intersects(player.SpriteCollider.WorldBounds)) return false;
@@ -183,7 +183,7 @@ namespace Shipwreck.Entities
 
             if (talkOverCounter)
             {
-                interactBounds.Height += Tile.Size;
+                interactBounds.Height += Maps.MapConstants.TileSize;
             }
 
             Rectangle bounds = interactBounds.Translate((-camera.Position).ToPoint());

@@ -48,7 +48,7 @@ namespace Shipwreck.Entities
 
         public override void OnMessageReceived(Entity sender, int messageId, object messageData)
         {
-            if (messageId == MessageIds.Trigger)
+            if (messageId == Messages.Trigger)
             {
                 string triggerRecieved = (string)messageData;
 
@@ -61,7 +61,7 @@ namespace Shipwreck.Entities
                     // The sequence is complete after the last slot or at the first empty one.
                     if (nextTriggerRequired == triggers.Length || string.IsNullOrEmpty(triggers[nextTriggerRequired]))
                     {
-                        SendMessage(MessageIds.Trigger, successTriggerSent);
+                        SendMessage(Messages.Trigger, successTriggerSent);
 
                         if (removeOnSuccess)
                         {
@@ -84,7 +84,7 @@ namespace Shipwreck.Entities
                     {
                         if (!string.IsNullOrEmpty(triggers[i]) && triggers[i] == triggerRecieved)
                         {
-                            SendMessage(MessageIds.Trigger, failureTriggerSent);
+                            SendMessage(Messages.Trigger, failureTriggerSent);
                             this.nextTriggerRequired = 0;
                             GameStateManager.CurrentState.MapState.SetEntityPosition(Name, new Vector2(0, 0));
                             break;

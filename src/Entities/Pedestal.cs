@@ -24,7 +24,7 @@ namespace Shipwreck.Entities
         {
             Name = id;
             Position = bounds.Center.ToVector2();
-            Mask = ColliderMasks.Obstacles;
+            Mask = (int)Masks.CollidableObject;
             Collider = new RectangleCollider(new Rectangle(-bounds.Width / 2, -bounds.Height / 2, bounds.Width, bounds.Height));
 
             // The player can interact only from a 3-pixel strip just below the pedestal, while

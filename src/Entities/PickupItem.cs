@@ -8,7 +8,7 @@ namespace Shipwreck.Entities
 {
     /// <summary>
     /// A dropped item that arcs down onto a resting line, settles, and is collected when the
-    /// player, or after a short delay a beam, touches it.
+    /// player, or after a short delay the sword, touches it.
     /// </summary>
     abstract class PickupItem : Entity, IPickup, ICanFallInHoles
     {
@@ -27,7 +27,7 @@ namespace Shipwreck.Entities
 
         protected PickupItem()
         {
-            Mask = ColliderMasks.Interactable;
+            Mask = (int)Masks.Pickup;
         }
 
         public void OnFallingDownHole()
@@ -69,7 +69,7 @@ namespace Shipwreck.Entities
 
                 if (fromChest)
                 {
-                    Sweep(velocity, ColliderMasks.Item);
+                    Sweep(velocity, (int)(Masks.Tiles | Masks.CollidableObjectHigh | Masks.ScreenBarrier | Masks.WorldEdge));
                 }
                 else
                 {
@@ -96,10 +96,10 @@ namespace Shipwreck.Entities
 
             aliveFrames++;
 
-            // Beams collect the item only after 15 frames, so it is not picked up the moment it
-            // spawns.
-            if (World.Collide(spriteCollider, ColliderMasks.Player) != null ||
-                (aliveFrames > 15 && World.Collide(spriteCollider, ColliderMasks.Beam) != null))
+            // The sword collects the item only after 15 frames, so it is not picked up the moment
+            // it spawns.
+            if (World.Collide(spriteCollider, (int)Masks.Player) != null ||
+                (aliveFrames > 15 && World.Collide(spriteCollider, (int)Masks.Sword) != null))
             {
                 Pickup();
             }

@@ -63,7 +63,7 @@ namespace Shipwreck.Entities
 			this.HelpAroundCorners = true;
 			Instance = this;
 			Name = "Player";
-			Mask = EntityMasks.Player;
+			Mask = (int)Masks.Player;
 			AtlasTexture playerTexture = TextureDB.GetTexture("player");
 			Graphic = GraphicsList = new GraphicList();
 			AnimatedSprite = new AnimatedSprite(playerTexture.Texture)
@@ -313,7 +313,7 @@ namespace Shipwreck.Entities
 			{
 				return;
 			}
-			if (messageId == (int) EntityMessage.TakeDamage)
+			if (messageId == (int) Messages.Damage)
 			{
 				// The cast assumes every TakeDamage sender passes DamageData.
 				var damageData = (DamageData) messageData;
@@ -322,7 +322,7 @@ namespace Shipwreck.Entities
 				if (GameLayer.Instance.SwordChallenge != null)
 				{
 					// ReSharper disable once PossibleInvalidCastException
-					GameLayer.Instance.SwordChallenge.OnMessageReceived(this, (int) EntityMessage.TakeDamage, damageData);
+					GameLayer.Instance.SwordChallenge.OnMessageReceived(this, (int) Messages.Damage, damageData);
 					Sfx.Play("player_damage");
 				}
 				else if (damageCooldown <= 0 && damageData.DamageAmount > 0)
@@ -361,7 +361,7 @@ namespace Shipwreck.Entities
 					}
 				}
 			}
-			else if (messageId == (int) EntityMessage.TakeDamageFromBomb)
+			else if (messageId == (int) Messages.SpikeDamage)
 			{
 				var damageData = (DamageData) messageData;
 				if (damageData.Knockback)
@@ -452,7 +452,7 @@ namespace Shipwreck.Entities
 						Sfx.Play("player_damage");
 						// Landing outside a hole costs one health and starts the damage cooldown.
 						// Landing over a hole does neither here.
-						if (Collide(EntityMasks.Hole) == null)
+						if (Collide((int)Masks.Hole) == null)
 						{
 							GameStateManager.CurrentState.Health--;
 							if (IsDead)
@@ -619,7 +619,7 @@ namespace Shipwreck.Entities
 			if ((collider.Entity.Mask & 128) != 0)
 			{
 				SpriteCollider.IsEnabled = false;
-				collider.Entity.OnMessageReceived(this, (int) EntityMessage.NoKnockback, new PlayerPushData {SignX = sign});
+				collider.Entity.OnMessageReceived(this, (int) Messages.PlayerPushed, new PlayerPushData {SignX = sign});
 				SpriteCollider.IsEnabled = true;
 			}
 			return base.OnSweepCollideX(collider, sign);
@@ -630,7 +630,7 @@ namespace Shipwreck.Entities
 			if ((collider.Entity.Mask & 128) != 0)
 			{
 				SpriteCollider.IsEnabled = false;
-				collider.Entity.OnMessageReceived(this, (int) EntityMessage.NoKnockback, new PlayerPushData {SignY = sign});
+				collider.Entity.OnMessageReceived(this, (int) Messages.PlayerPushed, new PlayerPushData {SignY = sign});
 				SpriteCollider.IsEnabled = true;
 			}
 			return base.OnSweepCollideY(collider, sign);
@@ -652,7 +652,7 @@ namespace Shipwreck.Entities
 		private void OnDeadz()
 		{
 			// The Die message is sent before the death animation and item stops run.
-			SendMessage((int) EntityMessage.Die, this);
+			SendMessage((int) Messages.PlayerDied, this);
 			Sfx.Play("player_death");
 			Music.FadeOut();
 			AnimatedSprite.SetAnimation("death", AnimationResetOption.ResetAlways);

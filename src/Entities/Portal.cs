@@ -45,7 +45,7 @@ namespace Shipwreck.Entities
 			// not sent straight back.
 			if (!Player.Instance.IsAnimatingInScript)
 			{
-				if (World.FindEntityInArea(bounds, EntityMasks.Player) != null)
+				if (World.FindEntityInArea(bounds, (int)Masks.Player) != null)
 				{
 					playerInArea = true;
 				}
@@ -58,7 +58,7 @@ namespace Shipwreck.Entities
 			// load nor reset it.
 			if (!Player.Instance.IsAnimatingInScript)
 			{
-				if (World.FindEntityInArea(bounds, EntityMasks.Player) != null)
+				if (World.FindEntityInArea(bounds, (int)Masks.Player) != null)
 				{
 					if (!playerInArea)
 					{

@@ -44,7 +44,7 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId == (int) EntityMessage.TakeDamage)
+			if (messageId == (int) Messages.Damage)
 			{
 				Sfx.Play("pot_broken");
 				World.SpawnPotBreak(Position);
@@ -86,7 +86,7 @@ namespace Shipwreck.Entities
 					for (int i = 0; i < quantity; i++)
 					{
 						// Each item is thrown upward within ±45° of vertical.
-						Vector2 dir = -Vector2.UnitY.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+						Vector2 dir = -Vector2.Rotate(Vector2.UnitY, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
 
 						World.SpawnApple(Position, 3, dir);
 					}
@@ -94,7 +94,7 @@ namespace Shipwreck.Entities
 				case DropItem.Bread:
 					for (int i = 0; i < quantity; i++)
 					{
-						Vector2 dir = -Vector2.UnitY.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+						Vector2 dir = -Vector2.Rotate(Vector2.UnitY, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
 
 						World.SpawnBread(Position, 3, dir);
 					}
@@ -102,7 +102,7 @@ namespace Shipwreck.Entities
 				case DropItem.Coin:
 					for (int i = 0; i < quantity; i++)
 					{
-						Vector2 dir = -Vector2.UnitY.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+						Vector2 dir = -Vector2.Rotate(Vector2.UnitY, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
 
 						World.SpawnCoin(Position, 3, dir);
 					}
@@ -110,7 +110,7 @@ namespace Shipwreck.Entities
 				case DropItem.ArrowBundle:
 					for (int i = 0; i < quantity; i++)
 					{
-						Vector2 dir = -Vector2.UnitY.Rotate(Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+						Vector2 dir = -Vector2.Rotate(Vector2.UnitY, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
 
 						World.SpawnArrowBundle(Position, 3, dir);
 					}

@@ -30,7 +30,7 @@ namespace Shipwreck.Entities
 			this.itemName = itemName;
 			this.targetMap = targetMap;
 			this.targetMarker = targetMarker;
-			Mask = EntityMasks.Collectible;
+			Mask = (int)Masks.Pickup;
 			AtlasTexture texture = ItemDB.GetInGameTexture(itemName);
 			Graphic = new Sprite(texture.Texture)
 			{
@@ -55,7 +55,7 @@ namespace Shipwreck.Entities
 
 		public override void Update()
 		{
-			if (Collide(EntityMasks.Player) != null)
+			if (Collide((int)Masks.Player) != null)
 			{
 				Pickup();
 			}

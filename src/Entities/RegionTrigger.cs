@@ -36,7 +36,7 @@ namespace Shipwreck.Entities
         public override void OnMessageReceived(Entity sender, int messageId, object? messageData)
         {
             // Any other trigger id, or an empty triggerRemove, leaves this trigger in place.
-            if (!string.IsNullOrEmpty(triggerRemove) && messageId == MessageID.Trigger && (string?)messageData == triggerRemove)
+            if (!string.IsNullOrEmpty(triggerRemove) && messageId == Messages.Trigger && (string?)messageData == triggerRemove)
             {
                 World!.Remove(this);
                 // Recording the removal in the map state keeps this trigger from coming back when
@@ -53,7 +53,7 @@ namespace Shipwreck.Entities
             // inside, so it fires again only after it leaves and comes back.
             if (!string.IsNullOrEmpty(enterTriggerSent) && !ScriptLayer.Instance.IsRunning)
             {
-                SendMessage(MessageID.Trigger, enterTriggerSent);
+                SendMessage(Messages.Trigger, enterTriggerSent);
 
                 // With oneTime set, only the first edge that has a message fires, then the trigger
                 // is removed and that removal is stored.
@@ -69,7 +69,7 @@ namespace Shipwreck.Entities
         {
             if (!string.IsNullOrEmpty(exitTriggerSent))
             {
-                SendMessage(MessageID.Trigger, exitTriggerSent);
+                SendMessage(Messages.Trigger, exitTriggerSent);
 
                 if (oneTime)
                 {
@@ -87,7 +87,7 @@ namespace Shipwreck.Entities
         {
             if (!string.IsNullOrEmpty(stayTriggerSent))
             {
-                SendMessage(MessageID.Trigger, stayTriggerSent);
+                SendMessage(Messages.Trigger, stayTriggerSent);
 
                 if (oneTime)
                 {

@@ -27,7 +27,7 @@ namespace Shipwreck.Entities
 
         public override void OnMessageReceived(Entity sender, int messageId, object? messageData)
         {
-            if (messageId == MessageID.Trigger && (string?)messageData == trigger)
+            if (messageId == Messages.Trigger && (string?)messageData == trigger)
             {
                 // FindEntity's result goes straight to Remove without a check, so targetID has to
                 // name an entity that is in the world.

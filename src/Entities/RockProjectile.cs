@@ -21,7 +21,7 @@ namespace Shipwreck.Entities
 
         public RockProjectile(Entity shooter, Vector2 position, Vector2 velocity, int attackMask)
         {
-            Mask = (int)Masks.Item;
+            Mask = (int)Masks.Projectile;
             Shooter = shooter;
             Position = position;
             this.velocity = velocity;
@@ -52,7 +52,7 @@ namespace Shipwreck.Entities
             // A hit on a target deals 1 damage with knockback and plays no hit sound.
             if ((attackMask & collider.Entity.Mask) != 0)
             {
-                collider.Entity.OnMessageReceived(Shooter, MessageID.TakeDamage, new DamageData
+                collider.Entity.OnMessageReceived(Shooter, Messages.Damage, new DamageData
                 {
                     Weapon = this,
                     DamageAmount = 1,
@@ -67,7 +67,7 @@ namespace Shipwreck.Entities
             // rock can set off switches.
             if ((collider.Entity.Mask & (int)Masks.CollidableObjectHigh) != 0 || (collider.Entity.Mask & (int)Masks.ImpactSwitch) != 0)
             {
-                collider.Entity.OnMessageReceived(Shooter, MessageID.TakeDamage, new DamageData
+                collider.Entity.OnMessageReceived(Shooter, Messages.Damage, new DamageData
                 {
                     Weapon = this
                 });
@@ -79,7 +79,7 @@ namespace Shipwreck.Entities
             {
                 Sfx.Play("shield_stopped_projectile");
 
-                (collider.Entity as Shield)!.Owner.OnMessageReceived(this, MessageID.TakeDamage, new DamageData
+                (collider.Entity as Shield)!.Owner.OnMessageReceived(this, Messages.Damage, new DamageData
                 {
                     DamageAmount = 0,
                     Knockback = true,

@@ -141,8 +141,8 @@ namespace Shipwreck.Entities
         void Turn()
         {
             possibleMoveVectors.Clear();
-            var leftDirection = CleanMoveVector(moveDirection.Rotate(-MathHelper.PiOver2));
-            var rightDirection = CleanMoveVector(moveDirection.Rotate(MathHelper.PiOver2));
+            var leftDirection = CleanMoveVector(Vector2.Rotate(moveDirection, -MathHelper.PiOver2));
+            var rightDirection = CleanMoveVector(Vector2.Rotate(moveDirection, MathHelper.PiOver2));
             var opposite = CleanMoveVector(-moveDirection);
 
             if (Random.Chance())

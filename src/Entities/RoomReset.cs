@@ -81,12 +81,12 @@ namespace Shipwreck.Entities
         {
             var state = GameStateManager.CurrentState.MapState;
 
-            if (messageId == MessageID.DoRoomReset)
+            if (messageId == Messages.DoRoomReset)
             {
                 DoReset();
                 return;
             }
-            else if (messageId == MessageID.Trigger)
+            else if (messageId == Messages.Trigger)
             {
                 if ((string?)messageData == triggerRemove)
                 {

@@ -53,7 +53,7 @@ namespace Shipwreck.Entities
 
             if (!hasEnemies)
             {
-                SendMessage(MessageID.Trigger, triggerSent);
+                SendMessage(Messages.Trigger, triggerSent);
                 GameStateManager.CurrentState.MapState.EntityRemoved(Name!);
                 IsActive = false;
                 World!.Remove(this);

@@ -43,7 +43,7 @@ namespace Shipwreck.Entities
                 return;
             }
 
-            if (messageId != MessageID.Trigger)
+            if (messageId != Messages.Trigger)
             {
                 return;
             }

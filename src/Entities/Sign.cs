@@ -23,7 +23,7 @@ namespace Shipwreck.Entities
         [MapConstructor]
         public Sign(string id, Rectangle bounds, string text)
         {
-            Mask = (int)Masks.StaticCollidable;
+            Mask = (int)Masks.CollidableObjectHigh;
             this.text = text;
 
             Name = id;

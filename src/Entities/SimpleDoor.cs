@@ -120,7 +120,7 @@ namespace Shipwreck.Entities
 
         void CheckCollision(bool onStart)
         {
-            var collisionMask = Masks.Npc;
+            var collisionMask = Masks.NPC;
             if (!IsLockedToPlayer)
             {
                 collisionMask |= Masks.Player;

@@ -126,7 +126,7 @@ namespace Shipwreck.Entities
         /// </summary>
         void Turn()
         {
-            this.move = this.move.Rotate(Random.Chance() ? (float)-Math.PI / 2 : (float)Math.PI / 2);
+            this.move = Vector2.Rotate(this.move, Random.Chance() ? (float)-Math.PI / 2 : (float)Math.PI / 2);
             if (Math.Abs(this.move.X) > Math.Abs(this.move.Y))
             {
                 this.move.Y = 0;

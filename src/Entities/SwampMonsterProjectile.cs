@@ -17,7 +17,7 @@ namespace Shipwreck.Entities
 
 		public SwampMonsterProjectile(Entity shooter, Vector2 position, Vector2 velocity, int attackMask, bool boss)
 		{
-			Mask = Masks.Weapon;
+			Mask = (int)Masks.Projectile;
 			Shooter = shooter;
 			Position = position;
 			this.velocity = velocity;
@@ -45,7 +45,7 @@ namespace Shipwreck.Entities
 		{
 			Audio.Sfx.Play("shield_stopped_projectile");
 			// Zero damage with knockback pushes the shield holder back without hurting them.
-			shield.Owner.OnMessageReceived(this, Messages.GotHit, new DamageData { DamageAmount = 0, Knockback = true, SuppressScreenShake = true });
+			shield.Owner.OnMessageReceived(this, Messages.Damage, new DamageData { DamageAmount = 0, Knockback = true, SuppressScreenShake = true });
 			World.Remove(this);
 		}
 
@@ -72,9 +72,9 @@ namespace Shipwreck.Entities
 		{
 			// A target matching the damage mask takes 1 damage, credited to the Shooter rather
 			// than the projectile.
-			if (((Masks)attackMask & collider.Entity.Mask) != Masks.None)
+			if (((Masks)attackMask & (Masks)collider.Entity.Mask) != Masks.None)
 			{
-				collider.Entity.OnMessageReceived(Shooter, Messages.GotHit, new DamageData
+				collider.Entity.OnMessageReceived(Shooter, Messages.Damage, new DamageData
 					{
 						Weapon = this,
 						DamageAmount = 1,
@@ -87,9 +87,9 @@ namespace Shipwreck.Entities
 			}
 			// Low objects and impact switches get a zero-damage hit so they can react to the
 			// impact.
-			if ((collider.Entity.Mask & Masks.CollidableObjectLow) != Masks.None || (collider.Entity.Mask & Masks.ImpactSwitch) != Masks.None)
+			if (((Masks)collider.Entity.Mask & Masks.CollidableObjectLow) != Masks.None || ((Masks)collider.Entity.Mask & Masks.ImpactSwitch) != Masks.None)
 			{
-				collider.Entity.OnMessageReceived(Shooter, Messages.GotHit, new DamageData
+				collider.Entity.OnMessageReceived(Shooter, Messages.Damage, new DamageData
 				{
 					Weapon = this,
 				});

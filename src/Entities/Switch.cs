@@ -58,11 +58,11 @@ namespace Shipwreck.Entities
 						sprite.SourceRect = switchedDown ? onRect : offRect;
 						if (value && !string.IsNullOrEmpty(switchDownTriggerSent))
 						{
-							SendMessage(Messages.SendTrigger, switchDownTriggerSent);
+							SendMessage(Messages.Trigger, switchDownTriggerSent);
 						}
 						else if (!value && !string.IsNullOrEmpty(switchUpTriggerSent))
 						{
-							SendMessage(Messages.SendTrigger, switchUpTriggerSent);
+							SendMessage(Messages.Trigger, switchUpTriggerSent);
 						}
 
 						// Persisted on every accepted change so the map reloads in this position.
@@ -81,7 +81,7 @@ namespace Shipwreck.Entities
 			Name = id;
 			Position = bounds.Center.ToVector2();
 			this.initialState = initialState;
-			Mask = Masks.Attack | Masks.Interactable;
+			Mask = (int)(Masks.BreakableObject | Masks.CollidableObjectHigh);
 			switch (direction)
 			{
 				case Direction.Down:
@@ -182,7 +182,7 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId == Messages.SendTrigger)
+			if (messageId == Messages.Trigger)
 			{
 				if (!string.IsNullOrEmpty(toggleTrigger) && (string)messageData == toggleTrigger)
 				{

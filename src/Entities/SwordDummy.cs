@@ -23,8 +23,8 @@ namespace Shipwreck.Entities
 		{
 			Name = id;
 			Position = bounds.Center.ToVector2();
-			// Masks.Attack lets attacks hit it, and CollidableObjectLow makes it block movement.
-			Mask = Masks.Attack | Masks.CollidableObjectLow;
+			// BreakableObject lets attacks hit it, and CollidableObjectLow makes it block movement.
+			Mask = (int)(Masks.BreakableObject | Masks.CollidableObjectLow);
 			this.hitTriggerSent = hitTriggerSent;
 
 			var atlasTexture = TextureDB.GetTexture("sword_dummy");
@@ -47,12 +47,12 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId == Messages.GotHit && IsActive)
+			if (messageId == Messages.Damage && IsActive)
 			{
 				// Hits from anything other than a sword, or when no trigger is set, are ignored.
 				if (((DamageData) messageData).Weapon is EntityItems.ISword && !string.IsNullOrEmpty(hitTriggerSent))
 				{
-					SendMessage(Messages.SendTrigger, hitTriggerSent);
+					SendMessage(Messages.Trigger, hitTriggerSent);
 					if (oneTime)
 					{
 						World.SpawnPoof(Position);
@@ -64,7 +64,7 @@ namespace Shipwreck.Entities
 					}
 				}
 			}
-			else if (messageId == Messages.SendTrigger)
+			else if (messageId == Messages.Trigger)
 			{
 				if (!string.IsNullOrEmpty(triggerReset) && (string) messageData == triggerReset)
 				{

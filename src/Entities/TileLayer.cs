@@ -27,7 +27,7 @@ namespace Shipwreck.Entities
 
 		public TileLayer(MapData mapData, TileLayerData layerData, bool aboveEntities)
 		{
-			Mask = Masks.Foreground;
+			Mask = (int)Masks.None;
 			mapState = GameStateManager.CurrentState.MapState;
 			if (aboveEntities)
 			{

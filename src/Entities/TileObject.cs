@@ -11,7 +11,7 @@ namespace Shipwreck.Entities
 		public TileObject(string id, Rectangle bounds, string tileset, int tile)
 		{
 			Name = id;
-			Mask = Masks.None;
+			Mask = (int)Masks.None;
 			// Placed at the bounds' top-left corner, unlike the other objects here, which use the
 			// centre.
 			Position = new Vector2(bounds.X, bounds.Y);

@@ -54,7 +54,7 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId != Messages.SendTrigger)
+			if (messageId != Messages.Trigger)
 				return;
 
 			var trigger = (string) messageData;

@@ -31,7 +31,7 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId == Messages.SendTrigger && !string.IsNullOrEmpty(triggerRemove) && (string)messageData == triggerRemove)
+			if (messageId == Messages.Trigger && !string.IsNullOrEmpty(triggerRemove) && (string)messageData == triggerRemove)
 			{
 				GameStateManager.CurrentState.MapState.EntityRemoved(Name);
 				World.Remove(this);
@@ -44,7 +44,7 @@ namespace Shipwreck.Entities
 			// The trigger fires when the count reaches exactly 0.
 			if (timer == 0)
 			{
-				SendMessage(Messages.SendTrigger, triggerSent);
+				SendMessage(Messages.Trigger, triggerSent);
 				timer = interval;
 			}
 		}

@@ -35,7 +35,7 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId == Messages.SendTrigger)
+			if (messageId == Messages.Trigger)
 			{
 				// When both triggers are the same string, Disable then Enable runs, so collision
 				// ends up on.

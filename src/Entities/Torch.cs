@@ -48,12 +48,12 @@ namespace Shipwreck.Entities
 		public Torch(string id, Rectangle bounds, [Optional(false)]bool lit, [Optional(false)] bool litForever, [Optional("")]string trigger, [Optional("")]string triggerExtinguish)
 		{
 			Name = id;
-			Mask = (int)CollisionLayer.Object;
+			Mask = (int)Masks.CollidableObjectHigh;
 			Position = bounds.Center.ToVector2();
 			this.trigger = trigger;
 			this.triggerExtinguish = triggerExtinguish;
 
-			flame = new Flame(Position - new Vector2(1, 2)) { DrawOrder = (int)DrawOrder.BehindObjects_FrontLayer1 };
+			flame = new Flame(Position - new Vector2(1, 2)) { DrawOrder = -1 };
 
 			var texture = Graphics.TextureDB.GetTexture("torch");
 			Graphic = sprite = new Graphics.Sprite(texture.Texture) { Offset = new Vector2(-bounds.Width / 2, -bounds.Height / 2), SourceRect = texture.SourceRectangle };
@@ -73,12 +73,12 @@ namespace Shipwreck.Entities
 		{
 			// A torch with both names equal to the same trigger toggles on first and is then put
 			// out by the extinguish check.
-			if (messageId == GameMessage.ScriptTrigger && !string.IsNullOrEmpty(trigger) && (string)messageData == trigger)
+			if (messageId == Messages.Trigger && !string.IsNullOrEmpty(trigger) && (string)messageData == trigger)
 				IsLit = !IsLit;
-			if (IsLit && messageId == GameMessage.ScriptTrigger && !string.IsNullOrEmpty(triggerExtinguish) &&(string)messageData == triggerExtinguish)
+			if (IsLit && messageId == Messages.Trigger && !string.IsNullOrEmpty(triggerExtinguish) &&(string)messageData == triggerExtinguish)
 				IsLit = false;
 			// Relights even a lit torch, topping its life back up to the full 600 updates.
-			if (messageId == GameMessage.EntityDamaged && ((DamageData)messageData).Weapon is EntityItems.Lantern) {
+			if (messageId == Messages.Damage && ((DamageData)messageData).Weapon is EntityItems.Lantern) {
 				IsLit = true;
 				flameLife = flameLifeMax;
 			}

@@ -39,7 +39,7 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId != GameMessage.ScriptTrigger)
+			if (messageId != Messages.Trigger)
 				return;
 			var triggerName = (string)messageData;
 
@@ -83,9 +83,9 @@ namespace Shipwreck.Entities
 			GameStateManager.CurrentState.MapState.SetEntityState(Name + "_t2", gotTrigger2);
 
 			if (gotTrigger1 && gotTrigger2)
-				SendMessage(GameMessage.ScriptTrigger, triggerSent);
+				SendMessage(Messages.Trigger, triggerSent);
 			else if (!string.IsNullOrEmpty(undoTriggerSent))
-				SendMessage(GameMessage.ScriptTrigger, undoTriggerSent);
+				SendMessage(Messages.Trigger, undoTriggerSent);
 		}
 	}
 }

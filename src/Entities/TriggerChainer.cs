@@ -25,8 +25,8 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId == GameMessage.ScriptTrigger && (string)messageData == trigger) {
-				SendMessage(GameMessage.ScriptTrigger, triggerSent);
+			if (messageId == Messages.Trigger && (string)messageData == trigger) {
+				SendMessage(Messages.Trigger, triggerSent);
 				if (oneTime) {
 					GameStateManager.CurrentState.MapState.EntityRemoved(Name);
 					World.Remove(this);

@@ -44,9 +44,9 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId == GameMessage.ScriptTrigger && (string)messageData == trigger) {
+			if (messageId == Messages.Trigger && (string)messageData == trigger) {
 				// The first send always uses slot 0, whether or not triggerSent1 is empty.
-				SendMessage(GameMessage.ScriptTrigger, triggerList[triggerIndex]);
+				SendMessage(Messages.Trigger, triggerList[triggerIndex]);
 				triggerIndex++;
 				if (triggerIndex == triggerList.Length)
 					triggerIndex = 0;

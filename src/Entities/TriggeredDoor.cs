@@ -21,7 +21,7 @@ namespace Shipwreck.Entities
 			[Optional(true)]bool rememberState, [Optional("")]string triggerOpen, [Optional("")]string triggerClose)
 			: base(id, bounds, tileset, tile, extendUp, rememberState ? GameStateManager.CurrentState.MapState.GetEntityState(id, startOpen) : startOpen)
 		{
-			Mask = (int)(CollisionLayer.Wall | CollisionLayer.Object);
+			Mask = (int)(Masks.Tiles | Masks.CollidableObjectHigh);
 
 			this.triggerOpen = triggerOpen;
 			this.triggerClose = triggerClose;
@@ -42,7 +42,7 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId == GameMessage.ScriptTrigger) {
+			if (messageId == Messages.Trigger) {
 				var triggerName = (string)messageData;
 				// Only a trigger that changes the current state acts, so an open door ignores
 				// triggerOpen and a closed one ignores triggerClose.

@@ -31,7 +31,7 @@ namespace Shipwreck.Entities
 			// tiles 3,2 across 2x1.
 			this.tileBounds = new Rectangle(bounds.X / 16, bounds.Y / 16, bounds.Width / 16, bounds.Height / 16);
 			Position = bounds.Center.ToVector2();
-			triggerMask = (int)CollisionLayer.Player;
+			triggerMask = (int)Masks.Player;
 
 			// The collider is relative to Position, the bounds' centre.
 			Collider = new Physics.RectangleCollider(new Rectangle(bounds.X - (int)Position.X, bounds.Y - (int)Position.Y, bounds.Width, bounds.Height));
@@ -55,7 +55,7 @@ namespace Shipwreck.Entities
 		{
 			// With no trigger set, the wire never fires and is never removed.
 			if (!string.IsNullOrEmpty(trigger)) {
-				SendMessage(GameMessage.ScriptTrigger, trigger);
+				SendMessage(Messages.Trigger, trigger);
 				HideTiles();
 				World.Remove(this);
 			}

@@ -57,7 +57,7 @@ namespace Shipwreck.Entities
 				sprite.SourceRect = switchedDown ? onRect : offRect;
 
 				if (value && !string.IsNullOrEmpty(pressedTriggerSent))
-					SendMessage(GameMessage.ScriptTrigger, pressedTriggerSent);
+					SendMessage(Messages.Trigger, pressedTriggerSent);
 				// The pressed state is saved on every change, but read back only when stayPressed
 				// is set.
 				GameStateManager.CurrentState.MapState.SetEntityState(Id, value);
@@ -138,14 +138,14 @@ namespace Shipwreck.Entities
 		{
 			// While stayPressed is set, arrow damage is ignored, because this branch takes every
 			// message once a release trigger is configured.
-			if (stayPressed && messageId == GameMessage.ScriptTrigger && !string.IsNullOrEmpty(releaseTrigger)) {
+			if (stayPressed && messageId == Messages.Trigger && !string.IsNullOrEmpty(releaseTrigger)) {
 				if ((string)messageData == releaseTrigger && switchedDown) {
 					// Clearing stayPressed lets the next Update release the button; for a
 					// stay-pressed button it then sets stayPressed again.
 					stayPressed = false;
 					return;
 				}
-			} else if (messageId == GameMessage.EntityDamaged && !switchedDown && ((DamageData)messageData).Weapon is Arrow)
+			} else if (messageId == Messages.Damage && !switchedDown && ((DamageData)messageData).Weapon is Arrow)
 				SwitchedDown = true;
 		}
 

@@ -19,7 +19,7 @@ namespace Shipwreck.Entities
 		[MapConstructor]
 		public WallSign(string id, Rectangle bounds, string text)
 		{
-			Mask = (int)CollisionLayer.Wall;
+			Mask = (int)Masks.Tiles;
 			this.text = text;
 			Name = id;
 			// Positioned at the top-left of its bounds, not the centre, so the collider and sprite

@@ -420,7 +420,7 @@ namespace Shipwreck.Entities
         /// Reset must fully reinitialise the pooled instance, because a popped object keeps state
         /// from its previous life.
         /// </summary>
-        public void SpawnApple(Vector2 position, int fallHeight, Vector2 initialVelocity, bool fromChest)
+        public void SpawnApple(Vector2 position, int fallHeight, Vector2 initialVelocity, bool fromChest = false)
         {
             var apple = applePool.Count > 0 ? applePool.Pop() : new Apple();
             apple.Reset(position, fallHeight, initialVelocity, fromChest);
@@ -436,7 +436,7 @@ namespace Shipwreck.Entities
             Add(arrow);
         }
 
-        public void SpawnArrowBundle(Vector2 position, int fallHeight, Vector2 initialVelocity, bool fromChest)
+        public void SpawnArrowBundle(Vector2 position, int fallHeight, Vector2 initialVelocity, bool fromChest = false)
         {
             var arrowBundle = arrowBundlePool.Count > 0 ? arrowBundlePool.Pop() : new ArrowBundle();
             arrowBundle.Reset(position, fallHeight, initialVelocity, fromChest);
@@ -444,7 +444,7 @@ namespace Shipwreck.Entities
             Add(arrowBundle);
         }
 
-        public void SpawnBread(Vector2 position, int fallHeight, Vector2 initialVelocity, bool fromChest)
+        public void SpawnBread(Vector2 position, int fallHeight, Vector2 initialVelocity, bool fromChest = false)
         {
             var bread = breadPool.Count > 0 ? breadPool.Pop() : new Bread();
             bread.Reset(position, fallHeight, initialVelocity, fromChest);
@@ -452,7 +452,7 @@ namespace Shipwreck.Entities
             Add(bread);
         }
 
-        public void SpawnCoin(Vector2 position, int fallHeight, Vector2 initialVelocity, bool fromChest)
+        public void SpawnCoin(Vector2 position, int fallHeight, Vector2 initialVelocity, bool fromChest = false)
         {
             var coin = coinPool.Count > 0 ? coinPool.Pop() : new Coin();
             coin.Reset(position, fallHeight, initialVelocity, fromChest);

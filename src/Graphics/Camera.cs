@@ -295,11 +295,11 @@ namespace Shipwreck.Graphics
                     break;
             }
 
-            // Probe the destination with the player's collider, then restore; a blocking or ice
-            // tile there cancels the move.
+            // Probe the destination with the player's collider, then restore; anything that blocks
+            // the player, or a movable block, there cancels the move.
             Player.Position = dest;
 
-            bool hitIce = (Player.World.Collide(Player.Collider, EntityTags.BlocksMovement | EntityTags.IceBlock) != null);
+            bool hitIce = (Player.World.Collide(Player.Collider, Player.SweepMask | (int)Masks.MovableObject) != null);
 
             Player.Position = curr;
 

@@ -148,7 +148,7 @@ namespace Shipwreck.Graphics
 
         public void DrawString(SpriteFont font, string text, Vector2 point, Color color, Vector2 origin, float rotation, Vector2 scale, Mirror mirror)
         {
-            SpriteBatch.DrawString(font, text, point, color, rotation, origin, scale, mirror, 0f);
+            SpriteBatch.DrawString(font, text, point, color, rotation, origin, scale, (SpriteEffects)mirror, 0f);
         }
 
         public void DrawString(SpriteFont font, string text, Vector2 point, Color color, Origin origin, float rotation, float scale, Mirror mirror)
@@ -181,7 +181,7 @@ namespace Shipwreck.Graphics
 
         public void DrawString(SpriteFont font, StringBuilder text, Vector2 point, Color color, Vector2 origin, float rotation, Vector2 scale, Mirror mirror)
         {
-            SpriteBatch.DrawString(font, text, point, color, rotation, origin, scale, mirror, 0f);
+            SpriteBatch.DrawString(font, text, point, color, rotation, origin, scale, (SpriteEffects)mirror, 0f);
         }
 
         public void DrawString(SpriteFont font, StringBuilder text, Vector2 point, Color color, Origin origin, float rotation, float scale, Mirror mirror)
@@ -214,7 +214,7 @@ namespace Shipwreck.Graphics
         {
             // Positions are rounded to whole pixels so sprites do not shimmer when the camera is
             // at fractional positions.
-            SpriteBatch.Draw(texture, new Vector2((int) Math.Round(point.X), (int) Math.Round(point.Y)), sourceRect, color, rotation, origin, scale, mirror, 0);
+            SpriteBatch.Draw(texture, new Vector2((int) Math.Round(point.X), (int) Math.Round(point.Y)), sourceRect, color, rotation, origin, scale, (SpriteEffects)mirror, 0);
         }
 
         public void DrawTexture(Texture2D texture, Vector2 point, Rectangle? sourceRect, Color color, Origin origin, float rotation, float scale, Mirror mirror)

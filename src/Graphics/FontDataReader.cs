@@ -41,9 +41,9 @@ namespace Shipwreck.Graphics
                 var z = input.ReadSingle();
                 kerning.Add(new Vector3(x, y, z));
             }
-            // SpriteFont is created through its non-public constructor; the 0 is spacing and null
-            // means no default character, so unknown characters throw when drawn.
-            return (SpriteFont) typeof (SpriteFont).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, null, CallingConventions.Any, new[]
+            // SpriteFont is created through its constructor (public in MonoGame); the 0 is spacing
+            // and null means no default character, so unknown characters throw when drawn.
+            return (SpriteFont) typeof (SpriteFont).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, CallingConventions.Any, new[]
             {
                 typeof (Texture2D),
                 typeof (List<Rectangle>),

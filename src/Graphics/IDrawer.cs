@@ -26,7 +26,7 @@ namespace Shipwreck.Graphics
 		                 Vector2 origin, float rotation, Vector2 scale, Mirror mirror );
 
 		void DrawString( SpriteFont font, string text, Vector2 point, Color color,
-		                 Origin origin, float rotation, float scale, Mirror mirror );
+		                 Origin origin, float rotation = 0, float scale = 1, Mirror mirror = Mirror.None );
 
 		void DrawString( SpriteFont font, string text, Vector2 point, Color color,
 		                 Origin origin, float rotation, Vector2 scale, Mirror mirror );
@@ -57,7 +57,7 @@ namespace Shipwreck.Graphics
 		                  Vector2 origin, float rotation, Vector2 scale, Mirror mirror );
 
 		void DrawTexture( Texture2D texture, Vector2 point, Rectangle? sourceRect, Color color,
-		                  Origin origin, float rotation, float scale, Mirror mirror );
+		                  Origin origin, float rotation = 0, float scale = 1, Mirror mirror = Mirror.None );
 
 		void DrawTexture( Texture2D texture, Vector2 point, Rectangle? sourceRect, Color color,
 		                  Origin origin, float rotation, Vector2 scale, Mirror mirror );

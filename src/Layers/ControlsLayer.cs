@@ -27,7 +27,7 @@ namespace Shipwreck.Layers {
 
       // The layout is picked once when the layer is built; changing device afterwards does not
       // switch it.
-      if (Input.Input.LastInputType == InputType.KeyboardAndMouse) {
+      if (Input.Input.LastInputType == LastInputType.Keyboard) {
         showingGamePad = false;
 
         // keyboard/mouse, draw the list of controls

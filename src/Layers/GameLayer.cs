@@ -266,7 +266,7 @@ namespace Shipwreck.Layers
         {
             HudLayer hud = LayerManager.FindLayerByType<HudLayer>();
 
-            if ( hud.State == HudState.Normal && !ScriptLayer.Instance.IsRunning && FadeLayer == null && !Camera.IsAnimating && LayerManager.FindLayerByType<PauseLayer>() == null )
+            if ( hud.State == HUDState.Closed && !ScriptLayer.Instance.IsRunning && FadeLayer == null && !Camera.IsAnimating && LayerManager.FindLayerByType<PauseLayer>() == null )
             {
                 LayerManager.AddLayer(new PauseLayer());
                 return;
@@ -452,7 +452,7 @@ namespace Shipwreck.Layers
     {
         Entity screenEntity = new Entity()
         {
-            Mask = PhysicsMask.HunterLedgeCollision,
+            Mask = (int)Masks.ScreenBarrier,
             Name = "Screen Colliders",
             IsActive = false
         };
@@ -480,7 +480,7 @@ namespace Shipwreck.Layers
 
         Entity borderEntity = new Entity()
         {
-            Mask = PhysicsMask.WorldEdge,
+            Mask = (int)Masks.WorldEdge,
             Name = "World Edge",
             IsActive = false
         };
@@ -748,7 +748,7 @@ namespace Shipwreck.Layers
 
         if ( this.Map.Collision != null && this.Map.Collision.Length > 0 )
         {
-          Entity tileEntity = new Entity() { Mask = PhysicsMask.Solid };
+          Entity tileEntity = new Entity() { Mask = (int)Masks.Tiles };
           tileEntity.Collider = this.TileCollisions = new TileCollider(this.Map, false);
           this.World.Add(tileEntity);
         }
@@ -760,7 +760,7 @@ namespace Shipwreck.Layers
 
         if ( this.Map.CollisionForAI != null && this.Map.CollisionForAI.Length > 0 )
         {
-          Entity tileEntityForAI = new Entity() { Mask = PhysicsMask.AvoidanceCollisions };
+          Entity tileEntityForAI = new Entity() { Mask = (int)Masks.AITileCollider };
           tileEntityForAI.Collider = new TileCollider(this.Map, true);
           this.World.Add(tileEntityForAI);
         }
@@ -791,7 +791,7 @@ namespace Shipwreck.Layers
             {
               // The marker matching the saved entrance places the player. Unless DontPush is set,
               // the player is moved 8 px in the facing direction, and the move is undone if it
-              // would overlap HunterCollision.
+              // would overlap anything in Player.SweepMask.
               Player.Position = marker.Position.ToVector2();
               Player.Facing   = marker.Direction;
               wasFromSave     = true;
@@ -820,7 +820,7 @@ namespace Shipwreck.Layers
               }
 
               Player.Position += offset;
-              if ( World.Collide(Player.Collider, PhysicsMask.HunterCollision) != null )
+              if ( World.Collide(Player.Collider, Player.SweepMask) != null )
               {
                 Player.Position -= offset;
               }
@@ -862,7 +862,7 @@ namespace Shipwreck.Layers
               }
 
               Player.Position += offset;
-              if (World.Collide(Player.Collider, PhysicsMask.HunterCollision) != null)
+              if (World.Collide(Player.Collider, Player.SweepMask) != null)
               {
                 Player.Position -= offset;
               }

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Shipwreck.Graphics;
 using Shipwreck.Input;
 using Shipwreck.Items;
-using Shipwreck.Lang;
 using Shipwreck.Maps;
 using Shipwreck.State;
 using Shipwreck.Text;

@@ -29,7 +29,7 @@ namespace Shipwreck.Layers
         {
             get
             {
-                return Display.State != DialogDisplayState.Done && Display.State != DialogDisplayState.Inactive;
+                return Display.State != DialogDisplayState.Done && Display.State != DialogDisplayState.Empty;
             }
         }
 
@@ -110,7 +110,7 @@ namespace Shipwreck.Layers
         {
             // Input stays blocked while text shows, while a script or node is held, or while an
             // item is presented, so the player cannot move during dialogue.
-            BlockInput = Display.State != DialogDisplayState.Inactive && Display.State != DialogDisplayState.Done || script != null || scriptNode != null || presentingItem;
+            BlockInput = Display.State != DialogDisplayState.Empty && Display.State != DialogDisplayState.Done || script != null || scriptNode != null || presentingItem;
 
             if (Display.State == DialogDisplayState.WaitingForNewLine || Display.State == DialogDisplayState.WaitingAtComplete || Display.State == DialogDisplayState.WaitingForChoice)
             {
@@ -250,7 +250,7 @@ namespace Shipwreck.Layers
             // finished.
             if (script != null && nodeSequence == null)
             {
-                if (Display.State == DialogDisplayState.Inactive || Display.State == DialogDisplayState.Done || Display.State == DialogDisplayState.DoneNextFrame)
+                if (Display.State == DialogDisplayState.Empty || Display.State == DialogDisplayState.Done || Display.State == DialogDisplayState.DoneNextFrame)
                 {
                     // Order matters: switch first, then a random goto, then the player's choice; a
                     // node with none of these ends the script.
@@ -526,7 +526,7 @@ namespace Shipwreck.Layers
 
             foreach (string trigger in scriptNode.Triggers)
             {
-                GameLayer.Instance.World.SendMessage(Message.Trigger, trigger);
+                GameLayer.Instance.World.SendMessage(Entities.Messages.Trigger, trigger);
             }
 
             foreach (string destroyEntity in scriptNode.DestroyObjects)

@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Shipwreck.Audio;
-using Shipwreck.Entities.NPCs;
 using Shipwreck.Graphics;
 using Shipwreck.Physics;
 
@@ -61,9 +60,9 @@ namespace Shipwreck.Entities.EntityItems
 			sprite = new Sprite(texture.Texture) { Origin = new Point(8, 8) };
 			Graphic = sprite;
 
-			// Only collisions that involve the player next are considered, so the shield does not
-			// block terrain.
-			Mask = (int)CollisionMask.PlayerNextOnly;
+			// Mobs and projectiles sweep against the Shield mask; the shield does not block
+			// terrain.
+			Mask = (int)Masks.Shield;
 			// Bounds start empty and are set per facing by UpdateFacing before any collision test.
 			Collider = collider = new RectangleCollider(new Rectangle());
 
@@ -106,7 +105,7 @@ namespace Shipwreck.Entities.EntityItems
 
 		private void CheckForCollision()
 		{
-			var col = Collide((int)CollisionMask.Enemy | (int)CollisionMask.EnemyNoStun);
+			var col = Collide((int)Masks.Enemy | (int)Masks.Boss);
 			if (col != null)
 			{
 				KnockBack(col);
@@ -140,12 +139,12 @@ namespace Shipwreck.Entities.EntityItems
 			// player.
 			if (enemy == null || enemy.CanStunPlayer)
 			{
-				Owner.OnMessageReceived(collider.Entity, (int)MessageID.CollideWithWeapon, damageData);
+				Owner.OnMessageReceived(collider.Entity, (int)Messages.Damage, damageData);
 			}
 
 			if (enemy == null || enemy.CanBeStunned)
 			{
-				collider.Entity.OnMessageReceived(this, (int)MessageID.CollideWithShield, damageData);
+				collider.Entity.OnMessageReceived(this, (int)Messages.Stun, damageData);
 			}
 		}
 
@@ -195,7 +194,7 @@ namespace Shipwreck.Entities.EntityItems
 			{
 				// Sweeping toward the owner lets entities crossed on the way be knocked back
 				// through the sweep callbacks.
-				this.Sweep(Owner.Position - Position);
+				this.Sweep(Owner.Position - Position, (int)(Masks.Enemy | Masks.Boss | Masks.Projectile));
 				World.UpdateCollisionList(this, previousPosition);
 			}
 			else
@@ -220,7 +219,7 @@ namespace Shipwreck.Entities.EntityItems
 			Owner.World.Add(this);
 
 			// Check for any entity colliding with us immediately.
-			var collidingEntity = Owner.World.Collide(Collider, (int)CollisionMask.Enemy | (int)CollisionMask.EnemyNoStun);
+			var collidingEntity = Owner.World.Collide(Collider, (int)Masks.Enemy | (int)Masks.Boss);
 			if (collidingEntity != null)
 			{
 				KnockBack(collidingEntity);

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Shipwreck.Audio;
 using Shipwreck.Content;
-using Shipwreck.Entities.NPCs;
 using Shipwreck.Graphics;
 using Shipwreck.Physics;
 
@@ -16,7 +15,7 @@ namespace Shipwreck.Entities.EntityItems
 		private readonly AnimatedSprite collisionSprite;
 		private readonly AnimatedSprite sprite;
 
-		public int AttackMask = (int)CollisionMask.Enemy;
+		public int AttackMask = (int)Masks.Enemy;
 
 		#region Constructor
 
@@ -28,8 +27,8 @@ namespace Shipwreck.Entities.EntityItems
 
 		public Sword()
 		{
-			// Terrain mask only; attack targets are found by explicit Collide calls in Update.
-			Mask = (int)CollisionMask.Terrain;
+			// Sword mask only; attack targets are found by explicit Collide calls in Update.
+			Mask = (int)Masks.Sword;
 
 			var swordTexture = TextureDB.GetTexture("sword_anim");
 			sprite = new AnimatedSprite(swordTexture.Texture);
@@ -73,22 +72,22 @@ namespace Shipwreck.Entities.EntityItems
 			if (col != null && col is SpriteCollider && !collidersHitThisSwing.Contains(col))
 			{
 				collidersHitThisSwing.Add(col);
-				col.Entity.OnMessageReceived(Owner, (int)MessageID.CollideWithWeapon, new DamageData { DamageAmount = 1, Knockback = true, Weapon = this });
+				col.Entity.OnMessageReceived(Owner, (int)Messages.Damage, new DamageData { DamageAmount = 1, Knockback = true, Weapon = this });
 			}
 
-			col = Collide((int)CollisionMask.EnemyNoStun | (int)CollisionMask.Destructible);
+			col = Collide((int)Masks.Boss | (int)Masks.BreakableObject);
 			if (col != null && !collidersHitThisSwing.Contains(col))
 			{
 				collidersHitThisSwing.Add(col);
-				col.Entity.OnMessageReceived(Owner, (int)MessageID.CollideWithWeapon, new DamageData { DamageAmount = 1, Knockback = true, Weapon = this });
+				col.Entity.OnMessageReceived(Owner, (int)Messages.Damage, new DamageData { DamageAmount = 1, Knockback = true, Weapon = this });
 			}
 
-			col = Collide((int)CollisionMask.SwordOnly);
+			col = Collide((int)Masks.ImpactSwitch);
 			if (col != null && !collidersHitThisSwing.Contains(col))
 			{
 				collidersHitThisSwing.Add(col);
-				// SwordOnly targets get a message with no damage data.
-				col.Entity.OnMessageReceived(Owner, (int)MessageID.CollideWithWeapon, null);
+				// Impact switches get a message with no damage data.
+				col.Entity.OnMessageReceived(Owner, (int)Messages.Damage, null);
 			}
 
 			// The swing ends when the drawn animation completes, so the two sprites must share

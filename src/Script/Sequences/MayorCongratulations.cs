@@ -50,7 +50,7 @@ namespace Shipwreck.Script.Sequences {
       // covered.
       whiteoutTween.Start(new Color(1f, 1f, 1f, 0f), new Color(1f, 1f, 1f, 1f), 60, ScaleFuncs.Linear);
       whiteoutRect.FillColor = whiteoutTween.CurrentValue;
-      while (whiteoutTween.State == Tweeny.TweenState.Running) {
+      while (whiteoutTween.State == TweenState.Running) {
         yield return null;
         whiteoutTween.Update();
         whiteoutRect.FillColor = whiteoutTween.CurrentValue;
@@ -70,7 +70,7 @@ namespace Shipwreck.Script.Sequences {
 
       whiteoutTween.Start(new Color(1f, 1f, 1f, 1f), new Color(1f, 1f, 1f, 0f), 60, ScaleFuncs.Linear);
       whiteoutRect.FillColor = whiteoutTween.CurrentValue;
-      while (whiteoutTween.State == Tweeny.TweenState.Running) {
+      while (whiteoutTween.State == TweenState.Running) {
         yield return null;
         whiteoutTween.Update();
         whiteoutRect.FillColor = whiteoutTween.CurrentValue;

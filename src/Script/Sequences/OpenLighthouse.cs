@@ -131,7 +131,7 @@ namespace Shipwreck.Script.Sequences {
       sealTweens[3].Start(Player.Instance.Position, new Vector2(Player.Instance.Position.X + 48, Player.Instance.Position.Y - 32), 200, ScaleFuncs.Linear);
 
       // All seal tweens share one duration, so checking only the first is enough.
-      while (whiteoutTween.State == Tweeny.TweenState.Running || sealTweens[0].State == Tweeny.TweenState.Running) {
+      while (whiteoutTween.State == TweenState.Running || sealTweens[0].State == TweenState.Running) {
         whiteoutTween.Update();
         whiteoutRect.FillColor = whiteoutTween.CurrentValue;
         for (var i = 0; i < 4; ++i) {
@@ -148,7 +148,7 @@ namespace Shipwreck.Script.Sequences {
       whiteoutTween.Start(whiteoutTween.CurrentValue, Color.White, 30, ScaleFuncs.Linear);
       whiteoutRect.FillColor = whiteoutTween.CurrentValue;
 
-      while (whiteoutTween.State == Tweeny.TweenState.Running) {
+      while (whiteoutTween.State == TweenState.Running) {
         whiteoutTween.Update();
         whiteoutRect.FillColor = whiteoutTween.CurrentValue;
         yield return null;
@@ -167,7 +167,7 @@ namespace Shipwreck.Script.Sequences {
       // Fades back to clear over 120 frames with the door and seals already gone.
       whiteoutTween.Start(Color.White, new Color(1f, 1f, 1f, 0f), 120, ScaleFuncs.Linear);
       whiteoutRect.FillColor = whiteoutTween.CurrentValue;
-      while (whiteoutTween.State == Tweeny.TweenState.Running) {
+      while (whiteoutTween.State == TweenState.Running) {
         whiteoutTween.Update();
         whiteoutRect.FillColor = whiteoutTween.CurrentValue;
         yield return null;

@@ -1,0 +1,6 @@
+namespace Shipwreck.Entities.EntityItems
+{
+	public interface ISword
+	{
+	}
+}

@@ -1,0 +1,6 @@
+namespace Shipwreck.Utility
+{
+	public struct Vector4
+	{
+	}
+}
