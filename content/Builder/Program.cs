@@ -39,29 +39,30 @@ namespace Shipwreck.ContentBuilder
 			string src = args[0], dst = args[1];
 			Directory.CreateDirectory(Path.Combine(dst, "music"));
 
-			var sprites = BuildSprites(Lines(src, "sprites.txt"));
+			var sprites = BuildSprites(AllLines(src, "sprites.txt"));
 			Write(dst, "sprites", w => TextureDbSerializer.WriteTextureDb(sprites, w));
 			Write(dst, "fonts", w => WriteFonts(w, Lines(src, "fonts.txt")));
-			var text = BuildText(Lines(src, "text.txt"));
+			var text = BuildText(AllLines(src, "text.txt"));
 			Write(dst, "text", w => TextDbSerializer.WriteTextDb(text, w));
 			Write(dst, "sfx", w => WriteSfx(w, Lines(src, "sfx.txt")));
 			foreach (var track in Lines(src, "music.txt"))
 				File.Copy(Path.Combine(src, "music", "silence.ogg"), Path.Combine(dst, "music", track + ".ogg"), true);
 
-			// Until maps and scripts have sources, write valid files holding none.
-			if (!Exists(Path.Combine(src, "maps")))
-				Write(dst, "maps", w => { w.Write(0); w.Write(0); });
-			if (!Exists(Path.Combine(src, "scripts")))
-				Write(dst, "scripts", w => w.Write(0));
+			MapWriter.Write(Path.Combine(src, "maps"), Path.Combine(dst, "maps"));
+			ScriptWriter.Write(Path.Combine(src, "scripts"), Path.Combine(dst, "scripts"));
 
 			Console.WriteLine("Content: {0} sprites, {1} tile sets, {2} animation sets, {3} texts -> {4}",
 				sprites.Sprites.Count, sprites.Tilemaps.Count, sprites.Animations.Count, text.Data["en"].Count, Path.GetFullPath(dst));
 			return 0;
 		}
 
-		private static bool Exists(string path)
+		/// <summary>
+		/// The lines of every source named like the given one (e.g. world-sprites.txt beside
+		/// sprites.txt).
+		/// </summary>
+		private static List<string> AllLines(string dir, string file)
 		{
-			return File.Exists(path) || Directory.Exists(path);
+			return Directory.GetFiles(dir, "*" + file).OrderBy(f => f, StringComparer.Ordinal).SelectMany(f => Lines(dir, Path.GetFileName(f))).ToList();
 		}
 
 		/// <summary>
