@@ -11,9 +11,10 @@ namespace Shipwreck.Tests
 	public class LoaderTests
 	{
 		/// <summary>
-		/// Writes a content file for the duration of a test, putting the built one back after.
+		/// Writes a content file for the duration of a test, then puts the built one back and loads
+		/// it again for the tests that follow.
 		/// </summary>
-		private static void WithContentFile(string name, Action<BinaryWriter> write, Action test)
+		private static void WithContentFile(string name, Action<BinaryWriter> write, Action load, Action test)
 		{
 			var path = Path.Combine(Constants.ContentDirectory, name);
 			Directory.CreateDirectory(Constants.ContentDirectory);
@@ -22,12 +23,16 @@ namespace Shipwreck.Tests
 			{
 				using (var writer = new BinaryWriter(File.Create(path)))
 					write(writer);
+				load();
 				test();
 			}
 			finally
 			{
 				if (saved != null)
+				{
 					File.WriteAllBytes(path, saved);
+					load();
+				}
 				else
 					File.Delete(path);
 			}
@@ -73,9 +78,8 @@ namespace Shipwreck.Tests
 				w.Write("cave_2"); WriteMap(w, "cave_2", 7, true);
 				w.Write(1);
 				w.Write("cave"); w.Write("cave"); w.Write(2); w.Write("cave_1"); w.Write("cave_2");
-			}, () =>
+			}, MapDatabase.Init, () =>
 			{
-				MapDatabase.Init();
 
 				Assert.Equal(2, MapDatabase.GetMaps().Count);
 				var first = MapDatabase.GetMap("cave_1");
@@ -126,9 +130,8 @@ namespace Shipwreck.Tests
 					w.Write(1); w.Write("rock");
 					w.Write(-10); w.Write("town"); w.Write("gate"); w.Write("chime");
 				}
-			}, () =>
+			}, ScriptDB.Init, () =>
 			{
-				ScriptDB.Init();
 
 				var script = ScriptDB.GetScript("talk");
 				Assert.Equal(2, script.Nodes.Count);

@@ -231,7 +231,7 @@ namespace Shipwreck.State
 
 		public bool GetEntityState(string id)
 		{
-			return GetEntityState(id, true);
+			return GetEntityState(id, false);
 		}
 
 		/// <summary>

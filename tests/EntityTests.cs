@@ -1,0 +1,129 @@
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Shipwreck.Content;
+using Shipwreck.Entities;
+using Shipwreck.Graphics;
+using Shipwreck.Input;
+using Shipwreck.State;
+using Xunit;
+
+namespace Shipwreck.Tests
+{
+	public class EntityTests
+	{
+		/// <summary>
+		/// A one-screen world with the player in its middle, built as GameLayer.DoLoadMap builds one.
+		/// Entities that reach the running game (its camera, a sword challenge) need the game's layers.
+		/// </summary>
+		private static World NewWorld(bool inGame, out Player player)
+		{
+			TestGame.Start();
+			GameStateManager.ResetState();
+			if (inGame)
+				ShipwreckGame.PushGameLayers();
+			player = new Player { Position = new Vector2(88, 72) };
+			var world = new World(1, 1);
+			world.Camera = new Camera { Position = new Vector2(0, -20), Player = player };
+			world.Add(player);
+			return world;
+		}
+
+		private static void Swing(World world, Player player, Direction facing)
+		{
+			player.Facing = facing;
+			player.HandleInput(new InputState { A = true, AJustPressed = true });
+			// A swing lasts 12 frames.
+			for (var i = 0; i < 15; i++)
+				world.Update();
+		}
+
+		[Fact]
+		public void TheSwordHurtsAMobAndBreaksAPotButNotARockWall()
+		{
+			var world = NewWorld(true, out var player);
+			GameStateManager.CurrentState.AddItem("sword", false);
+			GameStateManager.CurrentState.EquipItemA("sword");
+			var crab = new Crab("crab", new Rectangle(104, 56, 16, 16), DropItem.None);
+			var pot = new Pot("pot", new Rectangle(80, 80, 16, 16), DropItem.Coin, 2, DropItem.ArrowBundle, 1);
+			var rock = new BreakableTile("rock", new Rectangle(80, 40, 16, 16), "tiles", 0, "", "", false);
+			world.Add(crab);
+			world.Add(pot);
+			world.Add(rock);
+
+			Swing(world, player, Direction.Right);
+			Assert.Equal(1, crab.health);
+
+			// A pot's first break drops its first item.
+			Swing(world, player, Direction.Down);
+			Assert.DoesNotContain(pot, world.Entities);
+			Assert.Equal(2, world.Entities.OfType<Coin>().Count());
+
+			// Only the pickaxe breaks rock.
+			Swing(world, player, Direction.Up);
+			Assert.Contains(rock, world.Entities);
+		}
+
+		[Fact]
+		public void ASwitchOpensTheDoorItsTriggerNames()
+		{
+			var world = NewWorld(false, out var player);
+			// On the wall above the player; the player stands below it, facing up.
+			world.Add(new Switch("lever", new Rectangle(80, 56, 16, 16), Direction.Down, 0f, "tiles", 0, false, false, true, "", "gate", "", "", 16, false));
+			var gate = new TriggeredDoor("gate", new Rectangle(128, 64, 16, 16), "tiles", 0, false, false, true, "gate", "");
+			var other = new TriggeredDoor("other", new Rectangle(144, 64, 16, 16), "tiles", 0, false, false, true, "other", "");
+			world.Add(gate);
+			world.Add(other);
+
+			player.Facing = Direction.Up;
+			player.HandleInput(new InputState { A = true, AJustPressed = true });
+			world.Update();
+
+			Assert.True(gate.IsOpen);
+			Assert.False(gate.Collider.IsEnabled);
+			Assert.False(other.IsOpen);
+		}
+
+		[Fact]
+		public void TheShieldStopsARockThatHurtsWithoutIt()
+		{
+			var world = NewWorld(true, out var player);
+			var state = GameStateManager.CurrentState;
+			state.AddItem("shield", false);
+			state.EquipItemA("shield");
+			// Its rocks are fired by hand, as its Shoot state fires them, so it stays out of the world.
+			var shooter = new RockShooter("shooter", new Rectangle(128, 64, 16, 16), DropItem.None);
+
+			player.Facing = Direction.Right;
+			player.HandleInput(new InputState { A = true, AJustPressed = true });
+			var rock = new RockProjectile(shooter, shooter.Position, new Vector2(-2.5f, 0), (int)Masks.Player);
+			world.Add(rock);
+			for (var i = 0; i < 30; i++)
+				world.Update();
+			Assert.DoesNotContain(rock, world.Entities);
+			Assert.Equal(6, state.Health);
+
+			// Letting go lowers the shield.
+			player.HandleInput(new InputState());
+			world.Add(new RockProjectile(shooter, shooter.Position, new Vector2(-2.5f, 0), (int)Masks.Player));
+			for (var i = 0; i < 30; i++)
+				world.Update();
+			Assert.Equal(5, state.Health);
+		}
+
+		[Fact]
+		public void WalkingOverACoinCollectsIt()
+		{
+			var world = NewWorld(false, out var player);
+			world.SpawnCoin(new Vector2(112, 72), 0, Vector2.Zero);
+
+			for (var i = 0; i < 20; i++)
+			{
+				player.HandleInput(new InputState { Right = true, Movement = Vector2.UnitX });
+				world.Update();
+			}
+
+			Assert.Empty(world.Entities.OfType<Coin>());
+			Assert.Equal(1, GameStateManager.CurrentState.Coins);
+		}
+	}
+}
