@@ -21,12 +21,12 @@ namespace Shipwreck.Tests
 		private static Entity Find(string id) => GameLayer.Instance.World.FindEntity(id);
 
 		/// <summary>
-		/// Deals the boss a blow through the damage message the game's weapons send, then runs
-		/// frames until its defeat scene has taken it out of the world.
+		/// Deals the boss, or the part of it given, a blow through the damage message the game's
+		/// weapons send, then runs frames until its defeat scene has taken it out of the world.
 		/// </summary>
-		private static void Defeat(string boss, object weapon = null)
+		private static void Defeat(string boss, object weapon = null, Entity part = null)
 		{
-			Find(boss).OnMessageReceived(TestGame.Player, Messages.Damage, new DamageData { DamageAmount = 20, Weapon = weapon });
+			(part ?? Find(boss)).OnMessageReceived(TestGame.Player, Messages.Damage, new DamageData { DamageAmount = 20, Weapon = weapon });
 			for (var i = 0; i < 600 && Find(boss) != null; i++)
 				TestGame.Frames(1);
 			TestGame.Frames(5);
@@ -46,6 +46,27 @@ namespace Shipwreck.Tests
 		{
 			TestGame.Press(Keys.Up);
 			TestGame.Press(Keys.Z);
+		}
+
+		/// <summary>
+		/// Takes out foes that wander at random, so every run is the same.
+		/// </summary>
+		private static void TakeOut(params string[] ids)
+		{
+			foreach (var id in ids)
+				GameLayer.Instance.World.Remove(Find(id));
+		}
+
+		private static void GoX(int x)
+		{
+			var d = x - (int)TestGame.Player.Position.X;
+			TestGame.Hold(System.Math.Abs(d), d < 0 ? Keys.Left : Keys.Right);
+		}
+
+		private static void GoY(int y)
+		{
+			var d = y - (int)TestGame.Player.Position.Y;
+			TestGame.Hold(System.Math.Abs(d), d < 0 ? Keys.Up : Keys.Down);
 		}
 
 		[Fact]
@@ -219,6 +240,241 @@ namespace Shipwreck.Tests
 			Assert.Equal("hauntedlighthouse_exit", TestGame.State.MapEntrance);
 			Assert.True(TestGame.State.CheckMarker("defeated_ghost"));
 			Assert.False(TestGame.State.IsStormy);
+		}
+
+		[Fact]
+		public void TheCavesBlockOpensTheGateAndItsLeverLowersTheSpikesBeforeTheKey()
+		{
+			// The tide pool's block at 15,12 goes three tiles east and one north, onto the button.
+			TestGame.Play("seasidecave", "", "introduction_played");
+			TakeOut("cave_crab_1", "cave_crab_2", "cave_bat");
+			TestGame.Hold(40, Keys.Up);
+			TestGame.Hold(120, Keys.Right);
+			TestGame.Frames(40);
+			TestGame.Hold(40, Keys.Right);
+			TestGame.Hold(16, Keys.Up);
+			TestGame.Hold(100, Keys.Right);
+			TestGame.Hold(16, Keys.Down);
+			TestGame.Hold(12, Keys.Right);
+			Assert.False(((TriggeredDoor)Find("cave_gate")).IsOpen);
+			TestGame.Hold(40, Keys.Up);
+			Assert.True(((TriggeredDoor)Find("cave_gate")).IsOpen);
+
+			// North through the gate to the lever at 14,0; the spikes at 19,3 guard the key.
+			TestGame.Hold(32, Keys.Left);
+			TestGame.Hold(100, Keys.Up);
+			TestGame.Frames(40);
+			TestGame.Hold(32, Keys.Left);
+			TestGame.Hold(100, Keys.Up);
+			Assert.False(((Spikes)Find("cave_spikes")).Hidden);
+			Pull();
+			TestGame.Frames(30);
+			Assert.True(((Spikes)Find("cave_spikes")).Hidden);
+			TestGame.Hold(51, Keys.Down);
+			TestGame.Hold(80, Keys.Right);
+			TestGame.Hold(40, Keys.Up);
+			TestGame.Hold(20, Keys.Right);
+			TestGame.ReadOn();
+			Assert.Equal(1, TestGame.State.DungeonState.SmallKeys);
+			Assert.Equal(6, TestGame.State.Health);
+		}
+
+		[Fact]
+		public void TheCrabsFallLeavesABigHeartWorthAnotherHeartOfHealth()
+		{
+			// The lair's south gate, shut until the crab falls, is left open to come straight in.
+			TestGame.NewGame("introduction_played").GetMapState("seasidecave").SetEntityState("cave_lair_gate", true);
+			TestGame.Enter("seasidecave", "");
+			TakeOut("cave_crab_1", "cave_crab_2");
+			TestGame.Hold(125, Keys.Up);
+			TestGame.Frames(40);
+			Assert.Null(Find("cave_heart"));
+
+			// The heart's chest at 5,5 opens from below.
+			Defeat("boss_crab");
+			TestGame.Hold(40, Keys.Up);
+			TestGame.Press(Keys.Z);
+			TestGame.ReadOn();
+			Assert.Equal(8, TestGame.State.HealthMax);
+			Assert.Equal(8, TestGame.State.Health);
+		}
+
+		[Fact]
+		public void OnlyThePickaxeBreaksTheMinesRockAndItsSwitchClearsAndRegrowsTheCrystal()
+		{
+			var state = TestGame.NewGame("introduction_played");
+			state.AddItem("sword", false);
+			state.AddItem("pickaxe", false);
+			state.EquipItemA("sword");
+			state.EquipItemB("pickaxe");
+			// With four apples in the bag the rock drops none, whose notice would stop the walk.
+			state.Apples = 4;
+			var game = TestGame.Enter("crystalmine_1", "entrance");
+			TakeOut("mine_shooter_1", "mine_bat_1");
+			// The cracked rock at 19,3 blocks the stairs down; the sword leaves it whole.
+			GoY(72);
+			TestGame.Hold(120, Keys.Right);
+			TestGame.Frames(40);
+			GoX(312);
+			TestGame.Hold(10, Keys.Up);
+			TestGame.Press(Keys.Z);
+			TestGame.Frames(30);
+			Assert.NotNull(Find("mine_rock"));
+			TestGame.Press(Keys.X);
+			TestGame.Frames(30);
+			Assert.Null(Find("mine_rock"));
+			TestGame.Hold(50, Keys.Up);
+			RunUntilMap("crystalmine_b1");
+
+			// The impact switch at 16,6 is struck from above; the crystal at 12,4 shuts the way west.
+			TakeOut("mine_shooter_2", "mine_bat_2");
+			var crystal = game.TileLayers["Crystal"];
+			void Strike()
+			{
+				GoX(264);
+				GoY(88);
+				TestGame.Press(Keys.Z);
+				TestGame.Frames(30);
+			}
+
+			Strike();
+			Assert.False(crystal.GetTile(12, 4).Visible);
+			Strike();
+			Assert.True(crystal.GetTile(12, 4).Visible);
+			GoY(72);
+			TestGame.Hold(150, Keys.Left);
+			Assert.Equal(176f, game.Camera.Position.X);
+			Strike();
+			GoY(72);
+			TestGame.Hold(150, Keys.Left);
+			TestGame.Frames(40);
+			Assert.Equal(0f, game.Camera.Position.X);
+		}
+
+		[Fact]
+		public void TheMinesTripWireFiresTheArrowTrapAboveIt()
+		{
+			// The wire runs down column 17 from under the trap at 17,1, which shoots down it.
+			var game = TestGame.Play("crystalmine_b2", "shaft_top", "introduction_played");
+			TakeOut("mine_shooter_3");
+			TestGame.Hold(8, Keys.Left);
+			Assert.NotNull(Find("mine_wire"));
+			TestGame.Hold(16, Keys.Left);
+			TestGame.Frames(20);
+			Assert.Null(Find("mine_wire"));
+			Assert.False(game.TileLayers["Wires"].GetTile(17, 4).Visible);
+			Assert.Equal(5, TestGame.State.Health);
+		}
+
+		[Fact]
+		public void AnArrowInTheTargetOpensTheWayToTheHiddenPathThatRisesUnderThePlayer()
+		{
+			var state = TestGame.NewGame("introduction_played");
+			state.AddItem("bow", false);
+			state.EquipItemB("bow");
+			state.Arrows = 10;
+			var game = TestGame.Enter("veiledcaverns_1", "entrance");
+			TakeOut("veil_swamp_1", "veil_swamp_2");
+			// North into the target hall, to the water's edge under the target at 5,1.
+			TestGame.Hold(240, Keys.Up);
+			TestGame.Frames(40);
+			TestGame.Press(Keys.X);
+			TestGame.Frames(60);
+			Assert.True(((TriggeredDoor)Find("veil_gate")).IsOpen);
+
+			// East through the gate to the chasm, whose path runs 13..15,4, 15,3 and 15..18,2.
+			TestGame.Hold(120, Keys.Right);
+			TestGame.Frames(40);
+			Assert.Equal(176f, game.Camera.Position.X);
+			GoX(248);
+			bool Risen(int x, int y) => game.World.Entities.OfType<Pillar>().Single(p => p.bounds.Location == new Point(x * 16, y * 16)).shown;
+			Assert.True(Risen(15, 4));
+			Assert.False(Risen(18, 2));
+			Assert.False(game.TileLayers["HiddenPath"].GetTile(15, 4).Visible);
+			GoY(40);
+			GoX(312);
+			TestGame.Hold(30, Keys.Right);
+			RunUntilMap("veiledcaverns_b1");
+			Assert.Equal(6, TestGame.State.Health);
+		}
+
+		[Fact]
+		public void TheSinkingFloorHoldsUnderThePlayerOnTheWayToTheSwampMonstersSeal()
+		{
+			// The pit's five strips, columns 13 to 17, lie between the stairs and the lair.
+			var game = TestGame.Play("veiledcaverns_b1", "stairs_up_arrival", "introduction_played");
+			TakeOut("veil_jelly_2");
+			GoY(72);
+			GoX(248);
+			var floor = game.TileLayers["Base"];
+			Assert.False(Find("veil_gap_3").IsActive);
+			Assert.True(floor.GetTile(15, 4).Visible);
+			Assert.True(Find("veil_gap_1").IsActive);
+			Assert.False(floor.GetTile(13, 4).Visible);
+			TestGame.Hold(100, Keys.Left);
+			TestGame.Frames(40);
+			Assert.Equal(0f, game.Camera.Position.X);
+			Assert.Equal(6, TestGame.State.Health);
+
+			Assert.Null(Find("quest_item_3"));
+			Defeat("boss_swamp");
+			Assert.NotNull(Find("quest_item_3"));
+		}
+
+		[Fact]
+		public void TheArenasFoesComeBackUntilItIsClearedWhichOpensItsGate()
+		{
+			TestGame.Play("forgottensands_1", "", "introduction_played");
+			void ToArena()
+			{
+				TakeOut("sands_devil_1", "sands_devil_2");
+				TestGame.Hold(40, Keys.Up);
+				TestGame.Hold(120, Keys.Right);
+				TestGame.Frames(40);
+			}
+
+			void Kill(string id) => Find(id).OnMessageReceived(TestGame.Player, Messages.Damage, new DamageData { DamageAmount = 20 });
+
+			ToArena();
+			Kill("sands_snake_1");
+			TestGame.Frames(5);
+			Assert.Null(Find("sands_snake_1"));
+
+			// Out to the shore and back in: the snake is there again.
+			TestGame.Hold(150, Keys.Left);
+			TestGame.Frames(40);
+			GoX(88);
+			TestGame.Hold(80, Keys.Down);
+			RunUntilMap("overworld");
+			TestGame.Hold(30, Keys.Up);
+			RunUntilMap("forgottensands_1");
+			ToArena();
+			Assert.NotNull(Find("sands_snake_1"));
+
+			Kill("sands_snake_1");
+			Kill("sands_snake_2");
+			TestGame.Frames(5);
+			Assert.False(((TriggeredDoor)Find("sands_gate")).IsOpen);
+			Kill("sands_shooter");
+			TestGame.Frames(5);
+			Assert.True(((TriggeredDoor)Find("sands_gate")).IsOpen);
+			Assert.True(TestGame.State.MapState.IsEntityRemoved("sands_reset"));
+		}
+
+		[Fact]
+		public void ABlowOnTheGreatSnakesTailFellsItAndLeavesTheFourthSeal()
+		{
+			var game = TestGame.Play("forgottensands_2", "", "introduction_played");
+			TakeOut("sands_devil_4");
+			GoY(72);
+			TestGame.Hold(150, Keys.Left);
+			TestGame.Frames(40);
+			Assert.Null(Find("quest_item_4"));
+
+			Defeat("boss_snake", part: game.World.Entities.Last(e => e.GetType().Name == "BodySegment"));
+			Assert.True(TestGame.State.MapState.IsEntityRemoved("boss_snake"));
+			Assert.DoesNotContain(game.World.Entities, e => e.GetType().Name == "BodySegment");
+			Assert.NotNull(Find("quest_item_4"));
 		}
 	}
 }
