@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Shipwreck.Entities;
 using Shipwreck.Layers;
 using Xunit;
 
@@ -109,7 +111,10 @@ namespace Shipwreck.Tests
 			TestGame.Frames(120);
 			TestGame.ReadOn();
 			Assert.True(TestGame.State.MapState.IsChestOpened("beach_chest"));
-			Assert.InRange(TestGame.State.Coins, 1, 5);
+			// The five coins land at random: each is either picked up already or lies on the sand.
+			var lying = new List<Entity>();
+			game.World.FindEntities(typeof(Coin), lying);
+			Assert.Equal(5, TestGame.State.Coins + lying.Count);
 
 			// Over the edge to the beach's east screen, where the bread at 11,3 is picked up by
 			// walking onto it.
@@ -163,7 +168,9 @@ namespace Shipwreck.Tests
 			TestGame.Frames(30);
 			Assert.Null(game.World.FindEntity("house6_pot_1"));
 			TestGame.Hold(20, Keys.Right);
-			Assert.InRange(TestGame.State.Coins, 1, 2);
+			var lying = new List<Entity>();
+			game.World.FindEntities(typeof(Coin), lying);
+			Assert.Equal(2, TestGame.State.Coins + lying.Count);
 
 			// Out of the door at 5,8, back in front of the house.
 			TestGame.Hold(40, Keys.Left);
