@@ -14,6 +14,16 @@ namespace Shipwreck.Tests
 	/// </summary>
 	public class WorldTests
 	{
+		/// <summary>
+		/// Dropped coins land at random: each is either picked up already or still lies in the world.
+		/// </summary>
+		private static int CoinsPickedUpOrLying()
+		{
+			var lying = new List<Entity>();
+			GameLayer.Instance.World.FindEntities(typeof(Coin), lying);
+			return TestGame.State.Coins + lying.Count;
+		}
+
 		private static void Arm(string item)
 		{
 			TestGame.State.AddItem(item, false);
@@ -111,10 +121,7 @@ namespace Shipwreck.Tests
 			TestGame.Frames(120);
 			TestGame.ReadOn();
 			Assert.True(TestGame.State.MapState.IsChestOpened("beach_chest"));
-			// The five coins land at random: each is either picked up already or lies on the sand.
-			var lying = new List<Entity>();
-			game.World.FindEntities(typeof(Coin), lying);
-			Assert.Equal(5, TestGame.State.Coins + lying.Count);
+			Assert.Equal(5, CoinsPickedUpOrLying());
 
 			// Over the edge to the beach's east screen, where the bread at 11,3 is picked up by
 			// walking onto it.
@@ -168,9 +175,7 @@ namespace Shipwreck.Tests
 			TestGame.Frames(30);
 			Assert.Null(game.World.FindEntity("house6_pot_1"));
 			TestGame.Hold(20, Keys.Right);
-			var lying = new List<Entity>();
-			game.World.FindEntities(typeof(Coin), lying);
-			Assert.Equal(2, TestGame.State.Coins + lying.Count);
+			Assert.Equal(2, CoinsPickedUpOrLying());
 
 			// Out of the door at 5,8, back in front of the house.
 			TestGame.Hold(40, Keys.Left);
