@@ -1,5 +1,7 @@
 using System.IO;
 using Microsoft.Xna.Framework.Input;
+using Shipwreck.Audio;
+using Shipwreck.Entities;
 using Shipwreck.Layers;
 using Shipwreck.Input;
 using Shipwreck.State;
@@ -116,6 +118,20 @@ namespace Shipwreck.Tests
 			Assert.NotNull(TestGame.Top<ScriptLayer>());
 			Assert.Equal("beach", GameStateManager.CurrentState.Map);
 			Assert.True(File.Exists(Path.Combine(Constants.SaveDirectory, "player2.save")));
+		}
+
+		[Fact]
+		public void SaveAndExitAfterAGameOverLeadsToTheMainMenuWithSound()
+		{
+			TestGame.Play("beach", "game_start", "introduction_played");
+			TestGame.Player.OnMessageReceived(TestGame.Player, Messages.Damage, new DamageData { DamageAmount = 20 });
+			for (var i = 0; i < 600 && TestGame.Top<GameOverLayer>() == null; i++)
+				TestGame.Frames(1);
+			Assert.False(Sfx.EnablePlaying);
+			TestGame.Press(Keys.Down);
+			TestGame.Press(Keys.Z);
+			Assert.NotNull(TestGame.Top<MainMenuLayer>());
+			Assert.True(Sfx.EnablePlaying);
 		}
 	}
 }

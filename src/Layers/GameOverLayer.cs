@@ -50,6 +50,7 @@ namespace Shipwreck.Layers
 					// All layers are removed first so the main menu starts alone, not on top of
 					// the game layers.
 					LayerManager.RemoveAllLayers();
+					Sfx.EnablePlaying = true;
 					LayerManager.AddLayer(new MainMenuLayer());
 				}));
 		}
@@ -88,7 +89,7 @@ namespace Shipwreck.Layers
 
 			Music.Play("gameover");
 
-			// Sound effects stay off while this layer is shown; nothing here turns them back on.
+			// Sound effects stay off while this layer is shown; "save_exit" turns them back on.
 			Sfx.EnablePlaying = false;
 
 			base.OnAdded();
