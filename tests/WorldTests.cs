@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Shipwreck.Entities;
@@ -120,8 +121,10 @@ namespace Shipwreck.Tests
 			TestGame.Press(Keys.Z);
 			TestGame.Frames(120);
 			TestGame.ReadOn();
-			Assert.True(TestGame.State.MapState.IsChestOpened("beach_chest"));
+			Assert.True(TestGame.State.MapState.IsChestOpened("@1w"));
 			Assert.Equal(5, CoinsPickedUpOrLying());
+			var achievements = (HashSet<string>)typeof(Steamworks.SteamClient).GetField("Achievements", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Assert.Contains("ACHIEVEMENT_CHEST", achievements);
 
 			// Over the edge to the beach's east screen, where the bread at 11,3 is picked up by
 			// walking onto it.
