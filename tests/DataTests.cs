@@ -104,6 +104,14 @@ namespace Shipwreck.Tests
 				int Loudest(int from) => Enumerable.Range(from / 2, 2048).Max(i => Math.Abs((int)BitConverter.ToInt16(buffer, i * 2)));
 				Assert.True(Loudest(0) > 8000);
 				Assert.True(Loudest(180000) > 8000);
+
+				// A track played without a fade while another fade-out runs stays, and the track
+				// queued by that fade does not start.
+				Music.Play("storm");
+				TestGame.Frames(5);
+				Music.Play("credits", false);
+				TestGame.Frames(45);
+				Assert.Equal("credits", Music.Current);
 			}
 			finally
 			{

@@ -4,6 +4,7 @@ using Shipwreck.Content;
 using Shipwreck.Entities;
 using Shipwreck.Graphics;
 using Shipwreck.Input;
+using Shipwreck.Physics;
 using Shipwreck.State;
 using Xunit;
 
@@ -11,6 +12,16 @@ namespace Shipwreck.Tests
 {
 	public class EntityTests
 	{
+		private class First : Collider
+		{
+			public override Rectangle WorldBounds => Rectangle.Empty;
+		}
+
+		private class Second : Collider
+		{
+			public override Rectangle WorldBounds => Rectangle.Empty;
+		}
+
 		/// <summary>
 		/// A one-screen world with the player in its middle, built as GameLayer.DoLoadMap builds one.
 		/// Entities that reach the running game (its camera, a sword challenge) need the game's layers.
@@ -81,6 +92,17 @@ namespace Shipwreck.Tests
 			Assert.True(gate.IsOpen);
 			Assert.False(gate.Collider.IsEnabled);
 			Assert.False(other.IsOpen);
+		}
+
+		[Fact]
+		public void CollisionTestsKeepToTheirContracts()
+		{
+			TestGame.Start();
+			// A pair's function gets its colliders in the order it was registered with, whichever
+			// way round they are tested.
+			Collider.RegisterCollisionFunction(typeof(First), typeof(Second), (a, b) => a is First && b is Second);
+			Assert.True(Collider.Collide(new First(), new Second()));
+			Assert.True(Collider.Collide(new Second(), new First()));
 		}
 
 		[Fact]

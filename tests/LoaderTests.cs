@@ -159,6 +159,7 @@ namespace Shipwreck.Tests
 			try
 			{
 				var logger = LoggerFactory.Create();
+				Console.WriteLine((string)null);
 				logger.Error("lost {0} coins", 3);
 
 				Assert.StartsWith(Path.Combine(Constants.SaveDirectory, "logs"), LoggerFactory.LogFile);

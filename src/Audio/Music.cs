@@ -33,7 +33,7 @@ namespace Shipwreck.Audio
 		/// <summary>
 		/// 	The name of the current music playing.
 		/// </summary>
-		public static string Current { get; private set; } = string.Empty;
+		public static string Current { get; private set; }
 
 		/// <summary>
 		/// 	The volume of the music.
@@ -101,11 +101,16 @@ namespace Shipwreck.Audio
 				return false;
 			}
 
-			// If we're fading in, ramp the volume up.
+			// If we're fading in, ramp the volume up. Without a fade, any fade still running and the
+			// track it queued are dropped.
 			if (fade)
 				volumeFade = Fade.Up;
 			else
+			{
+				volumeFade = Fade.None;
+				nextMusic = string.Empty;
 				volume = Settings.MusicVolume / 10f;
+			}
 
 			if (Current != null)
 			{

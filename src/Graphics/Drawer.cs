@@ -284,10 +284,10 @@ namespace Shipwreck.Graphics
             // Filled in stroke around rectangle
             FillRectangle(new Rectangle(final.Left, final.Top, final.Width, thickness), strokeColor);
             FillRectangle(new Rectangle(final.Left, final.Bottom - thickness, final.Width, thickness), strokeColor);
-            // Side bars start one pixel down and are two shorter; with thickness 1 they meet the
-            // top and bottom bars without overlap.
-            FillRectangle(new Rectangle(final.Left, final.Top + 1, thickness, final.Height - 2), strokeColor);
-            FillRectangle(new Rectangle(final.Right - thickness, final.Top + 1, thickness, final.Height - 2), strokeColor);
+            // Side bars start below the top bar and end above the bottom bar, so they meet them
+            // without overlap.
+            FillRectangle(new Rectangle(final.Left, final.Top + thickness, thickness, final.Height - 2 * thickness), strokeColor);
+            FillRectangle(new Rectangle(final.Right - thickness, final.Top + thickness, thickness, final.Height - 2 * thickness), strokeColor);
         }
 
         private static Vector2 GetOriginPoint(Origin origin, Vector2 size)

@@ -69,8 +69,8 @@ namespace Shipwreck.Logging
 
 		public void Log(LogSeverity severity, string message)
 		{
-			// Multi-line messages are logged one line at a time, and blank lines are dropped.
-			foreach (var line in message.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
+			// Multi-line messages are logged one line at a time, and blank lines and null are dropped.
+			foreach (var line in (message ?? string.Empty).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				var text = line;
 				foreach (var step in _steps)

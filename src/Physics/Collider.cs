@@ -121,12 +121,13 @@ namespace Shipwreck.Physics
             {
                 // neither collider is a list, so just do the quick collision
                 CollisionFunc func;
+                var pair = new TypePair(a.GetType(), b.GetType());
                 // A pair with no registered function never collides; no exception is raised.
-                if (collisionFuncs.TryGetValue(new TypePair(a.GetType(), b.GetType()), out func))
+                if (collisionFuncs.TryGetValue(pair, out func))
                 {
-                    // The function gets the colliders in call order, not registration order, so
-                    // each function has to work out which argument is which.
-                    if (func(a, b))
+                    // Functions are stored in the pair's sorted order, so the colliders are handed
+                    // over in that order whichever way round they were given.
+                    if (pair.A == a.GetType() ? func(a, b) : func(b, a))
                     {
                         actualColliderA = a;
                         actualColliderB = b;
@@ -187,8 +188,10 @@ namespace Shipwreck.Physics
         /// </summary>
         public static void RegisterCollisionFunction(Type colliderTypeA, Type colliderTypeB, CollisionFunc func)
         {
-            // Dictionary.Add throws if the same pair, in either order, is registered twice.
-            collisionFuncs.Add(new TypePair(colliderTypeA, colliderTypeB), func);
+            // Dictionary.Add throws if the same pair, in either order, is registered twice. A pair
+            // stored the other way round gets a function that swaps its arguments back.
+            var pair = new TypePair(colliderTypeA, colliderTypeB);
+            collisionFuncs.Add(pair, pair.A == colliderTypeA ? func : (x, y) => func(y, x));
         }
 
         protected virtual void OnEntityChanged()

@@ -5,8 +5,7 @@ namespace Shipwreck.Physics
     using Shipwreck.Utility;
 
     /// <summary>
-    /// Built-in pair functions. Each one validates its own arguments because the call order can be
-    /// either way round.
+    /// Built-in pair functions. Each one validates its own arguments.
     /// </summary>
     internal static class CollisionFuncs
     {

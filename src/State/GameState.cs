@@ -257,7 +257,11 @@ namespace Shipwreck.State
 				// first nonzero value adds it. The pickup notice is only presented the first time
 				// this food is ever gained. The count is capped at 9.
 				if (value == 0)
+				{
+					// Cleared first, or RemoveItem would only take one apple off a larger count.
+					apples = 0;
 					RemoveItem("apple");
+				}
 				else if (!HasItem("apple"))
 				{
 					AddItem("apple", !oneTimeItemPickupNotices.Contains("apple"));
@@ -273,7 +277,10 @@ namespace Shipwreck.State
 			set
 			{
 				if (value == 0)
+				{
+					breads = 0;
 					RemoveItem("bread");
+				}
 				else if (!HasItem("bread"))
 				{
 					AddItem("bread", !oneTimeItemPickupNotices.Contains("bread"));
@@ -407,10 +414,10 @@ namespace Shipwreck.State
 			}
 			bool added = false;
 			// Food goes straight into a free equip slot, A first and then B. When both are taken,
-			// only the count rises and the item falls through to the checks below.
+			// only the count rises, to at most 9, and the item falls through to the checks below.
 			if (item == "apple")
 			{
-				apples++;
+				apples = Math.Min(apples + 1, 9);
 				if (string.IsNullOrEmpty(itemA))
 				{
 					itemA = item;
@@ -424,7 +431,7 @@ namespace Shipwreck.State
 			}
 			if (item == "bread")
 			{
-				breads++;
+				breads = Math.Min(breads + 1, 9);
 				if (string.IsNullOrEmpty(itemA))
 				{
 					itemA = item;
