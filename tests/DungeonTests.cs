@@ -391,6 +391,11 @@ namespace Shipwreck.Tests
 			Assert.True(Risen(15, 4));
 			Assert.False(Risen(18, 2));
 			Assert.False(game.TileLayers["HiddenPath"].GetTile(15, 4).Visible);
+
+			// A room five and a half tiles wide over the same chasm leaves out the half column 18.
+			game.World.Add(new HiddenPathRoom("veil_path_part", new Rectangle(208, 16, 88, 112)));
+			TestGame.Frames(1);
+			Assert.Single(game.World.Entities.OfType<Pillar>(), p => p.bounds.X == 288);
 			GoY(40);
 			GoX(312);
 			TestGame.Hold(30, Keys.Right);

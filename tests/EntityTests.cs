@@ -12,6 +12,27 @@ namespace Shipwreck.Tests
 {
 	public class EntityTests
 	{
+		/// <summary>
+		/// An enemy whose only collider is a rectangle; it counts the blows it takes.
+		/// </summary>
+		private class Dummy : Entity
+		{
+			public int Hits;
+
+			public Dummy(Vector2 position)
+			{
+				Mask = (int)Masks.Enemy;
+				Position = position;
+				Collider = new RectangleCollider(new Rectangle(-6, -6, 12, 12));
+			}
+
+			public override void OnMessageReceived(Entity sender, int messageId, object messageData)
+			{
+				if (messageId == Messages.Damage)
+					Hits++;
+			}
+		}
+
 		private class First : Collider
 		{
 			public override Rectangle WorldBounds => Rectangle.Empty;
@@ -72,6 +93,18 @@ namespace Shipwreck.Tests
 			// Only the pickaxe breaks rock.
 			Swing(world, player, Direction.Up);
 			Assert.Contains(rock, world.Entities);
+
+			// An enemy whose collider is a rectangle is hit by the sword and by the pickaxe. The crab
+			// leaves first, since its walk needs a screen edge that this world has not got.
+			world.Remove(crab);
+			var dummy = new Dummy(new Vector2(70, 72));
+			world.Add(dummy);
+			Swing(world, player, Direction.Left);
+			Assert.Equal(1, dummy.Hits);
+			GameStateManager.CurrentState.AddItem("pickaxe", false);
+			GameStateManager.CurrentState.EquipItemA("pickaxe");
+			Swing(world, player, Direction.Left);
+			Assert.Equal(2, dummy.Hits);
 		}
 
 		[Fact]
@@ -92,6 +125,17 @@ namespace Shipwreck.Tests
 			Assert.True(gate.IsOpen);
 			Assert.False(gate.Collider.IsEnabled);
 			Assert.False(other.IsOpen);
+
+			// A one-time wall button in the same place stays pressed once its ten updates are over.
+			world = NewWorld(false, out player);
+			var button = new WallButton("button", new Rectangle(80, 56, 16, 16), Direction.Down, 0f, "tiles", 0, true, "gate", false, "");
+			world.Add(button);
+			player.Facing = Direction.Up;
+			player.HandleInput(new InputState { A = true, AJustPressed = true });
+			for (var i = 0; i < 12; i++)
+				world.Update();
+			Assert.True(button.SwitchedDown);
+			Assert.False(button.CanInteract(player));
 		}
 
 		[Fact]
@@ -103,6 +147,43 @@ namespace Shipwreck.Tests
 			Collider.RegisterCollisionFunction(typeof(First), typeof(Second), (a, b) => a is First && b is Second);
 			Assert.True(Collider.Collide(new First(), new Second()));
 			Assert.True(Collider.Collide(new Second(), new First()));
+
+			// Testing a move leaves an entity with no collider where it is.
+			var probe = new Entity { Position = new Vector2(10, 10) };
+			Assert.True(probe.CanSweep(new Vector2(5, 0), (int)Masks.All));
+			Assert.Equal(new Vector2(10, 10), probe.Position);
+		}
+
+		[Fact]
+		public void ABoatCarriesItsChildrenAlong()
+		{
+			var world = NewWorld(false, out _);
+			var boat = new Boat("boat", new Rectangle(40, 40, 64, 32));
+			world.Add(boat);
+			var passenger = new Entity { Position = new Vector2(90, 30) };
+			boat.AddChild(passenger);
+			world.Update();
+			Assert.Equal(new Vector2(90, 30), passenger.Position);
+
+			boat.Position += new Vector2(5, 0);
+			world.Update();
+			Assert.Equal(new Vector2(95, 30), passenger.Position);
+		}
+
+		[Fact]
+		public void APitTakesThePlayerOnceTheMiddleOfTheirFeetIsOverIt()
+		{
+			var world = NewWorld(true, out var player);
+			// Its inner edge is at x 98: the feet box, x 93..101, overlaps it, but its middle does not.
+			world.Add(new DeadlyHole("pit", new Rectangle(96, 64, 16, 16), ""));
+			player.Position = new Vector2(97, 72);
+			world.Update();
+			Assert.Equal(Vector2.One, player.AnimatedSprite.Scale);
+
+			// Pulled in a pixel an update, the player falls once the middle is over the pit.
+			for (var i = 0; i < 5; i++)
+				world.Update();
+			Assert.True(player.AnimatedSprite.Scale.X < 1);
 		}
 
 		[Fact]

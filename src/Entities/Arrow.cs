@@ -209,8 +209,8 @@ namespace Shipwreck.Entities
 				return true;
 			}
 
-			// A damaged target consumes the arrow; returning false after removal stops no further
-			// motion handling.
+			// A damaged target consumes the arrow; it counts as stopped, so the rest of this sweep
+			// hits nothing more.
 			if ((this.attackMask & collider.Entity.Mask) != 0)
 			{
 				collider.Entity.OnMessageReceived(this.Shooter, Messages.Damage, new DamageData()
@@ -220,6 +220,7 @@ namespace Shipwreck.Entities
 					                                                                         Knockback = true
 				                                                                         });
 
+				this.stopped = true;
 				World.Remove(this);
 				return false;
 			}

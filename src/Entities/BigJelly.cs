@@ -24,6 +24,8 @@ namespace Shipwreck.Entities
 			{
 				this.idleTime = Random.Next(30, 45);
 
+				// A hop cut short by damage or a stun leaves the sprite raised.
+				this.Owner.sprite.Offset = Vector2.Zero;
 				this.Owner.sprite.SetAnimation("idle");
 			}
 

@@ -97,9 +97,9 @@ namespace Shipwreck.Entities
 
         public void AddChild(Entity e)
         {
-            // Stores the offset used in Update as Position plus offset, measured from the hull's
-            // top-left corner.
-            this.children[e] = this.bottom.Position - this.bottom.Sprite.Origin.ToVector2() - e.Position;
+            // Stores the offset used in Update as Position plus offset, measured from the boat
+            // position.
+            this.children[e] = e.Position - this.Position;
         }
 
         /// <summary>

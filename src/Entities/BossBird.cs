@@ -272,7 +272,7 @@ namespace Shipwreck.Entities
 				shadowOffsetTween.Start(14f, 18f, 30, OutAndBack);
 
 				Vector2 destination = Random.PointInRegion(Owner.hopBounds);
-				if (destination.LengthSquared() > 0)
+				if ((destination - Owner.Position).LengthSquared() > 0)
 				{
 					// Each hop moves at most 16 px toward a random point in the hop area, then is
 					// clamped back inside it.
@@ -559,6 +559,9 @@ namespace Shipwreck.Entities
 					for (int i = 0; i < crowCount; ++i)
 					{
 						Crow c = crows[i];
+						// Crows already released fly on their own.
+						if (c.updateStateMachine)
+							continue;
 
 						c.Position.Y += 1f;
 						if (c.World != null)

@@ -366,9 +366,8 @@ namespace Shipwreck.Entities
                 ScriptLayer.Instance.Display.Location =
                     DialogDisplayLocation.Bottom;
 
-                // Calls OnUpdate directly instead of base.OnEnter, so the timers are not reset
-                // here. bobTimer and waitTimer carry over from the last taunt or idle instance,
-                // and this first update already counts one frame.
+                // The timers start as in idle, and this first update already counts one frame.
+                base.OnEnter();
                 OnUpdate();
             }
 

@@ -189,7 +189,7 @@ namespace Shipwreck.Entities
 
             rightArm[2] = new Sprite(rightHandTexture.Texture)
             {
-                Origin = new Microsoft.Xna.Framework.Point(rockTexture.SourceRectangle.Width / 2, rightHandTexture.SourceRectangle.Height / 2),
+                Origin = new Microsoft.Xna.Framework.Point(rightHandTexture.SourceRectangle.Width / 2, rightHandTexture.SourceRectangle.Height / 2),
                 SourceRect = rightHandTexture.SourceRectangle,
                 Offset = new Microsoft.Xna.Framework.Vector2(9, 20)
             };
@@ -655,8 +655,8 @@ namespace Shipwreck.Entities
 
                 for (int i = 0; i < 3; ++i)
                 {
-                    Owner.leftArm[i].Offset = assembledLeftArmOffsets[i] + new Vector2(0, (float)Math.Sin(-wanderTime / 15));
-                    Owner.rightArm[i].Offset = assembledRightArmOffsets[i] + new Vector2(0, (float)Math.Sin(wanderTime / 15));
+                    Owner.leftArm[i].Offset = assembledLeftArmOffsets[i] + new Vector2(0, (float)Math.Sin(-wanderTime / 15f));
+                    Owner.rightArm[i].Offset = assembledRightArmOffsets[i] + new Vector2(0, (float)Math.Sin(wanderTime / 15f));
                 }
 
                 #region Bound

@@ -509,9 +509,10 @@ internal class BossSnake : Entity
                 };
                 for (int i = 0; i < 8; i++)
                 {
-                    // Piece i follows the head pose from i*7 frames ago.
-                    bodyPieces[i].Position = breadCrumbs[i * 7].Position;
-                    bodyPieces[i].Sprite.Rotation = breadCrumbs[i * 7].Rotation;
+                    // Piece i follows the head pose from (i+1)*7-1 frames ago; the last piece uses
+                    // the last slot.
+                    bodyPieces[i].Position = breadCrumbs[(i + 1) * 7 - 1].Position;
+                    bodyPieces[i].Sprite.Rotation = breadCrumbs[(i + 1) * 7 - 1].Rotation;
                 }
             }
         }

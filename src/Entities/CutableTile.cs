@@ -65,6 +65,10 @@ namespace Shipwreck.Entities
                                     World.SpawnCoin(spawnPos, throwHeight, Vector2.Rotate(up, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4)), false);
                                 }
                                 break;
+
+                            case Content.DropItem.ArrowBundle:
+                                World.SpawnArrowBundle(spawnPos, throwHeight, Vector2.Rotate(up, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4)), false);
+                                break;
                         }
                     }
                 }

@@ -110,12 +110,9 @@ namespace Shipwreck.Entities
 
             var position = this.Position;
 
-            // special case and an optimization for entities without colliders
+            // special case and an optimization for entities without colliders: nothing can block them
             if (this.collider == null)
             {
-                // Unlike the rest of this method, this path really moves the entity and leaves it
-                // moved.
-                this.Position += move;
                 return true;
             }
 

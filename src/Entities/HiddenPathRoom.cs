@@ -38,9 +38,9 @@ namespace Shipwreck.Entities
 
 			World.FindEntitiesInArea(bounds, typeof (DeadlyHole), holes);
 
-			for (var x = bounds.Left; x < bounds.Right; x += 16)
+			for (var x = bounds.Left; x + 16 <= bounds.Right; x += 16)
 			{
-				for (var y = bounds.Top; y < bounds.Bottom; y += 16)
+				for (var y = bounds.Top; y + 16 <= bounds.Bottom; y += 16)
 				{
 					var inHole = false;
 

@@ -122,7 +122,7 @@ namespace Shipwreck.Entities
 
 				// The bounds shrink to at most 2x2 around their centre, so a large entity counts
 				// as inside once its middle is in.
-				entityBounds.Inflate(Math.Min(2 - entityBounds.Width, 0), Math.Min(2 - entityBounds.Height, 0));
+				entityBounds.Inflate(Math.Min((2 - entityBounds.Width) / 2, 0), Math.Min((2 - entityBounds.Height) / 2, 0));
 
 				// make the player fall down the hole
 				if (bounds.Contains(entityBounds))

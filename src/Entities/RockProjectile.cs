@@ -49,6 +49,9 @@ namespace Shipwreck.Entities
 
         bool OnCollide(Collider collider, bool xAxis, int sign)
         {
+            // Every hit removes the rock, so it collides with nothing more in this sweep.
+            Collider.IsEnabled = false;
+
             // A hit on a target deals 1 damage with knockback and plays no hit sound.
             if ((attackMask & collider.Entity.Mask) != 0)
             {

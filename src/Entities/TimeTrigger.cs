@@ -41,8 +41,9 @@ namespace Shipwreck.Entities
 		public override void Update()
 		{
 			timer--;
-			// The trigger fires when the count reaches exactly 0.
-			if (timer == 0)
+			// The trigger fires when the count reaches 0, or at once when initialTime used up the
+			// whole interval.
+			if (timer <= 0)
 			{
 				SendMessage(Messages.Trigger, triggerSent);
 				timer = interval;

@@ -42,9 +42,8 @@ namespace Shipwreck.Entities
 				if (switchedDown == value)
 					return;
 
-				// A one-time button refuses every change once pressed, because downCount is set
-				// and only its frame check would need it at zero.
-				if (oneTime && downCount > 0)
+				// A one-time button refuses every change once pressed.
+				if (oneTime && switchedDown)
 					return;
 
 				switchedDown = value;

@@ -54,8 +54,7 @@ namespace Shipwreck.Entities.EntityItems
 
             // check enemies
             Collider collider = Collide(AttackMask);
-            // Enemies count only when their collider is a sprite collider.
-            if (collider != null && collider is SpriteCollider && !collidersHitThisSwing.Contains(collider))
+            if (collider != null && !collidersHitThisSwing.Contains(collider))
             {
                 collidersHitThisSwing.Add(collider);
                 collider.Entity.OnMessageReceived(Owner, 2, new DamageData

@@ -68,8 +68,7 @@ namespace Shipwreck.Entities.EntityItems
 			World.UpdateCollisionList(this, previousPosition);
 
 			var col = Collide(AttackMask);
-			// Only sprite-shaped colliders on the attack mask take damage from this first check.
-			if (col != null && col is SpriteCollider && !collidersHitThisSwing.Contains(col))
+			if (col != null && !collidersHitThisSwing.Contains(col))
 			{
 				collidersHitThisSwing.Add(col);
 				col.Entity.OnMessageReceived(Owner, (int)Messages.Damage, new DamageData { DamageAmount = 1, Knockback = true, Weapon = this });
