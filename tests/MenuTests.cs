@@ -1,9 +1,11 @@
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using Shipwreck.Audio;
 using Shipwreck.Entities;
 using Shipwreck.Layers;
 using Shipwreck.Input;
+using Shipwreck.Menus;
 using Shipwreck.State;
 using Xunit;
 
@@ -61,8 +63,13 @@ namespace Shipwreck.Tests
 			TestGame.Press(Keys.Enter);
 			Assert.NotNull(TestGame.Top<ControlsLayer>());
 
-			// The first item is Up: activate it, then press the new key.
+			// The first item is Up: activate it, then press the new key. A pad's Down in between,
+			// with no key down, leaves it waiting on the same item.
 			TestGame.Press(Keys.Enter);
+			var controls = (Menu)typeof(ControlsLayer).GetField("menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(TestGame.Top<ControlsLayer>());
+			controls.HandleInput(new InputState { DownJustPressed = true });
+			Assert.Equal(0, controls.CurrentItem);
+			Assert.True(controls.IsListeningForKey);
 			TestGame.Press(Keys.W);
 			try
 			{

@@ -41,6 +41,29 @@ namespace Shipwreck.Tests
 		}
 
 		[Fact]
+		public void AFadesCallbackMayChainTheNextFadeAndANewFadeDropsAPendingOne()
+		{
+			var fade = new FadeThroughColorLayer { FadeTime = 10 };
+			var chained = false;
+			fade.FadeIn(() => fade.FadeOut(() => chained = true));
+			for (var i = 0; i < 40; i++)
+				fade.Update(0);
+			Assert.True(chained);
+
+			// The tween stops on the 15th update and the callback is due on the 17th; a fade started
+			// in between, without a callback, replaces it.
+			var called = false;
+			fade.FadeIn(() => called = true);
+			for (var i = 0; i < 16; i++)
+				fade.Update(0);
+			fade.FadeOut();
+			for (var i = 0; i < 20; i++)
+				fade.Update(0);
+			Assert.False(called);
+			Assert.Equal(Color.Black, fade.CurrentColor);
+		}
+
+		[Fact]
 		public void SkippingTheTitleIntroJumpsItsTweensToTheirEnds()
 		{
 			// MainMenu skips the intro on its first frame, long before the tweens end.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Shipwreck.Content;
 using Shipwreck.Entities;
 using Shipwreck.Layers;
 using Xunit;
@@ -43,6 +44,34 @@ namespace Shipwreck.Tests
 			Assert.True(LayerManager.FindLayerByType<HudLayer>().Active);
 			Assert.Equal("beach", game.Map.Name);
 			Assert.True(game.StormLayer.Active);
+		}
+
+		[Fact]
+		public void AScriptStartsWhereItsConditionsHoldAndItsEndMayStartAnother()
+		{
+			TestGame.Play("beach", "game_start", "introduction_played", "probe_ready");
+			// No apples held: "not HasItems apple 1" holds, and so does the marker after it.
+			var choose = new ScriptData { ScriptName = "probe" };
+			choose.Nodes["none"] = new ScriptNode
+			{
+				ID = "none", Start = true, Markers = { "probe_no_apples" },
+				Conditions =
+				{
+					new ScriptNodeCondition { Type = ScriptNodeConditionType.HasItems, Argument = "apple", Count = 1, Negate = true },
+					new ScriptNodeCondition { Type = ScriptNodeConditionType.CheckMarker, Argument = "probe_ready" }
+				}
+			};
+			choose.Nodes["other"] = new ScriptNode { ID = "other", Start = true, Markers = { "probe_other" } };
+			var next = new ScriptData { ScriptName = "probe_next" };
+			next.Nodes["first"] = new ScriptNode { ID = "first", Start = true, Goto = { "second" } };
+			next.Nodes["second"] = new ScriptNode { ID = "second", Markers = { "probe_chained" } };
+
+			ScriptLayer.Instance.RunScript(choose, () => ScriptLayer.Instance.RunScript(next));
+			TestGame.Frames(10);
+			Assert.True(TestGame.State.CheckMarker("probe_no_apples"));
+			Assert.False(TestGame.State.CheckMarker("probe_other"));
+			Assert.True(TestGame.State.CheckMarker("probe_chained"));
+			Assert.False(ScriptLayer.Instance.IsRunning);
 		}
 
 		[Fact]

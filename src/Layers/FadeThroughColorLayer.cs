@@ -50,6 +50,7 @@ namespace Shipwreck.Layers {
 
       IsFadingOut = false;
       this.onComplete = onComplete;
+      callbackNextFrame = false;
     }
 
     public void FadeOut() => FadeOut(null);
@@ -62,6 +63,7 @@ namespace Shipwreck.Layers {
 
       IsFadingOut = true;
       this.onComplete = onComplete;
+      callbackNextFrame = false;
     }
 
     public override void Update(float dt) {
@@ -75,11 +77,12 @@ namespace Shipwreck.Layers {
       }
 
       // The callback runs one update after the tween is seen stopped, so the final colour is drawn
-      // once first.
+      // once first. It is cleared before it runs, so it may start the next fade with its own.
       if (callbackNextFrame) {
-        onComplete();
+        var callback = onComplete;
         onComplete = null;
         callbackNextFrame = false;
+        callback();
       }
 
       if (tween.State == TweenState.Stopped) {

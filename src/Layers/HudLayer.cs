@@ -458,7 +458,7 @@ namespace Shipwreck.Layers
 					DrawItemQuantity(drawer, itemId, iconPos, icon);
 				}
 
-				if (i == inventoryItem)
+				if (i == inventoryItem && drawInventoryMarker)
 					drawer.DrawTexture(inventoryMarker.Texture, pos, inventoryMarker.SourceRectangle, Color.White);
 			}
 		}

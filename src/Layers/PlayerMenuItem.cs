@@ -49,9 +49,8 @@ namespace Shipwreck.Layers
 			{
 				this.playerCharacter = TextureDB.GetTexture("player");
 				TimeSpan time = state.Time;
-				// Only the hours component is shown, so play time of a day or more wraps in the
-				// hours field.
-				this.timeString = string.Format("{0:00}:{1:00}:{2:00}", time.Hours, time.Minutes, time.Seconds);
+				// The hours field counts whole hours, so play time of a day or more keeps counting.
+				this.timeString = string.Format("{0:00}:{1:00}:{2:00}", (int)time.TotalHours, time.Minutes, time.Seconds);
 				this.percentageString = string.Format("{0}%", state.PercentageComplete);
 			}
 		}

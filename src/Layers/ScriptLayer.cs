@@ -278,19 +278,20 @@ namespace Shipwreck.Layers
         }
 
         /// <summary>
-        /// The callback is cleared before the script fields are reset; the callback itself runs
-        /// while the script is still set.
+        /// The callback and the script fields are cleared before the callback runs, so it may start
+        /// another script.
         /// </summary>
         void CompleteScript()
         {
-            if (onScriptComplete != null)
-            {
-                onScriptComplete();
-                onScriptComplete = null;
-            }
-
+            var callback = onScriptComplete;
+            onScriptComplete = null;
             script = null;
             scriptNode = null;
+
+            if (callback != null)
+            {
+                callback();
+            }
         }
 
         /// <summary>
@@ -312,21 +313,22 @@ namespace Shipwreck.Layers
                         break;
 
                     case ScriptNodeConditionType.HasItems:
-                        // These checks return straight away and skip both Negate and any
-                        // conditions still to come.
                         if (condition.Argument == "apple")
                         {
-                            return state.Apples >= condition.Count;
+                            conditionResult = state.Apples >= condition.Count;
+                            break;
                         }
 
                         if (condition.Argument == "arrow")
                         {
-                            return state.Arrows >= condition.Count;
+                            conditionResult = state.Arrows >= condition.Count;
+                            break;
                         }
 
                         if (condition.Argument == "bread")
                         {
-                            return state.Breads >= condition.Count;
+                            conditionResult = state.Breads >= condition.Count;
+                            break;
                         }
 
                         conditionResult = false;
@@ -436,8 +438,8 @@ namespace Shipwreck.Layers
             {
                 TextPiece piece = text.Pieces[i];
                 // The first word of the next piece is passed on, so the display can keep the word
-                // with this piece when it wraps. It stays empty when the next piece has no space
-                // or begins with one.
+                // with this piece when it wraps: the whole piece when it has no space, and empty
+                // when it begins with one.
                 string nextWord = string.Empty;
 
                 if (i < text.Pieces.Length - 1)
@@ -447,7 +449,7 @@ namespace Shipwreck.Layers
                     if (!string.IsNullOrEmpty(nextPiece.Content))
                     {
                         int spaceIndex = nextPiece.Content.IndexOf(' ');
-                        nextWord = spaceIndex > 0 ? nextPiece.Content.Substring(0, spaceIndex) : string.Empty;
+                        nextWord = spaceIndex < 0 ? nextPiece.Content : nextPiece.Content.Substring(0, spaceIndex);
                     }
                 }
 

@@ -127,6 +127,8 @@ namespace Shipwreck.Menus
 						return true;
 					}
 				}
+
+				return true;
 			}
 			else if (input.AJustPressed || input.StartJustPressed)
 			{
