@@ -13,7 +13,6 @@ using Shipwreck.Layers;
 using Shipwreck.Audio;
 using Shipwreck.Utility;
 
-using Vector4 = Shipwreck.Utility.Vector4;
 using Random = Shipwreck.Utility.Random;
 using BlendState = Microsoft.Xna.Framework.Graphics.BlendState;
 using PrimitiveType = Microsoft.Xna.Framework.Graphics.PrimitiveType;

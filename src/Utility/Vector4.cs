@@ -1,6 +1,0 @@
-namespace Shipwreck.Utility
-{
-	public struct Vector4
-	{
-	}
-}
