@@ -48,24 +48,24 @@ namespace Shipwreck.Content
 			while (spriteCount-- > 0)
 			{
 				var name = reader.ReadString();
-				var r1 = reader.ReadInt32();
-				var r2 = reader.ReadInt32();
-				var r3 = reader.ReadInt32();
-				var r4 = reader.ReadInt32();
+				var x = reader.ReadInt32();
+				var y = reader.ReadInt32();
+				var width = reader.ReadInt32();
+				var height = reader.ReadInt32();
 
-				dbData.Sprites[name] = new Rectangle(r1, r2, r3, r4);
+				dbData.Sprites[name] = new Rectangle(x, y, width, height);
 			}
 
 			spriteCount = reader.ReadInt32();
 			while (spriteCount-- > 0)
 			{
 				var name = reader.ReadString();
-				var r1 = reader.ReadInt32();
-				var r2 = reader.ReadInt32();
-				var r3 = reader.ReadInt32();
-				var r4 = reader.ReadInt32();
+				var x = reader.ReadInt32();
+				var y = reader.ReadInt32();
+				var width = reader.ReadInt32();
+				var height = reader.ReadInt32();
 
-				dbData.Tilemaps[name] = new Rectangle(r1, r2, r3, r4);
+				dbData.Tilemaps[name] = new Rectangle(x, y, width, height);
 			}
 
 
