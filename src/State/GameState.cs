@@ -87,20 +87,20 @@ namespace Shipwreck.State
 			}
 
 			writer.Write(markers.Count);
-			foreach (string set in markers)
-				writer.Write(set);
+			foreach (string marker in markers)
+				writer.Write(marker);
 
 			writer.Write(visitedScriptNodes.Count);
-			foreach (string set in visitedScriptNodes)
-				writer.Write(set);
+			foreach (string node in visitedScriptNodes)
+				writer.Write(node);
 
 			writer.Write(oneTimeItemPickupNotices.Count);
-			foreach (string set in oneTimeItemPickupNotices)
-				writer.Write(set);
+			foreach (string item in oneTimeItemPickupNotices)
+				writer.Write(item);
 
 			writer.Write(mainQuestItems.Count);
-			foreach (string set in mainQuestItems)
-				writer.Write(set);
+			foreach (string item in mainQuestItems)
+				writer.Write(item);
 
 			HunterSwordGallery.Write(writer);
 			HunterBowGallery.Write(writer);
@@ -120,8 +120,7 @@ namespace Shipwreck.State
 			MapEntrance = reader.ReadString();
 			for (int i = 0; i < InventorySize; i++)
 			{
-				bool b = reader.ReadBoolean();
-				inventory[i] = b ? reader.ReadString() : null;
+				inventory[i] = reader.ReadBoolean() ? reader.ReadString() : null;
 			}
 			itemA = reader.ReadBoolean() ? reader.ReadString() : null;
 			itemB = reader.ReadBoolean() ? reader.ReadString() : null;
@@ -132,8 +131,7 @@ namespace Shipwreck.State
 			apples = reader.ReadInt32();
 			breads = reader.ReadInt32();
 
-			int count = 0;
-			count = reader.ReadInt32();
+			int count = reader.ReadInt32();
 			mapState.Clear();
 			while (count-- > 0)
 			{
@@ -233,7 +231,7 @@ namespace Shipwreck.State
 			get { return health; }
 			// Health stays within 0..healthMax, so HealthMax should be raised before Health is
 			// raised past the old maximum.
-			set { health = (int)MathHelper.Clamp(value, 0, healthMax); }
+			set { health = MathHelper.Clamp(value, 0, healthMax); }
 		}
 		public int HealthMax 
 		{ 
@@ -242,11 +240,11 @@ namespace Shipwreck.State
 			{ 
 				// HealthMax stays within 6..20, and health is clamped again so it never ends up
 				// above a lowered maximum.
-				healthMax = (int)MathHelper.Clamp(value, 6, 20);
-				health = (int)MathHelper.Clamp(health, 0, healthMax);
+				healthMax = MathHelper.Clamp(value, 6, 20);
+				health = MathHelper.Clamp(health, 0, healthMax);
 			} 
 		}
-		public int Coins { get { return coins; } set { coins = (int)MathHelper.Clamp(value, 0, 999); } }
+		public int Coins { get { return coins; } set { coins = MathHelper.Clamp(value, 0, 999); } }
 		public int Arrows { get { return arrows; } set { arrows = Math.Max(Math.Min(value, 99), 0); } }
 		public int Apples
 		{
@@ -268,7 +266,7 @@ namespace Shipwreck.State
 					if (!oneTimeItemPickupNotices.Contains("apple"))
 						oneTimeItemPickupNotices.Add("apple");
 				}
-				apples = (int)MathHelper.Clamp(value, 0, 9);
+				apples = MathHelper.Clamp(value, 0, 9);
 			}
 		}
 		public int Breads
@@ -287,7 +285,7 @@ namespace Shipwreck.State
 					if (!oneTimeItemPickupNotices.Contains("bread"))
 						oneTimeItemPickupNotices.Add("bread");
 				}
-				breads = (int)MathHelper.Clamp(value, 0, 9);
+				breads = MathHelper.Clamp(value, 0, 9);
 			}
 		}
 
@@ -617,9 +615,9 @@ namespace Shipwreck.State
 			ReportCompletionistAchievement();
 		}
 
-		public void ClearMarker(string p)
+		public void ClearMarker(string name)
 		{
-			markers.Remove(p);
+			markers.Remove(name);
 		}
 
 		public bool CheckVisitedScriptNode(string name)
@@ -637,9 +635,9 @@ namespace Shipwreck.State
 			markers.Remove(name);
 		}
 
-		public bool IsItemEquipped(string p)
+		public bool IsItemEquipped(string item)
 		{
-			return ItemA == p || ItemB == p;
+			return ItemA == item || ItemB == item;
 		}
 
 		private void Swap(ref string a, ref string b)
@@ -759,7 +757,7 @@ namespace Shipwreck.State
 				return null;
 		}
 
-		private static GameState ReadState(System.IO.Stream stream)
+		private static GameState ReadState(Stream stream)
 		{
 			using (BinaryReader reader = new BinaryReader(stream))
 			{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Shipwreck.Entities;
 using Shipwreck.Maps;
-using Shipwreck.Entities;
 using Microsoft.Xna.Framework;
 
 namespace Shipwreck.State
@@ -28,20 +27,20 @@ namespace Shipwreck.State
 		public void Write(BinaryWriter writer)
 		{
 			writer.Write(entitiesRemoved.Count);
-			foreach (string set in entitiesRemoved)
-				writer.Write(set);
+			foreach (string id in entitiesRemoved)
+				writer.Write(id);
 
 			writer.Write(chestsOpened.Count);
-			foreach (string set in chestsOpened)
-				writer.Write(set);
+			foreach (string id in chestsOpened)
+				writer.Write(id);
 
 			writer.Write(triggeredSpawns.Count);
-			foreach (string set in triggeredSpawns)
-				writer.Write(set);
+			foreach (string id in triggeredSpawns)
+				writer.Write(id);
 
 			writer.Write(visitedRooms.Count);
-			foreach (string set in visitedRooms)
-				writer.Write(set);
+			foreach (string room in visitedRooms)
+				writer.Write(room);
 
 			writer.Write(entityStates.Count);
 			foreach (KeyValuePair<string, bool> kv in entityStates)
@@ -80,8 +79,7 @@ namespace Shipwreck.State
 
 		public void Read(BinaryReader reader)
 		{
-			int count = 0;
-			count = reader.ReadInt32();
+			int count = reader.ReadInt32();
 			entitiesRemoved.Clear();
 			while (count-- > 0)
 				entitiesRemoved.Add(reader.ReadString());
