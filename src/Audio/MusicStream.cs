@@ -67,7 +67,7 @@ namespace Shipwreck.Audio
 					Vorbisfile.ov_time_seek( _vorbisFile, 0 );
 				}
 
-			} while( bytes < MaxSamples - 4096 );
+			} while( bytes < BufferSize - 4096 );
 
 			_soundStream.SubmitBuffer( VorbisBuffer, 0, bytes );
 		}
@@ -82,11 +82,11 @@ namespace Shipwreck.Audio
 		#endregion
 
 		#region Fields
-		private const int MaxSamples = 192000;
+		private const int BufferSize = 192000;
 		private static readonly GCHandle BufferHandle;
 		private static readonly IntPtr       BufferPtr;
 		private static readonly Stopwatch    Timer = new Stopwatch();
-		private static readonly byte[]       VorbisBuffer = new byte[ MaxSamples ];
+		private static readonly byte[]       VorbisBuffer = new byte[ BufferSize ];
 
 		private static DynamicSoundEffectInstance _soundStream;
 		private static IntPtr                     _vorbisFile;

@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Shipwreck.Maps;
 
 namespace Shipwreck.Graphics
 {
@@ -15,19 +16,19 @@ namespace Shipwreck.Graphics
                 throw new System.InvalidOperationException();
 
             if (frame == 0)
-                return new Rectangle(SourceRectangle.X, SourceRectangle.Y, 16, 16);
+                return new Rectangle(SourceRectangle.X, SourceRectangle.Y, MapConstants.TileSize, MapConstants.TileSize);
 
             // Tiles are 16 by 16, so a 64-wide atlas holds 4 per row; frame 5 is row 1, column 1,
             // at offset (16, 16).
-            var tilesPerRow = SourceRectangle.Width / 16;
+            var tilesPerRow = SourceRectangle.Width / MapConstants.TileSize;
             var row = frame / tilesPerRow;
             var col = frame - (row * tilesPerRow);
 
             return new Rectangle(
-                SourceRectangle.X + (col * 16),
-                SourceRectangle.Y + (row * 16),
-                16,
-                16
+                SourceRectangle.X + (col * MapConstants.TileSize),
+                SourceRectangle.Y + (row * MapConstants.TileSize),
+                MapConstants.TileSize,
+                MapConstants.TileSize
             );
         }
     }

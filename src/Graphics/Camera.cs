@@ -57,7 +57,7 @@ namespace Shipwreck.Graphics
         {
             // Unless warp rendering, the top 20 pixels are UI, so play starts 20 lower and is 20
             // shorter, giving 176 by 144.
-            get { return new Rectangle((int) Math.Round(Position.X), (int) Math.Round(Position.Y + (WarpRendering ? 0 : 20)), 176, 164 - (WarpRendering ? 0 : 20)); }
+            get { return new Rectangle((int) Math.Round(Position.X), (int) Math.Round(Position.Y + (WarpRendering ? 0 : 20)), ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight - (WarpRendering ? 0 : 20)); }
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace Shipwreck.Graphics
                 mapCameraMin = new Vector2(0f, -20f);
                 // Minimum Y is -20 so the first screen row sits below the UI strip; maximum is map
                 // size in pixels minus one view.
-                mapCameraMax = new Vector2((map.Width * 16) - 176, (map.Height * 16) - 164);
+                mapCameraMax = new Vector2((map.Width * MapConstants.TileSize) - ShipwreckGame.ScreenWidth, (map.Height * MapConstants.TileSize) - ShipwreckGame.ScreenHeight);
             }
         }
 
@@ -89,7 +89,7 @@ namespace Shipwreck.Graphics
         /// </summary>
         public Rectangle VisualBounds
         {
-            get { return new Rectangle((int) Math.Round(Position.X), (int) Math.Round(Position.Y), 176, 164); }
+            get { return new Rectangle((int) Math.Round(Position.X), (int) Math.Round(Position.Y), ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight); }
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace Shipwreck.Graphics
         {
             // Integer division snaps to a screen: point (200, 150) gives screen (1, 1), camera
             // (176, 124) after the 20-pixel UI offset.
-            Position = new Vector2((int) point.X / 176 * 11 * 16, ((int) point.Y / 144 * 9 * 16) - 20);
+            Position = new Vector2((int) point.X / 176 * MapConstants.ScreenWidth * MapConstants.TileSize, ((int) point.Y / 144 * MapConstants.ScreenHeight * MapConstants.TileSize) - 20);
         }
 
         /// <summary>
@@ -246,15 +246,15 @@ namespace Shipwreck.Graphics
             {
                 // Adding 20 undoes the UI offset, so this is the current screen index plus one
                 // step in the given direction.
-                screen = ((Position + new Vector2(0, 20)) / 16f / MapConstants.ScreenSize).ToPoint().ToVector2() + off;
+                screen = ((Position + new Vector2(0, 20)) / MapConstants.TileSize / MapConstants.ScreenSize).ToPoint().ToVector2() + off;
             }
             else
             {
                 var marker = map.Markers.Find(m => m.Id == warpMarker);
                 screen = marker.Position.ToVector2();
                 // Marker pixels become a screen index: 11 by 9 tiles of 16 pixels each.
-                screen.X = (int)(screen.X / 16 / 11);
-                screen.Y = (int)(screen.Y / 16 / 9);
+                screen.X = (int)(screen.X / MapConstants.TileSize / MapConstants.ScreenWidth);
+                screen.Y = (int)(screen.Y / MapConstants.TileSize / MapConstants.ScreenHeight);
 
                 GameLayer.Instance.CaptureLostEffectScreenshot();
 
@@ -262,7 +262,7 @@ namespace Shipwreck.Graphics
                 // Place the camera one screen before the target, against the direction, so the
                 // normal slide below enters the warp screen; the player keeps its offset to the
                 // camera.
-                Position = ((screen - off) * 16 * MapConstants.ScreenSize) - new Vector2(0, 20);
+                Position = ((screen - off) * MapConstants.TileSize * MapConstants.ScreenSize) - new Vector2(0, 20);
                 Player.Position = Position - d;
 
                 warpMarker = null;
@@ -282,16 +282,16 @@ namespace Shipwreck.Graphics
                 case ScreenChangeDirection.Up:
                     // Destination is 8 pixels inside the new screen's near edge: moving up lands 8
                     // above the bottom of screen Y.
-                    dest = new Vector2(Player.Position.X, ((screen.Y + 1) * 9 * 16) - 8);
+                    dest = new Vector2(Player.Position.X, ((screen.Y + 1) * MapConstants.ScreenHeight * MapConstants.TileSize) - 8);
                     break;
                 case ScreenChangeDirection.Down:
-                    dest = new Vector2(Player.Position.X, (screen.Y * 9 * 16) + 8);
+                    dest = new Vector2(Player.Position.X, (screen.Y * MapConstants.ScreenHeight * MapConstants.TileSize) + 8);
                     break;
                 case ScreenChangeDirection.Left:
-                    dest = new Vector2(((screen.X + 1) * 11 * 16) - 8, Player.Position.Y);
+                    dest = new Vector2(((screen.X + 1) * MapConstants.ScreenWidth * MapConstants.TileSize) - 8, Player.Position.Y);
                     break;
                 case ScreenChangeDirection.Right:
-                    dest = new Vector2((screen.X * 11 * 16) + 8, Player.Position.Y);
+                    dest = new Vector2((screen.X * MapConstants.ScreenWidth * MapConstants.TileSize) + 8, Player.Position.Y);
                     break;
             }
 
@@ -299,11 +299,11 @@ namespace Shipwreck.Graphics
             // the player, or a movable block, there cancels the move.
             Player.Position = dest;
 
-            bool hitIce = (Player.World.Collide(Player.Collider, Player.SweepMask | (int)Masks.MovableObject) != null);
+            bool blocked = (Player.World.Collide(Player.Collider, Player.SweepMask | (int)Masks.MovableObject) != null);
 
             Player.Position = curr;
 
-            if (hitIce)
+            if (blocked)
                 return;
 
             // With animation off, the slide finishes in a single update.
@@ -318,7 +318,7 @@ namespace Shipwreck.Graphics
                 GameStateManager.CurrentState.MapState.VisitedRoom(destRoom.Id);
 
             // Screen index to camera pixels, shifted up 20 for the UI strip.
-            screen *= MapConstants.ScreenSize * 16;
+            screen *= MapConstants.ScreenSize * MapConstants.TileSize;
             screen.Y -= 20;
 
             screenTween.Start(Position, screen, time, ScaleFuncs.Linear);
@@ -339,10 +339,10 @@ namespace Shipwreck.Graphics
 
                         // Keep shield actors in sync
                         if (Player.ItemA is Shield)
-                            ((Player.ItemA as Shield)).UpdatePosition();
+                            (Player.ItemA as Shield).UpdatePosition();
 
                         if (Player.ItemB is Shield)
-                            ((Player.ItemB as Shield)).UpdatePosition();
+                            (Player.ItemB as Shield).UpdatePosition();
 
                         // Once the player slide ends, the collision lists are refreshed from the
                         // start position to the new one.
@@ -372,11 +372,11 @@ namespace Shipwreck.Graphics
                     // Player reaches edge of screen
                     if (Player.Position.Y - 7 < Position.Y + 20)
                         ChangeScreen(ScreenChangeDirection.Up);
-                    else if (Player.Position.Y + 7 > Position.Y + 164)
+                    else if (Player.Position.Y + 7 > Position.Y + ShipwreckGame.ScreenHeight)
                         ChangeScreen(ScreenChangeDirection.Down);
                     else if (Player.Position.X - 7 < Position.X)
                         ChangeScreen(ScreenChangeDirection.Left);
-                    else if (Player.Position.X + 7 > Position.X + 176)
+                    else if (Player.Position.X + 7 > Position.X + ShipwreckGame.ScreenWidth)
                         ChangeScreen(ScreenChangeDirection.Right);
                     break;
             }

@@ -14,11 +14,11 @@ namespace Shipwreck.Graphics
             // Texture size is followed by the byte count of its data, one alpha byte per pixel.
             var width = input.ReadInt32();
             var height = input.ReadInt32();
-            var ptSize = input.ReadInt32();
+            var textureDataSize = input.ReadInt32();
 
             // Each byte becomes the alpha of a white pixel, so tinting the draw colour colours the
             // text.
-            var textureData = input.ReadBytes(ptSize).Select(a => new Color(255, 255, 255, (int) a)).ToArray();
+            var textureData = input.ReadBytes(textureDataSize).Select(a => new Color(255, 255, 255, (int) a)).ToArray();
             var texture = new Texture2D(graphicsDevice, width, height, false, SurfaceFormat.Color);
             texture.SetData(textureData);
 
@@ -31,10 +31,10 @@ namespace Shipwreck.Graphics
             var charMap = input.ReadChars(numChars).ToList();
 
             var lineSpacing = input.ReadInt32();
-            var numXValues = input.ReadInt32();
+            var numKerningValues = input.ReadInt32();
             var kerning = new List<Vector3>();
 
-            while (numXValues-- > 0)
+            while (numKerningValues-- > 0)
             {
                 var x = input.ReadSingle();
                 var y = input.ReadSingle();
