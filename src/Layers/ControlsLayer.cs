@@ -94,13 +94,13 @@ namespace Shipwreck.Layers {
 
         // The menu receives only Up, Down and Enter from the keyboard, so other keys do not act on
         // it.
-        var input2 = new InputState {
+        var menuInput = new InputState {
           UpJustPressed = Input.Input.IsPressed(Keys.Up),
           DownJustPressed = Input.Input.IsPressed(Keys.Down),
           StartJustPressed = Input.Input.IsPressed(Keys.Enter)
         };
 
-        menu.HandleInput(input2);
+        menu.HandleInput(menuInput);
       }
     }
 

@@ -164,7 +164,7 @@ namespace Shipwreck.Layers {
       Music.Play("credits");
 
       // Starts at 164, the screen height, so the text scrolls in from below.
-      y = 164;
+      y = ShipwreckGame.ScreenHeight;
 
       // The fade layer sits above the credits and blocks nothing, so both update and draw.
       LayerManager.AddLayer(fadeLayer);

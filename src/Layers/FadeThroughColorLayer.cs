@@ -36,7 +36,7 @@ namespace Shipwreck.Layers {
 
     public override void Draw(IDrawer drawer) {
       // Covers the whole 176 by 164 screen.
-      drawer.FillRectangle(new Rectangle(0, 0, 176, 164), CurrentColor);
+      drawer.FillRectangle(new Rectangle(0, 0, ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight), CurrentColor);
     }
 
     public void FadeIn() => FadeIn(null);

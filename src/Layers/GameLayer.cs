@@ -91,7 +91,7 @@ namespace Shipwreck.Layers
         // The render target is static and created only once, then shared by every GameLayer. It is
         // 176 px wide, the width of one screen.
         if ( lostEffectTarget == null )
-            lostEffectTarget = new RenderTarget2D(ShipwreckGame.Instance.GraphicsDevice, 176, 164);
+            lostEffectTarget = new RenderTarget2D(ShipwreckGame.Instance.GraphicsDevice, ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight);
         interactIcon = TextureDB.GetTexture("interact");
 
         lanternMask = TextureDB.GetTexture("lantern_mask");
@@ -466,14 +466,14 @@ namespace Shipwreck.Layers
         // also covers the outer edge of the last screen.
         for ( int i = 0; i <= Map.HeightInScreens; i++)
         {
-            cl.Add(new RectangleCollider(new Rectangle(0, i * 16 * 9 - 1, Map.Width * 16, 1)));
-            cl.Add(new RectangleCollider(new Rectangle(0, i * 16 * 9,     Map.Width * 16, 1)));
+            cl.Add(new RectangleCollider(new Rectangle(0, i * MapConstants.TileSize * MapConstants.ScreenHeight - 1, Map.Width * MapConstants.TileSize, 1)));
+            cl.Add(new RectangleCollider(new Rectangle(0, i * MapConstants.TileSize * MapConstants.ScreenHeight,     Map.Width * MapConstants.TileSize, 1)));
         }
 
         for ( int i = 0; i <= Map.WidthInScreens; i++ )
         {
-            cl.Add(new RectangleCollider(new Rectangle(i * 16 * 11 - 1, 0, 1, Map.Height * 16)));
-            cl.Add(new RectangleCollider(new Rectangle(i * 16 * 11,     0, 1, Map.Height * 16)));
+            cl.Add(new RectangleCollider(new Rectangle(i * MapConstants.TileSize * MapConstants.ScreenWidth - 1, 0, 1, Map.Height * MapConstants.TileSize)));
+            cl.Add(new RectangleCollider(new Rectangle(i * MapConstants.TileSize * MapConstants.ScreenWidth,     0, 1, Map.Height * MapConstants.TileSize)));
         }
 
         // Also add OUTSIDE the map bounds...
@@ -491,10 +491,10 @@ namespace Shipwreck.Layers
 
         // These four 1 px strips lie just outside the map. For a 20-tile-wide map, the right strip
         // is at x = 320.
-        cl.Add(new RectangleCollider(new Rectangle(-1, 0, 1, Map.Height * 16)));
-        cl.Add(new RectangleCollider(new Rectangle(0, -1, Map.Width * 16, 1)));
-        cl.Add(new RectangleCollider(new Rectangle(Map.Width * 16, 0, 1, Map.Height * 16)));
-        cl.Add(new RectangleCollider(new Rectangle(0, Map.Height * 16, Map.Width * 16, 1)));
+        cl.Add(new RectangleCollider(new Rectangle(-1, 0, 1, Map.Height * MapConstants.TileSize)));
+        cl.Add(new RectangleCollider(new Rectangle(0, -1, Map.Width * MapConstants.TileSize, 1)));
+        cl.Add(new RectangleCollider(new Rectangle(Map.Width * MapConstants.TileSize, 0, 1, Map.Height * MapConstants.TileSize)));
+        cl.Add(new RectangleCollider(new Rectangle(0, Map.Height * MapConstants.TileSize, Map.Width * MapConstants.TileSize, 1)));
     }
 
     private void ApplyRespawnMapValues()

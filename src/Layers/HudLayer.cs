@@ -127,7 +127,7 @@ namespace Shipwreck.Layers
 
 			// Darken the screen
 			if (State != HUDState.Closed)
-				drawer.FillRectangle(new Rectangle(0, 0, 176, 164), new Color(0, 0, 0, 0.8f * ((float)this.yTranslate / (float)this.MaxTranslate)));
+				drawer.FillRectangle(new Rectangle(0, 0, ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight), new Color(0, 0, 0, 0.8f * ((float)this.yTranslate / this.MaxTranslate)));
 
 			// The HUD texture sits above the screen with only its bottom 20 pixels showing while
 			// closed, and slides down by yTranslate as it opens.
@@ -393,14 +393,14 @@ namespace Shipwreck.Layers
 			GameState gameState = GameStateManager.CurrentState;
 			// Health is counted in halves, two per heart. Health 5 draws two full hearts and one
 			// half heart.
-			int hearts = gameState.HealthIncreasing ? gameState.HealthIncreaseDisplay : gameState.Health;
-			int maxHearts = gameState.HealthMax;
+			int health = gameState.HealthIncreasing ? gameState.HealthIncreaseDisplay : gameState.Health;
+			int maxHealth = gameState.HealthMax;
 			if (gameState.HealthIncreasing)
-				maxHearts -= 1;
+				maxHealth -= 1;
 
 			// Heart containers are HealthMax/2, five per row. The sixth heart wraps to a second
 			// row 8 pixels lower.
-			for (int i = 0; i < maxHearts / 2; i++) {
+			for (int i = 0; i < maxHealth / 2; i++) {
 				Vector2 pos = new Vector2((8 * i) + 10, 1);
 				if (i >= 5) {
 					pos.X = (8 * (i - 5)) + 10;
@@ -413,9 +413,9 @@ namespace Shipwreck.Layers
 				rect.X += 16;	// Empty heart
 				drawer.DrawTexture(heart.Texture, pos, rect, Color.White);
 				rect = new Rectangle(heart.SourceRectangle.X, heart.SourceRectangle.Y, 8, 8);
-				if (hearts >= (i + 1) * 2) {
+				if (health >= (i + 1) * 2) {
 					drawer.DrawTexture(heart.Texture, pos, rect, Color.White);
-				} else if (hearts == ((i + 1) * 2) - 1) {
+				} else if (health == ((i + 1) * 2) - 1) {
 					rect.X += 8;	// Half heart
 					drawer.DrawTexture(heart.Texture, pos, rect, Color.White);
 				}
@@ -562,8 +562,8 @@ namespace Shipwreck.Layers
 					floorOffsets = dungeonData.Maps.Count - 1;
 				} else {
 					// If we don't have a map, show only visited floors
-					foreach (var item in dungeonData.Maps) {
-						if (gameState.GetMapState(item).IsAnyRoomVisited())
+					foreach (var mapName in dungeonData.Maps) {
+						if (gameState.GetMapState(mapName).IsAnyRoomVisited())
 							floorOffsets += 1;
 					}
 				}
@@ -645,7 +645,7 @@ namespace Shipwreck.Layers
 						continue;
 
 					// Each screen is an 11x9 cell on the map, indexed row-major in ScreenData.
-					Rectangle rect = new Rectangle(x * 11, y * 9, 11, 9);
+					Rectangle rect = new Rectangle(x * MapConstants.ScreenWidth, y * MapConstants.ScreenHeight, MapConstants.ScreenWidth, MapConstants.ScreenHeight);
 					rect = rect.Translate(mapOrigin);
 
 					if (screenData.DoorUp)
@@ -739,7 +739,7 @@ namespace Shipwreck.Layers
 					if (!hasBeenHere && !gameState.DungeonState.HasMap)
 						continue;
 
-					Rectangle rect = new Rectangle(x * 11, y * 9, 11, 9);
+					Rectangle rect = new Rectangle(x * MapConstants.ScreenWidth, y * MapConstants.ScreenHeight, MapConstants.ScreenWidth, MapConstants.ScreenHeight);
 					rect = rect.Translate(origin);
 
 					// Neighbour screens are only looked up when the door flag is set, because the

@@ -17,7 +17,7 @@ namespace Shipwreck.Layers
 
 		public override void Draw(IDrawer drawer)
 		{
-			drawer.FillRectangle(new Rectangle(0, 0, 176, 20), Color.Black);
+			drawer.FillRectangle(new Rectangle(0, 0, ShipwreckGame.ScreenWidth, 20), Color.Black);
 		}
 	}
 }

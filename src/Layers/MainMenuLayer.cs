@@ -64,15 +64,14 @@ namespace Shipwreck.Layers
 						DrawMarker = false
 			        };
 
-			const int y = 0;
-			int yv = y;
+			int y = 0;
 
 			// Start
-			_menu.Items.Add(new ActionMenuItem("start", new Point(0, yv), () => LayerManager.AddLayer(new PlayerSelectLayer())));
-			yv += 17;
-			_menu.Items.Add(new ActionMenuItem("options", new Point(0, yv), () => LayerManager.AddLayer(new OptionsLayer())));
-			yv += 17;
-			MenuItem exitMenuItem = new ActionMenuItem("exit", new Point(0, yv), ShipwreckGame.Instance.Exit);
+			_menu.Items.Add(new ActionMenuItem("start", new Point(0, y), () => LayerManager.AddLayer(new PlayerSelectLayer())));
+			y += 17;
+			_menu.Items.Add(new ActionMenuItem("options", new Point(0, y), () => LayerManager.AddLayer(new OptionsLayer())));
+			y += 17;
+			MenuItem exitMenuItem = new ActionMenuItem("exit", new Point(0, y), ShipwreckGame.Instance.Exit);
 			_menu.Items.Add(exitMenuItem);
 
 			_title = TextureDB.GetTexture("title");
@@ -112,23 +111,23 @@ namespace Shipwreck.Layers
 			// Parallax moon
 			drawer.DrawTexture(_moon.Texture, new Vector2(12, 30) + cameraCurrent * 0.5f, _moon.SourceRectangle, Color.White);
 			// Clouds
-			drawer.DrawTexture(_cloudGroup.Texture, new Vector2(0, 164-_waterBg.SourceRectangle.Height) + cameraCurrent, _cloudGroup.SourceRectangle, Color.White, Origin.Left);
+			drawer.DrawTexture(_cloudGroup.Texture, new Vector2(0, ShipwreckGame.ScreenHeight-_waterBg.SourceRectangle.Height) + cameraCurrent, _cloudGroup.SourceRectangle, Color.White, Origin.Left);
 
 			// Water Bg
-			drawer.DrawTexture(_waterBg.Texture, new Vector2(0, 164) + cameraCurrent, _waterBg.SourceRectangle, Color.White, Origin.BottomLeft);
+			drawer.DrawTexture(_waterBg.Texture, new Vector2(0, ShipwreckGame.ScreenHeight) + cameraCurrent, _waterBg.SourceRectangle, Color.White, Origin.BottomLeft);
 
 			// Ship
-			drawer.DrawTexture(_ship.Texture, new Vector2(176 - _ship.SourceRectangle.Width, 51 + (float)Math.Sin(_shipBob/15)) + cameraCurrent, _ship.SourceRectangle, Color.White);
+			drawer.DrawTexture(_ship.Texture, new Vector2(ShipwreckGame.ScreenWidth - _ship.SourceRectangle.Width, 51 + (float)Math.Sin(_shipBob/15)) + cameraCurrent, _ship.SourceRectangle, Color.White);
 
 			// Water Fg
-			drawer.DrawTexture(_waterFg.Texture, new Vector2(0, 164) + cameraCurrent, _waterFg.SourceRectangle, Color.White, Origin.BottomLeft);
+			drawer.DrawTexture(_waterFg.Texture, new Vector2(0, ShipwreckGame.ScreenHeight) + cameraCurrent, _waterFg.SourceRectangle, Color.White, Origin.BottomLeft);
 
 			// ripples
-			drawer.DrawTexture(_ripples.Texture, new Vector2(176 - _ship.SourceRectangle.Width - 21, 105) + cameraCurrent, _rippleAnimation.CurrentFrame.SourceRect, Color.White);
+			drawer.DrawTexture(_ripples.Texture, new Vector2(ShipwreckGame.ScreenWidth - _ship.SourceRectangle.Width - 21, 105) + cameraCurrent, _rippleAnimation.CurrentFrame.SourceRect, Color.White);
 
 			// rain
-			for (int x = 0; x < 176; x += 64)
-				for (int y = 0; y < 164; y += 64)
+			for (int x = 0; x < ShipwreckGame.ScreenWidth; x += 64)
+				for (int y = 0; y < ShipwreckGame.ScreenHeight; y += 64)
 					drawer.DrawTexture(_rain.Texture, new Vector2(x, y), _rainAnimation.CurrentFrame.SourceRect, Color.White);
 
 			// title
@@ -144,7 +143,7 @@ namespace Shipwreck.Layers
 			}
 
 			// darken screen if not fully faded in
-			drawer.FillRectangle(new Rectangle(0, 0, 176, 164), _fadeTween.CurrentValue);
+			drawer.FillRectangle(new Rectangle(0, 0, ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight), _fadeTween.CurrentValue);
 		}
 
 		public override void HandleInput(InputState input)

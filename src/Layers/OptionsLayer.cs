@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Shipwreck.Graphics;
 using Shipwreck.Input;
 using Shipwreck.Menus;
-using Audio = Shipwreck.Audio;
-using Text = Shipwreck.Text;
 
 namespace Shipwreck.Layers
 {
@@ -18,17 +16,16 @@ namespace Shipwreck.Layers
 			font = FontDatabase.GetFont("dialog");
 			menu = new Menu(font) {Position = new Point(20, 34), MarkerOffset = new Point(-11, 3)};
 
-			const int y = 0;
-			int yv = y;
+			int y = 0;
 
-			menu.Items.Add(new ActionMenuItem("controls", new Point(0, yv), () => LayerManager.AddLayer(new ControlsLayer())));
-			yv += 15;
+			menu.Items.Add(new ActionMenuItem("controls", new Point(0, y), () => LayerManager.AddLayer(new ControlsLayer())));
+			y += 15;
 
 			// The full screen option is not offered on Mac, so later items move up by 15 pixels
 			// there.
 			if (!Constants.IsMac)
 			{
-				menu.Items.Add(new BoolMenuItem("full_screen", new Point(0, yv),
+				menu.Items.Add(new BoolMenuItem("full_screen", new Point(0, y),
 				                                Settings.FullScreen,
 				                                v =>
 				                                	{
@@ -37,30 +34,30 @@ namespace Shipwreck.Layers
 				                                		// change mode, as the change presumably reads it.
 				                                		ShipwreckGame.Instance.ChangeFullScreen();
 				                                	}));
-				yv += 15;
+				y += 15;
 			}
 
-			menu.Items.Add(new BoolMenuItem("animate_text", new Point(0, yv), Settings.AnimatedText, v => Settings.AnimatedText = v));
-			yv += 15;
-			menu.Items.Add(new BoolMenuItem("animate_screens", new Point(0, yv), Settings.AnimateScreens, v => Settings.AnimateScreens = v));
-			yv += 15;
+			menu.Items.Add(new BoolMenuItem("animate_text", new Point(0, y), Settings.AnimatedText, v => Settings.AnimatedText = v));
+			y += 15;
+			menu.Items.Add(new BoolMenuItem("animate_screens", new Point(0, y), Settings.AnimateScreens, v => Settings.AnimateScreens = v));
+			y += 15;
 			// Volumes are stored as 0 to 10 and mapped to 0.0 to 1.0 for audio; for example 7
 			// becomes 0.7.
-			menu.Items.Add(new IntMenuItem("sfx_volume", new Point(0, yv), Settings.SoundVolume, 0, 10, "{1}",
+			menu.Items.Add(new IntMenuItem("sfx_volume", new Point(0, y), Settings.SoundVolume, 0, 10, "{1}",
 			                               v =>
 			                               	{
 			                               		Settings.SoundVolume = v;
 												Audio.Sfx.Volume = v / 10.0f;
 			                               	}));
-			yv += 15;
-			menu.Items.Add(new IntMenuItem("music_volume", new Point(0, yv), Settings.MusicVolume, 0, 10, "{1}",
+			y += 15;
+			menu.Items.Add(new IntMenuItem("music_volume", new Point(0, y), Settings.MusicVolume, 0, 10, "{1}",
 			                               v =>
 			                               	{
 			                               		Settings.MusicVolume = v;
 												Audio.Music.Volume = v / 10.0f;
 			                               	}));
-			yv += 15;
-			menu.Items.Add(new ActionMenuItem("back", new Point(0, yv), GoBack));
+			y += 15;
+			menu.Items.Add(new ActionMenuItem("back", new Point(0, y), GoBack));
 		}
 
 		public override void Draw(IDrawer drawer)

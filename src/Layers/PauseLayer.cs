@@ -3,8 +3,6 @@ using Shipwreck.Graphics;
 using Shipwreck.Input;
 using Shipwreck.Menus;
 using Shipwreck.State;
-using Audio = Shipwreck.Audio;
-using Text = Shipwreck.Text;
 
 namespace Shipwreck.Layers
 {
@@ -39,7 +37,7 @@ namespace Shipwreck.Layers
 		public override void Draw(IDrawer drawer)
 		{
 			// Black at 75 percent opacity darkens the paused game underneath.
-			drawer.FillRectangle(new Rectangle(0, 0, 176, 164), new Color(0.0f, 0.0f, 0.0f, 0.75f));
+			drawer.FillRectangle(new Rectangle(0, 0, ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight), new Color(0.0f, 0.0f, 0.0f, 0.75f));
 			drawer.DrawTexture(background.Texture, new Vector2(88, 82), background.SourceRectangle, Color.White, Origin.Center);
 			menu.Draw(drawer);
 		}

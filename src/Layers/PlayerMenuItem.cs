@@ -6,7 +6,6 @@ using Shipwreck.Graphics;
 using Shipwreck.Input;
 using Shipwreck.Menus;
 using Shipwreck.State;
-using Text = Shipwreck.Text;
 
 namespace Shipwreck.Layers
 {

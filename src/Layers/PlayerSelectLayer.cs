@@ -4,8 +4,6 @@ using Shipwreck.Graphics;
 using Shipwreck.Input;
 using Shipwreck.Menus;
 using Shipwreck.State;
-using Audio = Shipwreck.Audio;
-using Text = Shipwreck.Text;
 
 namespace Shipwreck.Layers
 {

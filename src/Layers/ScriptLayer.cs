@@ -587,9 +587,9 @@ namespace Shipwreck.Layers
             {
                 // The player's position is compared with a line 92 pixels below the camera top; at
                 // or above that line the box goes to the bottom.
-                float playerScreenY = gameLayer.Camera.Position.Y + 20 + 72;
+                float dividingLineY = gameLayer.Camera.Position.Y + 20 + 72;
 
-                if (gameLayer.Player.Position.Y > playerScreenY)
+                if (gameLayer.Player.Position.Y > dividingLineY)
                 {
                     Display.Location = DialogDisplayLocation.Top;
                 }

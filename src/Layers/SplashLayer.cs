@@ -28,7 +28,7 @@ namespace Shipwreck.Layers
             drawer.DrawTexture(logo.Texture, new Vector2(88, 82), logo.SourceRectangle, Color.White, Origin.Center, 0, 1,
                 Mirror.None);
 
-            drawer.FillRectangle(new Rectangle(0, 0, 176, 164), tween.CurrentValue);
+            drawer.FillRectangle(new Rectangle(0, 0, ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight), tween.CurrentValue);
         }
 
         public override void OnAdded()

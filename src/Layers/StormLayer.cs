@@ -28,7 +28,7 @@ namespace Shipwreck.Layers
 
             for (int i = 0; i < raindrops.Length; i++)
             {
-                raindrops[i] = Random.PointInRegion(new Rectangle(0, 0, 176, 164));
+                raindrops[i] = Random.PointInRegion(new Rectangle(0, 0, ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight));
             }
         }
 
@@ -39,7 +39,7 @@ namespace Shipwreck.Layers
                 return;
             }
 
-            drawer.FillRectangle(new Rectangle(0, 0, 176, 164), fillColor);
+            drawer.FillRectangle(new Rectangle(0, 0, ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight), fillColor);
 
             foreach (Vector2 raindropPos in raindrops)
             {
@@ -80,10 +80,10 @@ namespace Shipwreck.Layers
         {
             if (Random.Chance())
             {
-                return new Vector2(Random.Next(0, 176), -2);
+                return new Vector2(Random.Next(0, ShipwreckGame.ScreenWidth), -2);
             }
 
-            return new Vector2(178, Random.Next(0, 164));
+            return new Vector2(178, Random.Next(0, ShipwreckGame.ScreenHeight));
         }
     }
 }

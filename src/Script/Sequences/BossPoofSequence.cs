@@ -59,7 +59,7 @@ namespace Shipwreck.Script.Sequences
         private bool PoofsArentDone()
         {
             // Finished poofs are dropped each check; the loop ends when none are left.
-            poofs.RemoveAll(p => (p.Sprite.CurrentAnimation).IsComplete);
+            poofs.RemoveAll(p => p.Sprite.CurrentAnimation.IsComplete);
             return poofs.Count > 0;
         }
     }

@@ -95,7 +95,7 @@ namespace Shipwreck.Script.Sequences {
       
       var whiteout = new Entity();
       // Whiteout rectangle the size of the view, placed at the camera position.
-      var whiteoutRect = new RectangleGraphic(new Rectangle(0, 0, 176, 164));
+      var whiteoutRect = new RectangleGraphic(new Rectangle(0, 0, ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight));
       whiteout.Graphic = whiteoutRect;
       whiteout.Position = new Vector2(
         GameLayer.Instance.Camera.Position.X,

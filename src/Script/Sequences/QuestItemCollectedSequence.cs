@@ -39,7 +39,7 @@ namespace Shipwreck.Script.Sequences
 
             // display the flash
             var whiteout = new Entity();
-            var whiteoutRect = new RectangleGraphic(new Rectangle(0, 0, 176, 164));
+            var whiteoutRect = new RectangleGraphic(new Rectangle(0, 0, ShipwreckGame.ScreenWidth, ShipwreckGame.ScreenHeight));
             whiteout.Graphic = whiteoutRect;
             whiteout.Position = new Vector2(GameLayer.Instance.Camera.Position.X, GameLayer.Instance.Camera.Position.Y);
             // One below the player's draw order, which is set to int.MaxValue next, so the flash
