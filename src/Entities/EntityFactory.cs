@@ -30,206 +30,206 @@ namespace Shipwreck.Entities
                 // default it to true.
                 case 13239986:
                     {
-                        string name = data.Properties["id"];
-                        Rectangle bounds2 = data.Bounds;
-                        int num = 1;
-                        string text;
-                        if (data.Properties.TryGetValue("initialState", out text))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        int initialState = 1;
+                        string initialStateValue;
+                        if (data.Properties.TryGetValue("initialState", out initialStateValue))
                         {
                             // InvariantCulture keeps number parsing the same on every system
                             // locale. Non-numeric text throws FormatException, and values outside
                             // the int range throw OverflowException.
-                            num = int.Parse(text, CultureInfo.InvariantCulture);
+                            initialState = int.Parse(initialStateValue, CultureInfo.InvariantCulture);
                         }
-                        string trigger = "";
-                        string text2;
-                        if (data.Properties.TryGetValue("state1TriggerSent", out text2))
+                        string state1TriggerSent = "";
+                        string state1TriggerSentValue;
+                        if (data.Properties.TryGetValue("state1TriggerSent", out state1TriggerSentValue))
                         {
-                            trigger = text2;
+                            state1TriggerSent = state1TriggerSentValue;
                         }
-                        string trigger2 = "";
-                        string text3;
-                        if (data.Properties.TryGetValue("state2TriggerSent", out text3))
+                        string state2TriggerSent = "";
+                        string state2TriggerSentValue;
+                        if (data.Properties.TryGetValue("state2TriggerSent", out state2TriggerSentValue))
                         {
-                            trigger2 = text3;
+                            state2TriggerSent = state2TriggerSentValue;
                         }
                         string triggerToggle = "";
-                        string text4;
-                        if (data.Properties.TryGetValue("triggerToggle", out text4))
+                        string triggerToggleValue;
+                        if (data.Properties.TryGetValue("triggerToggle", out triggerToggleValue))
                         {
-                            triggerToggle = text4;
+                            triggerToggle = triggerToggleValue;
                         }
                         string triggerToggleVisualOnly = "";
-                        string text5;
-                        if (data.Properties.TryGetValue("triggerToggleVisualOnly", out text5))
+                        string triggerToggleVisualOnlyValue;
+                        if (data.Properties.TryGetValue("triggerToggleVisualOnly", out triggerToggleVisualOnlyValue))
                         {
-                            triggerToggleVisualOnly = text5;
+                            triggerToggleVisualOnly = triggerToggleVisualOnlyValue;
                         }
                         bool storeState = false;
-                        string text6;
-                        if (data.Properties.TryGetValue("storeState", out text6))
+                        string storeStateValue;
+                        if (data.Properties.TryGetValue("storeState", out storeStateValue))
                         {
                             // bool.Parse accepts only "True" or "False", ignoring case and
                             // surrounding whitespace. Values such as "1" or "yes" throw
                             // FormatException, and that exception aborts the whole Create call.
-                            storeState = bool.Parse(text6);
+                            storeState = bool.Parse(storeStateValue);
                         }
-                        return new ImpactSwitch(name, bounds2, num, trigger, trigger2, triggerToggle, triggerToggleVisualOnly, storeState);
+                        return new ImpactSwitch(id, bounds, initialState, state1TriggerSent, state2TriggerSent, triggerToggle, triggerToggleVisualOnly, storeState);
                     }
                 // RemoveEntity requires "trigger" and "targetID"; a missing key throws
                 // KeyNotFoundException.
                 case 19859012:
                     {
-                        string name2 = data.Properties["id"];
-                        Rectangle bounds3 = data.Bounds;
-                        string trigger3 = data.Properties["trigger"];
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string trigger = data.Properties["trigger"];
                         string targetID = data.Properties["targetID"];
-                        return new RemoveEntity(name2, bounds3, trigger3, targetID);
+                        return new RemoveEntity(id, bounds, trigger, targetID);
                     }
                 // The record's "tileset" property is required, and its value is passed as the
                 // third constructor argument.
                 case 10288095:
                     {
-                        string name3 = data.Properties["id"];
-                        Rectangle bounds4 = data.Bounds;
-                        string targetMap = data.Properties["tileset"];
-                        return new Butterfly(name3, bounds4, targetMap);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        return new Butterfly(id, bounds, tileset);
                     }
                 // ScreenClearTrigger requires "triggerSent", which is passed as the third
                 // argument.
                 case 1741611:
                     {
-                        string name4 = data.Properties["id"];
-                        Rectangle bounds5 = data.Bounds;
-                        string targetID2 = data.Properties["triggerSent"];
-                        return new ScreenClearTrigger(name4, bounds5, targetID2);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string triggerSent = data.Properties["triggerSent"];
+                        return new ScreenClearTrigger(id, bounds, triggerSent);
                     }
                 // Boss objects take only the id and bounds, so any other properties on the record
                 // are ignored.
                 case 1514404:
                     {
-                        string name5 = data.Properties["id"];
-                        Rectangle bounds6 = data.Bounds;
-                        return new BossSnake(name5, bounds6);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new BossSnake(id, bounds);
                     }
                 // MapStartTrigger requires "triggerSent".
                 case 3414504:
                     {
-                        string name6 = data.Properties["id"];
-                        Rectangle bounds7 = data.Bounds;
-                        string text7 = data.Properties["triggerSent"];
-                        return new MapStartTrigger(name6, bounds7, text7);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string triggerSent = data.Properties["triggerSent"];
+                        return new MapStartTrigger(id, bounds, triggerSent);
                     }
                 // ScriptStart. "script", "sequence" and "trigger" default to the empty string.
                 // playOnStart defaults to false, while oneTime and storeState both default to
                 // true.
                 case 7916593:
                     {
-                        string name7 = data.Properties["id"];
-                        Rectangle bounds8 = data.Bounds;
-                        string text8 = "";
-                        string text9;
-                        if (data.Properties.TryGetValue("script", out text9))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string script = "";
+                        string scriptValue;
+                        if (data.Properties.TryGetValue("script", out scriptValue))
                         {
-                            text8 = text9;
+                            script = scriptValue;
                         }
-                        string text10 = "";
-                        string text11;
-                        if (data.Properties.TryGetValue("sequence", out text11))
+                        string sequence = "";
+                        string sequenceValue;
+                        if (data.Properties.TryGetValue("sequence", out sequenceValue))
                         {
-                            text10 = text11;
+                            sequence = sequenceValue;
                         }
-                        string triggerSent = "";
-                        string text12;
-                        if (data.Properties.TryGetValue("trigger", out text12))
+                        string trigger = "";
+                        string triggerValue;
+                        if (data.Properties.TryGetValue("trigger", out triggerValue))
                         {
-                            triggerSent = text12;
+                            trigger = triggerValue;
                         }
                         bool playOnStart = false;
-                        string text13;
-                        if (data.Properties.TryGetValue("playOnStart", out text13))
+                        string playOnStartValue;
+                        if (data.Properties.TryGetValue("playOnStart", out playOnStartValue))
                         {
-                            playOnStart = bool.Parse(text13);
+                            playOnStart = bool.Parse(playOnStartValue);
                         }
                         bool oneTime = true;
-                        string text14;
-                        if (data.Properties.TryGetValue("oneTime", out text14))
+                        string oneTimeValue;
+                        if (data.Properties.TryGetValue("oneTime", out oneTimeValue))
                         {
-                            oneTime = bool.Parse(text14);
+                            oneTime = bool.Parse(oneTimeValue);
                         }
                         bool storeState = true;
-                        string text15;
-                        if (data.Properties.TryGetValue("storeState", out text15))
+                        string storeStateValue;
+                        if (data.Properties.TryGetValue("storeState", out storeStateValue))
                         {
-                            storeState = bool.Parse(text15);
+                            storeState = bool.Parse(storeStateValue);
                         }
-                        return new ScriptStart(name7, bounds8, text8, text10, triggerSent, playOnStart, oneTime, storeState);
+                        return new ScriptStart(id, bounds, script, sequence, trigger, playOnStart, oneTime, storeState);
                     }
                 // ItemPickup requires "itemName". The pickup trigger is optional and defaults to
                 // the empty string.
                 case 8495514:
                     {
-                        string name8 = data.Properties["id"];
-                        Rectangle bounds9 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string itemName = data.Properties["itemName"];
                         string pickUpTriggerSent = "";
-                        string text16;
-                        if (data.Properties.TryGetValue("pickUpTriggerSent", out text16))
+                        string pickUpTriggerSentValue;
+                        if (data.Properties.TryGetValue("pickUpTriggerSent", out pickUpTriggerSentValue))
                         {
-                            pickUpTriggerSent = text16;
+                            pickUpTriggerSent = pickUpTriggerSentValue;
                         }
-                        return new ItemPickup(name8, bounds9, itemName, pickUpTriggerSent);
+                        return new ItemPickup(id, bounds, itemName, pickUpTriggerSent);
                     }
                 // WallSign requires "text", and the value is passed through unchanged.
                 case 12605290:
                     {
-                        string name9 = data.Properties["id"];
-                        Rectangle bounds10 = data.Bounds;
-                        string text17 = data.Properties["text"];
-                        return new WallSign(name9, bounds10, text17);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string text = data.Properties["text"];
+                        return new WallSign(id, bounds, text);
                     }
                 // FloorButton requires "tileset" and an integer "tile". oneTime defaults to true
                 // and stayDown defaults to false. The pressed, released and release trigger names
                 // default to the empty string.
                 case 12946318:
                     {
-                        string name10 = data.Properties["id"];
-                        Rectangle bounds11 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string tileset = data.Properties["tileset"];
                         // The tile index is required. A missing key throws KeyNotFoundException,
                         // and a non-integer value throws FormatException.
                         int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
-                        bool oneTime2 = true;
-                        string text18;
-                        if (data.Properties.TryGetValue("oneTime", out text18))
+                        bool oneTime = true;
+                        string oneTimeValue;
+                        if (data.Properties.TryGetValue("oneTime", out oneTimeValue))
                         {
-                            oneTime2 = bool.Parse(text18);
+                            oneTime = bool.Parse(oneTimeValue);
                         }
                         string pressedTriggerSent = "";
-                        string text19;
-                        if (data.Properties.TryGetValue("pressedTriggerSent", out text19))
+                        string pressedTriggerSentValue;
+                        if (data.Properties.TryGetValue("pressedTriggerSent", out pressedTriggerSentValue))
                         {
-                            pressedTriggerSent = text19;
+                            pressedTriggerSent = pressedTriggerSentValue;
                         }
                         string releasedTriggerSent = "";
-                        string text20;
-                        if (data.Properties.TryGetValue("releasedTriggerSent", out text20))
+                        string releasedTriggerSentValue;
+                        if (data.Properties.TryGetValue("releasedTriggerSent", out releasedTriggerSentValue))
                         {
-                            releasedTriggerSent = text20;
+                            releasedTriggerSent = releasedTriggerSentValue;
                         }
                         string triggerRelease = "";
-                        string text21;
-                        if (data.Properties.TryGetValue("triggerRelease", out text21))
+                        string triggerReleaseValue;
+                        if (data.Properties.TryGetValue("triggerRelease", out triggerReleaseValue))
                         {
-                            triggerRelease = text21;
+                            triggerRelease = triggerReleaseValue;
                         }
                         bool stayDown = false;
-                        string text22;
-                        if (data.Properties.TryGetValue("stayDown", out text22))
+                        string stayDownValue;
+                        if (data.Properties.TryGetValue("stayDown", out stayDownValue))
                         {
-                            stayDown = bool.Parse(text22);
+                            stayDown = bool.Parse(stayDownValue);
                         }
-                        return new FloorButton(name10, bounds11, tileset, tile, oneTime2, pressedTriggerSent, releasedTriggerSent, triggerRelease, stayDown);
+                        return new FloorButton(id, bounds, tileset, tile, oneTime, pressedTriggerSent, releasedTriggerSent, triggerRelease, stayDown);
                     }
                 // Switch. The direction comes from "direction" or from the rotation. "tileset" and
                 // "tile" are required. oneTime defaults to false, initialState to false, stayDown
@@ -237,8 +237,8 @@ namespace Shipwreck.Entities
                 // string.
                 case 14185178:
                     {
-                        string name11 = data.Properties["id"];
-                        Rectangle bounds12 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         Direction direction = Direction.Down;
                         if (data.Properties.ContainsKey("direction"))
                         {
@@ -253,11 +253,11 @@ namespace Shipwreck.Entities
                         {
                             direction = Direction.Down;
                         }
-                        else if (Math.Abs(data.Rotation + 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation + MathHelper.PiOver2) <= 0.01f)
                         {
                             direction = Direction.Right;
                         }
-                        else if (Math.Abs(data.Rotation - 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation - MathHelper.PiOver2) <= 0.01f)
                         {
                             direction = Direction.Left;
                         }
@@ -268,1018 +268,1018 @@ namespace Shipwreck.Entities
                         // The raw rotation is passed on as well as the derived direction, so the
                         // entity gets both the angle and the Direction chosen above.
                         float rotation = data.Rotation;
-                        string tileset2 = data.Properties["tileset"];
-                        int tile2 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
-                        bool oneTime3 = false;
-                        string text23;
-                        if (data.Properties.TryGetValue("oneTime", out text23))
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        bool oneTime = false;
+                        string oneTimeValue;
+                        if (data.Properties.TryGetValue("oneTime", out oneTimeValue))
                         {
-                            oneTime3 = bool.Parse(text23);
+                            oneTime = bool.Parse(oneTimeValue);
                         }
                         // For Switch, initialState is a bool. ImpactSwitch reads the same key as
                         // an int, so one map value cannot suit both object types.
-                        bool state = false;
-                        string text24;
-                        if (data.Properties.TryGetValue("initialState", out text24))
+                        bool initialState = false;
+                        string initialStateValue;
+                        if (data.Properties.TryGetValue("initialState", out initialStateValue))
                         {
-                            state = bool.Parse(text24);
+                            initialState = bool.Parse(initialStateValue);
                         }
-                        bool stayDown2 = true;
-                        string text25;
-                        if (data.Properties.TryGetValue("stayDown", out text25))
+                        bool stayDown = true;
+                        string stayDownValue;
+                        if (data.Properties.TryGetValue("stayDown", out stayDownValue))
                         {
-                            stayDown2 = bool.Parse(text25);
+                            stayDown = bool.Parse(stayDownValue);
                         }
                         string toggleTrigger = "";
-                        string text26;
-                        if (data.Properties.TryGetValue("toggleTrigger", out text26))
+                        string toggleTriggerValue;
+                        if (data.Properties.TryGetValue("toggleTrigger", out toggleTriggerValue))
                         {
-                            toggleTrigger = text26;
+                            toggleTrigger = toggleTriggerValue;
                         }
                         string downTriggerSent = "";
-                        string text27;
-                        if (data.Properties.TryGetValue("switchDownTriggerSent", out text27))
+                        string switchDownTriggerSentValue;
+                        if (data.Properties.TryGetValue("switchDownTriggerSent", out switchDownTriggerSentValue))
                         {
-                            downTriggerSent = text27;
+                            downTriggerSent = switchDownTriggerSentValue;
                         }
                         string upTriggerSent = "";
-                        string text28;
-                        if (data.Properties.TryGetValue("switchUpTriggerSent", out text28))
+                        string switchUpTriggerSentValue;
+                        if (data.Properties.TryGetValue("switchUpTriggerSent", out switchUpTriggerSentValue))
                         {
-                            upTriggerSent = text28;
+                            upTriggerSent = switchUpTriggerSentValue;
                         }
                         string switchUpTrigger = "";
-                        string text29;
-                        if (data.Properties.TryGetValue("triggerSwitchUp", out text29))
+                        string triggerSwitchUpValue;
+                        if (data.Properties.TryGetValue("triggerSwitchUp", out triggerSwitchUpValue))
                         {
-                            switchUpTrigger = text29;
+                            switchUpTrigger = triggerSwitchUpValue;
                         }
                         // When "size" is absent, 16 is passed.
                         int size = 16;
-                        string text30;
-                        if (data.Properties.TryGetValue("size", out text30))
+                        string sizeValue;
+                        if (data.Properties.TryGetValue("size", out sizeValue))
                         {
-                            size = int.Parse(text30, CultureInfo.InvariantCulture);
+                            size = int.Parse(sizeValue, CultureInfo.InvariantCulture);
                         }
                         bool collide = false;
-                        string text31;
-                        if (data.Properties.TryGetValue("collide", out text31))
+                        string collideValue;
+                        if (data.Properties.TryGetValue("collide", out collideValue))
                         {
-                            collide = bool.Parse(text31);
+                            collide = bool.Parse(collideValue);
                         }
-                        return new Switch(name11, bounds12, direction, rotation, tileset2, tile2, oneTime3, state, stayDown2, toggleTrigger, downTriggerSent, upTriggerSent, switchUpTrigger, size, collide);
+                        return new Switch(id, bounds, direction, rotation, tileset, tile, oneTime, initialState, stayDown, toggleTrigger, downTriggerSent, upTriggerSent, switchUpTrigger, size, collide);
                     }
                 // Enemies that carry a drop item use DropItem.None when "item" is absent. Parsing
                 // ignores case, and an unknown name throws ArgumentException.
                 case 15584072:
                     {
-                        string name12 = data.Properties["id"];
-                        Rectangle bounds13 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         DropItem item = DropItem.None;
-                        string text32;
-                        if (data.Properties.TryGetValue("item", out text32))
+                        string itemValue;
+                        if (data.Properties.TryGetValue("item", out itemValue))
                         {
-                            item = (DropItem)Enum.Parse(typeof(DropItem), text32, true);
+                            item = (DropItem)Enum.Parse(typeof(DropItem), itemValue, true);
                         }
-                        return new Crab(name12, bounds13, item);
+                        return new Crab(id, bounds, item);
                     }
                 case 15612108:
                     {
-                        string name13 = data.Properties["id"];
-                        Rectangle bounds14 = data.Bounds;
-                        return new Boat(name13, bounds14);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new Boat(id, bounds);
                     }
                 // Ghost requires "ghostBounds", which is passed as a string. bounce defaults to
                 // false.
                 case 17731860:
                     {
-                        string name14 = data.Properties["id"];
-                        Rectangle bounds15 = data.Bounds;
-                        Direction direction2 = Direction.Down;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        Direction direction = Direction.Down;
                         if (data.Properties.ContainsKey("direction"))
                         {
                             // Same direction rule as for the Switch case: an explicit property
                             // wins, otherwise exactly 0 gives Down, about -pi/2 gives Right, about
                             // +pi/2 gives Left, and anything else gives Up. The tolerance is 0.01
                             // rad.
-                            direction2 = (Direction)Enum.Parse(typeof(Direction), data.Properties["direction"], true);
+                            direction = (Direction)Enum.Parse(typeof(Direction), data.Properties["direction"], true);
                         }
                         else if (data.Rotation == 0f)
                         {
-                            direction2 = Direction.Down;
+                            direction = Direction.Down;
                         }
-                        else if (Math.Abs(data.Rotation + 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation + MathHelper.PiOver2) <= 0.01f)
                         {
-                            direction2 = Direction.Right;
+                            direction = Direction.Right;
                         }
-                        else if (Math.Abs(data.Rotation - 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation - MathHelper.PiOver2) <= 0.01f)
                         {
-                            direction2 = Direction.Left;
+                            direction = Direction.Left;
                         }
                         else
                         {
-                            direction2 = Direction.Up;
+                            direction = Direction.Up;
                         }
                         string ghostBounds = data.Properties["ghostBounds"];
                         bool bounce = false;
-                        string text33;
-                        if (data.Properties.TryGetValue("bounce", out text33))
+                        string bounceValue;
+                        if (data.Properties.TryGetValue("bounce", out bounceValue))
                         {
-                            bounce = bool.Parse(text33);
+                            bounce = bool.Parse(bounceValue);
                         }
-                        DropItem item2 = DropItem.None;
-                        string text34;
-                        if (data.Properties.TryGetValue("item", out text34))
+                        DropItem item = DropItem.None;
+                        string itemValue;
+                        if (data.Properties.TryGetValue("item", out itemValue))
                         {
-                            item2 = (DropItem)Enum.Parse(typeof(DropItem), text34, true);
+                            item = (DropItem)Enum.Parse(typeof(DropItem), itemValue, true);
                         }
-                        return new Ghost(name14, bounds15, direction2, ghostBounds, bounce, item2);
+                        return new Ghost(id, bounds, direction, ghostBounds, bounce, item);
                     }
                 // WallButton. "tileset" and "tile" are required. oneTime and stayPressed default
                 // to false, and the trigger names default to the empty string.
                 case 19885738:
                     {
-                        string name15 = data.Properties["id"];
-                        Rectangle bounds16 = data.Bounds;
-                        Direction direction3 = Direction.Down;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        Direction direction = Direction.Down;
                         if (data.Properties.ContainsKey("direction"))
                         {
                             // Same direction rule as the other rotated objects. Changing the
                             // tolerance or the branch order here alone would make this object
                             // disagree with the others for the same map rotation.
-                            direction3 = (Direction)Enum.Parse(typeof(Direction), data.Properties["direction"], true);
+                            direction = (Direction)Enum.Parse(typeof(Direction), data.Properties["direction"], true);
                         }
                         else if (data.Rotation == 0f)
                         {
-                            direction3 = Direction.Down;
+                            direction = Direction.Down;
                         }
-                        else if (Math.Abs(data.Rotation + 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation + MathHelper.PiOver2) <= 0.01f)
                         {
-                            direction3 = Direction.Right;
+                            direction = Direction.Right;
                         }
-                        else if (Math.Abs(data.Rotation - 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation - MathHelper.PiOver2) <= 0.01f)
                         {
-                            direction3 = Direction.Left;
+                            direction = Direction.Left;
                         }
                         else
                         {
-                            direction3 = Direction.Up;
+                            direction = Direction.Up;
                         }
-                        float rotation2 = data.Rotation;
-                        string tileset3 = data.Properties["tileset"];
-                        int tile3 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
-                        bool oneTime4 = false;
-                        string text35;
-                        if (data.Properties.TryGetValue("oneTime", out text35))
+                        float rotation = data.Rotation;
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        bool oneTime = false;
+                        string oneTimeValue;
+                        if (data.Properties.TryGetValue("oneTime", out oneTimeValue))
                         {
-                            oneTime4 = bool.Parse(text35);
+                            oneTime = bool.Parse(oneTimeValue);
                         }
-                        string pressedTriggerSent2 = "";
-                        string text36;
-                        if (data.Properties.TryGetValue("pressedTriggerSent", out text36))
+                        string pressedTriggerSent = "";
+                        string pressedTriggerSentValue;
+                        if (data.Properties.TryGetValue("pressedTriggerSent", out pressedTriggerSentValue))
                         {
-                            pressedTriggerSent2 = text36;
+                            pressedTriggerSent = pressedTriggerSentValue;
                         }
                         bool stayPressed = false;
-                        string text37;
-                        if (data.Properties.TryGetValue("stayPressed", out text37))
+                        string stayPressedValue;
+                        if (data.Properties.TryGetValue("stayPressed", out stayPressedValue))
                         {
-                            stayPressed = bool.Parse(text37);
+                            stayPressed = bool.Parse(stayPressedValue);
                         }
-                        string triggerRelease2 = "";
-                        string text38;
-                        if (data.Properties.TryGetValue("triggerRelease", out text38))
+                        string triggerRelease = "";
+                        string triggerReleaseValue;
+                        if (data.Properties.TryGetValue("triggerRelease", out triggerReleaseValue))
                         {
-                            triggerRelease2 = text38;
+                            triggerRelease = triggerReleaseValue;
                         }
-                        return new WallButton(name15, bounds16, direction3, rotation2, tileset3, tile3, oneTime4, pressedTriggerSent2, stayPressed, triggerRelease2);
+                        return new WallButton(id, bounds, direction, rotation, tileset, tile, oneTime, pressedTriggerSent, stayPressed, triggerRelease);
                     }
                 // ArrowTrap requires "tileset", "tile" and "trigger". ignoreCooldown and
                 // spawnAtPosition default to false.
                 case 20193741:
                     {
-                        string name16 = data.Properties["id"];
-                        Rectangle bounds17 = data.Bounds;
-                        string tileset4 = data.Properties["tileset"];
-                        int tile4 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
-                        string trigger4 = data.Properties["trigger"];
-                        Direction direction4 = Direction.Down;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        string trigger = data.Properties["trigger"];
+                        Direction direction = Direction.Down;
                         if (data.Properties.ContainsKey("direction"))
                         {
                             // Same direction rule as the other rotated objects: the "direction"
                             // property first, then the rotation checks with a 0.01 rad tolerance,
                             // and Up as the catch-all.
-                            direction4 = (Direction)Enum.Parse(typeof(Direction), data.Properties["direction"], true);
+                            direction = (Direction)Enum.Parse(typeof(Direction), data.Properties["direction"], true);
                         }
                         else if (data.Rotation == 0f)
                         {
-                            direction4 = Direction.Down;
+                            direction = Direction.Down;
                         }
-                        else if (Math.Abs(data.Rotation + 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation + MathHelper.PiOver2) <= 0.01f)
                         {
-                            direction4 = Direction.Right;
+                            direction = Direction.Right;
                         }
-                        else if (Math.Abs(data.Rotation - 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation - MathHelper.PiOver2) <= 0.01f)
                         {
-                            direction4 = Direction.Left;
+                            direction = Direction.Left;
                         }
                         else
                         {
-                            direction4 = Direction.Up;
+                            direction = Direction.Up;
                         }
                         bool ignoreCooldown = false;
-                        string text39;
-                        if (data.Properties.TryGetValue("ignoreCooldown", out text39))
+                        string ignoreCooldownValue;
+                        if (data.Properties.TryGetValue("ignoreCooldown", out ignoreCooldownValue))
                         {
-                            ignoreCooldown = bool.Parse(text39);
+                            ignoreCooldown = bool.Parse(ignoreCooldownValue);
                         }
                         bool spawnAtPosition = false;
-                        string text40;
-                        if (data.Properties.TryGetValue("spawnAtPosition", out text40))
+                        string spawnAtPositionValue;
+                        if (data.Properties.TryGetValue("spawnAtPosition", out spawnAtPositionValue))
                         {
-                            spawnAtPosition = bool.Parse(text40);
+                            spawnAtPosition = bool.Parse(spawnAtPositionValue);
                         }
-                        return new ArrowTrap(name16, bounds17, tileset4, tile4, trigger4, direction4, ignoreCooldown, spawnAtPosition);
+                        return new ArrowTrap(id, bounds, tileset, tile, trigger, direction, ignoreCooldown, spawnAtPosition);
                     }
                 // ArrowTarget. oneTime defaults to false and storeState to true, the same defaults
                 // SwordDummy uses.
                 case 22905949:
                     {
-                        string name17 = data.Properties["id"];
-                        Rectangle bounds18 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string hitTriggerSent = "";
-                        string text41;
-                        if (data.Properties.TryGetValue("hitTriggerSent", out text41))
+                        string hitTriggerSentValue;
+                        if (data.Properties.TryGetValue("hitTriggerSent", out hitTriggerSentValue))
                         {
-                            hitTriggerSent = text41;
+                            hitTriggerSent = hitTriggerSentValue;
                         }
                         string triggerReset = "";
-                        string text42;
-                        if (data.Properties.TryGetValue("triggerReset", out text42))
+                        string triggerResetValue;
+                        if (data.Properties.TryGetValue("triggerReset", out triggerResetValue))
                         {
-                            triggerReset = text42;
+                            triggerReset = triggerResetValue;
                         }
-                        bool oneTime5 = false;
-                        string text43;
-                        if (data.Properties.TryGetValue("oneTime", out text43))
+                        bool oneTime = false;
+                        string oneTimeValue;
+                        if (data.Properties.TryGetValue("oneTime", out oneTimeValue))
                         {
-                            oneTime5 = bool.Parse(text43);
+                            oneTime = bool.Parse(oneTimeValue);
                         }
-                        bool storeState2 = true;
-                        string text44;
-                        if (data.Properties.TryGetValue("storeState", out text44))
+                        bool storeState = true;
+                        string storeStateValue;
+                        if (data.Properties.TryGetValue("storeState", out storeStateValue))
                         {
-                            storeState2 = bool.Parse(text44);
+                            storeState = bool.Parse(storeStateValue);
                         }
-                        return new ArrowTarget(name17, bounds18, hitTriggerSent, triggerReset, oneTime5, storeState2);
+                        return new ArrowTarget(id, bounds, hitTriggerSent, triggerReset, oneTime, storeState);
                     }
                 // BigJelly reads an optional drop item, which defaults to DropItem.None.
                 case 22938078:
                     {
-                        string name18 = data.Properties["id"];
-                        Rectangle bounds19 = data.Bounds;
-                        DropItem item3 = DropItem.None;
-                        string text45;
-                        if (data.Properties.TryGetValue("item", out text45))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        DropItem item = DropItem.None;
+                        string itemValue;
+                        if (data.Properties.TryGetValue("item", out itemValue))
                         {
-                            item3 = (DropItem)Enum.Parse(typeof(DropItem), text45, true);
+                            item = (DropItem)Enum.Parse(typeof(DropItem), itemValue, true);
                         }
-                        return new BigJelly(name18, bounds19, item3);
+                        return new BigJelly(id, bounds, item);
                     }
                 // InteractableItem requires "tileset" and "tile". "text" and "script" are optional
                 // and default to the empty string.
                 case 22976007:
                     {
-                        string name19 = data.Properties["id"];
-                        Rectangle bounds20 = data.Bounds;
-                        string tileset5 = data.Properties["tileset"];
-                        int tile5 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
-                        string text46 = "";
-                        string text47;
-                        if (data.Properties.TryGetValue("text", out text47))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        string text = "";
+                        string textValue;
+                        if (data.Properties.TryGetValue("text", out textValue))
                         {
-                            text46 = text47;
+                            text = textValue;
                         }
-                        string text48 = "";
-                        string text49;
-                        if (data.Properties.TryGetValue("script", out text49))
+                        string script = "";
+                        string scriptValue;
+                        if (data.Properties.TryGetValue("script", out scriptValue))
                         {
-                            text48 = text49;
+                            script = scriptValue;
                         }
-                        return new InteractableItem(name19, bounds20, tileset5, tile5, text46, text48);
+                        return new InteractableItem(id, bounds, tileset, tile, text, script);
                     }
                 // BossGhost takes only the id and bounds.
                 case 23189766:
                     {
-                        string name20 = data.Properties["id"];
-                        Rectangle bounds21 = data.Bounds;
-                        return new BossGhost(name20, bounds21);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new BossGhost(id, bounds);
                     }
                 // Crow reads an optional drop item, which defaults to DropItem.None.
                 case 23554901:
                     {
-                        string name21 = data.Properties["id"];
-                        Rectangle bounds22 = data.Bounds;
-                        DropItem item4 = DropItem.None;
-                        string text50;
-                        if (data.Properties.TryGetValue("item", out text50))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        DropItem item = DropItem.None;
+                        string itemValue;
+                        if (data.Properties.TryGetValue("item", out itemValue))
                         {
-                            item4 = (DropItem)Enum.Parse(typeof(DropItem), text50, true);
+                            item = (DropItem)Enum.Parse(typeof(DropItem), itemValue, true);
                         }
-                        return new Crow(name21, bounds22, item4);
+                        return new Crow(id, bounds, item);
                     }
                 // TileObject requires "tileset" and "tile" and reads nothing else.
                 case 24619415:
                     {
-                        string name22 = data.Properties["id"];
-                        Rectangle bounds23 = data.Bounds;
-                        string tileset6 = data.Properties["tileset"];
-                        int tile6 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
-                        return new TileObject(name22, bounds23, tileset6, tile6);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        return new TileObject(id, bounds, tileset, tile);
                     }
                 // ScreenWarp requires "targetMarker".
                 case 25922360:
                     {
-                        string name23 = data.Properties["id"];
-                        Rectangle bounds24 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string targetMarker = data.Properties["targetMarker"];
-                        return new ScreenWarp(name23, bounds24, targetMarker);
+                        return new ScreenWarp(id, bounds, targetMarker);
                     }
                 case 27037247:
                     {
-                        string name24 = data.Properties["id"];
-                        Rectangle bounds25 = data.Bounds;
-                        return new BossRockMan(name24, bounds25);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new BossRockMan(id, bounds);
                     }
                 // NPC requires "tileset". "script" and "text" default to the empty string,
                 // watchPlayer and talkOverCounter default to false, and facing defaults to Down.
                 // Facing is parsed from its own "facing" key, never from the rotation.
                 case 28280226:
                     {
-                        string name25 = data.Properties["id"];
-                        Rectangle bounds26 = data.Bounds;
-                        string tileset7 = data.Properties["tileset"];
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
                         string script = "";
-                        string text51;
-                        if (data.Properties.TryGetValue("script", out text51))
+                        string scriptValue;
+                        if (data.Properties.TryGetValue("script", out scriptValue))
                         {
-                            script = text51;
+                            script = scriptValue;
                         }
-                        string text52 = "";
-                        string text53;
-                        if (data.Properties.TryGetValue("text", out text53))
+                        string text = "";
+                        string textValue;
+                        if (data.Properties.TryGetValue("text", out textValue))
                         {
-                            text52 = text53;
+                            text = textValue;
                         }
                         bool watchPlayer = false;
-                        string text54;
-                        if (data.Properties.TryGetValue("watchPlayer", out text54))
+                        string watchPlayerValue;
+                        if (data.Properties.TryGetValue("watchPlayer", out watchPlayerValue))
                         {
-                            watchPlayer = bool.Parse(text54);
+                            watchPlayer = bool.Parse(watchPlayerValue);
                         }
                         Direction facing = Direction.Down;
-                        string text55;
-                        if (data.Properties.TryGetValue("facing", out text55))
+                        string facingValue;
+                        if (data.Properties.TryGetValue("facing", out facingValue))
                         {
-                            facing = (Direction)Enum.Parse(typeof(Direction), text55, true);
+                            facing = (Direction)Enum.Parse(typeof(Direction), facingValue, true);
                         }
                         bool talkOverCounter = false;
-                        string text56;
-                        if (data.Properties.TryGetValue("talkOverCounter", out text56))
+                        string talkOverCounterValue;
+                        if (data.Properties.TryGetValue("talkOverCounter", out talkOverCounterValue))
                         {
-                            talkOverCounter = bool.Parse(text56);
+                            talkOverCounter = bool.Parse(talkOverCounterValue);
                         }
-                        return new NPC(name25, bounds26, tileset7, script, text52, watchPlayer, facing, talkOverCounter);
+                        return new NPC(id, bounds, tileset, script, text, watchPlayer, facing, talkOverCounter);
                     }
                 // EntityRemovedTrigger requires both "target" and "triggerSent".
                 case 28967803:
                     {
-                        string name26 = data.Properties["id"];
-                        Rectangle bounds27 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string target = data.Properties["target"];
                         string triggerSent = data.Properties["triggerSent"];
-                        return new EntityRemovedTrigger(name26, bounds27, target, triggerSent);
+                        return new EntityRemovedTrigger(id, bounds, target, triggerSent);
                     }
                 // Chest requires "item". Unlike the enemies, it has no None fallback. quantity
                 // defaults to 1 and genericItem defaults to the empty string.
                 case 33237266:
                     {
-                        string name27 = data.Properties["id"];
-                        Rectangle bounds28 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         // The indexer throws KeyNotFoundException when "item" is missing, so every
                         // chest record has to name its contents.
-                        DropItem item5 = (DropItem)Enum.Parse(typeof(DropItem), data.Properties["item"], true);
+                        DropItem item = (DropItem)Enum.Parse(typeof(DropItem), data.Properties["item"], true);
                         int quantity = 1;
-                        string text57;
-                        if (data.Properties.TryGetValue("quantity", out text57))
+                        string quantityValue;
+                        if (data.Properties.TryGetValue("quantity", out quantityValue))
                         {
-                            quantity = int.Parse(text57, CultureInfo.InvariantCulture);
+                            quantity = int.Parse(quantityValue, CultureInfo.InvariantCulture);
                         }
                         string itemGeneric = "";
-                        string text58;
-                        if (data.Properties.TryGetValue("genericItem", out text58))
+                        string genericItemValue;
+                        if (data.Properties.TryGetValue("genericItem", out genericItemValue))
                         {
-                            itemGeneric = text58;
+                            itemGeneric = genericItemValue;
                         }
-                        return new Chest(name27, bounds28, item5, quantity, itemGeneric);
+                        return new Chest(id, bounds, item, quantity, itemGeneric);
                     }
                 // BreakableTile requires "tileset" and "tile". Its trigger names default to the
                 // empty string, and isDoor defaults to false.
                 case 33363055:
                     {
-                        string name28 = data.Properties["id"];
-                        Rectangle bounds29 = data.Bounds;
-                        string tileset8 = data.Properties["tileset"];
-                        int tile7 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
-                        string triggerSent2 = "";
-                        string text59;
-                        if (data.Properties.TryGetValue("triggerSent", out text59))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        string triggerSent = "";
+                        string triggerSentValue;
+                        if (data.Properties.TryGetValue("triggerSent", out triggerSentValue))
                         {
-                            triggerSent2 = text59;
+                            triggerSent = triggerSentValue;
                         }
                         string triggerRemove = "";
-                        string text60;
-                        if (data.Properties.TryGetValue("triggerRemove", out text60))
+                        string triggerRemoveValue;
+                        if (data.Properties.TryGetValue("triggerRemove", out triggerRemoveValue))
                         {
-                            triggerRemove = text60;
+                            triggerRemove = triggerRemoveValue;
                         }
                         bool isDoor = false;
-                        string text61;
-                        if (data.Properties.TryGetValue("isDoor", out text61))
+                        string isDoorValue;
+                        if (data.Properties.TryGetValue("isDoor", out isDoorValue))
                         {
-                            isDoor = bool.Parse(text61);
+                            isDoor = bool.Parse(isDoorValue);
                         }
-                        return new BreakableTile(name28, bounds29, tileset8, tile7, triggerSent2, triggerRemove, isDoor);
+                        return new BreakableTile(id, bounds, tileset, tile, triggerSent, triggerRemove, isDoor);
                     }
                 // SmallJelly reads an optional drop item, which defaults to DropItem.None.
                 case 34739209:
                     {
-                        string name29 = data.Properties["id"];
-                        Rectangle bounds30 = data.Bounds;
-                        DropItem item6 = DropItem.None;
-                        string text62;
-                        if (data.Properties.TryGetValue("item", out text62))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        DropItem item = DropItem.None;
+                        string itemValue;
+                        if (data.Properties.TryGetValue("item", out itemValue))
                         {
-                            item6 = (DropItem)Enum.Parse(typeof(DropItem), text62, true);
+                            item = (DropItem)Enum.Parse(typeof(DropItem), itemValue, true);
                         }
-                        return new SmallJelly(name29, bounds30, item6);
+                        return new SmallJelly(id, bounds, item);
                     }
                 // GhostBounds carries only the id and bounds. Ghost records refer to it by the
                 // string in their "ghostBounds" property.
                 case 37344072:
                     {
-                        string name30 = data.Properties["id"];
-                        Rectangle bounds31 = data.Bounds;
-                        return new GhostBounds(name30, bounds31);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new GhostBounds(id, bounds);
                     }
                 // SoundEffect requires "sound" and "triggerPlay". oneTime defaults to false.
                 case 39614398:
                     {
-                        string name31 = data.Properties["id"];
-                        Rectangle bounds32 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string sound = data.Properties["sound"];
                         string triggerPlay = data.Properties["triggerPlay"];
-                        bool oneTime6 = false;
-                        string text63;
-                        if (data.Properties.TryGetValue("oneTime", out text63))
+                        bool oneTime = false;
+                        string oneTimeValue;
+                        if (data.Properties.TryGetValue("oneTime", out oneTimeValue))
                         {
-                            oneTime6 = bool.Parse(text63);
+                            oneTime = bool.Parse(oneTimeValue);
                         }
-                        return new SoundEffect(name31, bounds32, sound, triggerPlay, oneTime6);
+                        return new SoundEffect(id, bounds, sound, triggerPlay, oneTime);
                     }
                 // DeadlyHole. respawnMarker is optional and defaults to the empty string.
                 case 40155360:
                     {
-                        string name32 = data.Properties["id"];
-                        Rectangle bounds33 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string respawnMarker = "";
-                        string text64;
-                        if (data.Properties.TryGetValue("respawnMarker", out text64))
+                        string respawnMarkerValue;
+                        if (data.Properties.TryGetValue("respawnMarker", out respawnMarkerValue))
                         {
-                            respawnMarker = text64;
+                            respawnMarker = respawnMarkerValue;
                         }
-                        return new DeadlyHole(name32, bounds33, respawnMarker);
+                        return new DeadlyHole(id, bounds, respawnMarker);
                     }
                 // FireplaceFire takes the raw rotation directly, with no Direction derived from
                 // it.
                 case 41971570:
                     {
-                        string name33 = data.Properties["id"];
-                        Rectangle bounds34 = data.Bounds;
-                        float rotation3 = data.Rotation;
-                        return new FireplaceFire(name33, bounds34, rotation3);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        float rotation = data.Rotation;
+                        return new FireplaceFire(id, bounds, rotation);
                     }
                 // Portal requires "targetMap" and "targetMarker". portalType defaults to Normal
                 // and is parsed ignoring case.
                 case 45362160:
                     {
-                        string name34 = data.Properties["id"];
-                        Rectangle bounds35 = data.Bounds;
-                        string targetMap2 = data.Properties["targetMap"];
-                        string targetMarker2 = data.Properties["targetMarker"];
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string targetMap = data.Properties["targetMap"];
+                        string targetMarker = data.Properties["targetMarker"];
                         PortalType portalType = PortalType.Normal;
-                        string text65;
-                        if (data.Properties.TryGetValue("portalType", out text65))
+                        string portalTypeValue;
+                        if (data.Properties.TryGetValue("portalType", out portalTypeValue))
                         {
-                            portalType = (PortalType)Enum.Parse(typeof(PortalType), text65, true);
+                            portalType = (PortalType)Enum.Parse(typeof(PortalType), portalTypeValue, true);
                         }
-                        return new Portal(name34, bounds35, targetMap2, targetMarker2, portalType);
+                        return new Portal(id, bounds, targetMap, targetMarker, portalType);
                     }
                 // BossSwampMonster takes only the id and bounds.
                 case 46198992:
                     {
-                        string name35 = data.Properties["id"];
-                        Rectangle bounds36 = data.Bounds;
-                        return new BossSwampMonster(name35, bounds36);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new BossSwampMonster(id, bounds);
                     }
                 // DisableCollisions requires "trigger".
                 case 46526561:
                     {
-                        string name36 = data.Properties["id"];
-                        Rectangle bounds37 = data.Bounds;
-                        string trigger5 = data.Properties["trigger"];
-                        return new DisableCollisions(name36, bounds37, trigger5);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string trigger = data.Properties["trigger"];
+                        return new DisableCollisions(id, bounds, trigger);
                     }
                 // SwordDummy uses the same keys and defaults as ArrowTarget: oneTime false,
                 // storeState true.
                 case 47551292:
                     {
-                        string name37 = data.Properties["id"];
-                        Rectangle bounds38 = data.Bounds;
-                        string hitTriggerSent2 = "";
-                        string text66;
-                        if (data.Properties.TryGetValue("hitTriggerSent", out text66))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string hitTriggerSent = "";
+                        string hitTriggerSentValue;
+                        if (data.Properties.TryGetValue("hitTriggerSent", out hitTriggerSentValue))
                         {
-                            hitTriggerSent2 = text66;
+                            hitTriggerSent = hitTriggerSentValue;
                         }
-                        string triggerReset2 = "";
-                        string text67;
-                        if (data.Properties.TryGetValue("triggerReset", out text67))
+                        string triggerReset = "";
+                        string triggerResetValue;
+                        if (data.Properties.TryGetValue("triggerReset", out triggerResetValue))
                         {
-                            triggerReset2 = text67;
+                            triggerReset = triggerResetValue;
                         }
-                        bool oneTime7 = false;
-                        string text68;
-                        if (data.Properties.TryGetValue("oneTime", out text68))
+                        bool oneTime = false;
+                        string oneTimeValue;
+                        if (data.Properties.TryGetValue("oneTime", out oneTimeValue))
                         {
-                            oneTime7 = bool.Parse(text68);
+                            oneTime = bool.Parse(oneTimeValue);
                         }
-                        bool storeState3 = true;
-                        string text69;
-                        if (data.Properties.TryGetValue("storeState", out text69))
+                        bool storeState = true;
+                        string storeStateValue;
+                        if (data.Properties.TryGetValue("storeState", out storeStateValue))
                         {
-                            storeState3 = bool.Parse(text69);
+                            storeState = bool.Parse(storeStateValue);
                         }
-                        return new SwordDummy(name37, bounds38, hitTriggerSent2, triggerReset2, oneTime7, storeState3);
+                        return new SwordDummy(id, bounds, hitTriggerSent, triggerReset, oneTime, storeState);
                     }
                 // MusicControl requires "trigger" and "music".
                 case 48070275:
                     {
-                        string name38 = data.Properties["id"];
-                        Rectangle bounds39 = data.Bounds;
-                        string trigger6 = data.Properties["trigger"];
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string trigger = data.Properties["trigger"];
                         string music = data.Properties["music"];
-                        return new MusicControl(name38, bounds39, trigger6, music);
+                        return new MusicControl(id, bounds, trigger, music);
                     }
                 // StoreItem requires "item", "itemText" and an integer "price". The shop keeper
                 // defaults to "shopkeep". The message texts default to the empty string. oneTime
                 // and returnShopKeep default to false.
                 case 48384995:
                     {
-                        string name39 = data.Properties["id"];
-                        Rectangle bounds40 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string itemDB = data.Properties["item"];
                         string itemName = data.Properties["itemText"];
                         // price is parsed as an int with no range check, so a negative value is
                         // passed through unchanged.
                         int price = int.Parse(data.Properties["price"], CultureInfo.InvariantCulture);
                         string itemNameShort = "";
-                        string text70;
-                        if (data.Properties.TryGetValue("itemTextShort", out text70))
+                        string itemTextShortValue;
+                        if (data.Properties.TryGetValue("itemTextShort", out itemTextShortValue))
                         {
-                            itemNameShort = text70;
+                            itemNameShort = itemTextShortValue;
                         }
                         // Note that the property key "shopKeep" differs in case from the default
                         // value "shopkeep". Dictionary key matching follows whatever comparer the
                         // Properties dictionary was built with.
                         string shopKeeper = "shopkeep";
-                        string text71;
-                        if (data.Properties.TryGetValue("shopKeep", out text71))
+                        string shopKeepValue;
+                        if (data.Properties.TryGetValue("shopKeep", out shopKeepValue))
                         {
-                            shopKeeper = text71;
+                            shopKeeper = shopKeepValue;
                         }
                         string soldText = "";
-                        string text72;
-                        if (data.Properties.TryGetValue("soldText", out text72))
+                        string soldTextValue;
+                        if (data.Properties.TryGetValue("soldText", out soldTextValue))
                         {
-                            soldText = text72;
+                            soldText = soldTextValue;
                         }
                         string notEnoughMoneyText = "";
-                        string text73;
-                        if (data.Properties.TryGetValue("notEnoughMoneyText", out text73))
+                        string notEnoughMoneyTextValue;
+                        if (data.Properties.TryGetValue("notEnoughMoneyText", out notEnoughMoneyTextValue))
                         {
-                            notEnoughMoneyText = text73;
+                            notEnoughMoneyText = notEnoughMoneyTextValue;
                         }
                         string declinedText = "";
-                        string text74;
-                        if (data.Properties.TryGetValue("declinedText", out text74))
+                        string declinedTextValue;
+                        if (data.Properties.TryGetValue("declinedText", out declinedTextValue))
                         {
-                            declinedText = text74;
+                            declinedText = declinedTextValue;
                         }
-                        bool oneTime8 = false;
-                        string text75;
-                        if (data.Properties.TryGetValue("oneTime", out text75))
+                        bool oneTime = false;
+                        string oneTimeValue;
+                        if (data.Properties.TryGetValue("oneTime", out oneTimeValue))
                         {
-                            oneTime8 = bool.Parse(text75);
+                            oneTime = bool.Parse(oneTimeValue);
                         }
                         bool returnsShopKeeper = false;
-                        string text76;
-                        if (data.Properties.TryGetValue("returnShopKeep", out text76))
+                        string returnShopKeepValue;
+                        if (data.Properties.TryGetValue("returnShopKeep", out returnShopKeepValue))
                         {
-                            returnsShopKeeper = bool.Parse(text76);
+                            returnsShopKeeper = bool.Parse(returnShopKeepValue);
                         }
-                        return new StoreItem(name39, bounds40, itemDB, itemName, price, itemNameShort, shopKeeper, soldText, notEnoughMoneyText, declinedText, oneTime8, returnsShopKeeper);
+                        return new StoreItem(id, bounds, itemDB, itemName, price, itemNameShort, shopKeeper, soldText, notEnoughMoneyText, declinedText, oneTime, returnsShopKeeper);
                     }
                 // FloorHole. targetMap is optional and defaults to the empty string.
                 case 49614865:
                     {
-                        string name42 = data.Properties["id"];
-                        Rectangle bounds43 = data.Bounds;
-                        string targetMap3 = "";
-                        string text90;
-                        if (data.Properties.TryGetValue("targetMap", out text90))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string targetMap = "";
+                        string targetMapValue;
+                        if (data.Properties.TryGetValue("targetMap", out targetMapValue))
                         {
-                            targetMap3 = text90;
+                            targetMap = targetMapValue;
                         }
-                        return new FloorHole(name42, bounds43, targetMap3);
+                        return new FloorHole(id, bounds, targetMap);
                     }
                 // ToggleCollisions. triggerOn and triggerOff default to the empty string, and
                 // disableOnStart defaults to true.
                 case 50450241:
                     {
-                        string name43 = data.Properties["id"];
-                        Rectangle bounds44 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string triggerOn = "";
-                        string text91;
-                        if (data.Properties.TryGetValue("triggerOn", out text91))
+                        string triggerOnValue;
+                        if (data.Properties.TryGetValue("triggerOn", out triggerOnValue))
                         {
-                            triggerOn = text91;
+                            triggerOn = triggerOnValue;
                         }
                         string triggerOff = "";
-                        string text92;
-                        if (data.Properties.TryGetValue("triggerOff", out text92))
+                        string triggerOffValue;
+                        if (data.Properties.TryGetValue("triggerOff", out triggerOffValue))
                         {
-                            triggerOff = text92;
+                            triggerOff = triggerOffValue;
                         }
                         bool disableOnStart = true;
-                        string text93;
-                        if (data.Properties.TryGetValue("disableOnStart", out text93))
+                        string disableOnStartValue;
+                        if (data.Properties.TryGetValue("disableOnStart", out disableOnStartValue))
                         {
-                            disableOnStart = bool.Parse(text93);
+                            disableOnStart = bool.Parse(disableOnStartValue);
                         }
-                        return new ToggleCollisions(name43, bounds44, triggerOn, triggerOff, disableOnStart);
+                        return new ToggleCollisions(id, bounds, triggerOn, triggerOff, disableOnStart);
                     }
                 // DustDevil reads an optional drop item, which defaults to DropItem.None.
                 case 52041474:
                     {
-                        string name44 = data.Properties["id"];
-                        Rectangle bounds45 = data.Bounds;
-                        DropItem item7 = DropItem.None;
-                        string text94;
-                        if (data.Properties.TryGetValue("item", out text94))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        DropItem item = DropItem.None;
+                        string itemValue;
+                        if (data.Properties.TryGetValue("item", out itemValue))
                         {
-                            item7 = (DropItem)Enum.Parse(typeof(DropItem), text94, true);
+                            item = (DropItem)Enum.Parse(typeof(DropItem), itemValue, true);
                         }
-                        return new DustDevil(name44, bounds45, item7);
+                        return new DustDevil(id, bounds, item);
                     }
                 // OrderedTriggerSequencer requires trigger1, trigger2, successTriggerSent and
                 // failureTriggerSent. trigger3 and trigger4 are optional and default to the empty
                 // string, so the sequence has 2 to 4 steps. removeOnSuccess defaults to true.
                 case 52496679:
                     {
-                        string name45 = data.Properties["id"];
-                        Rectangle bounds46 = data.Bounds;
-                        string trigger7 = data.Properties["trigger1"];
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string firstTrigger = data.Properties["trigger1"];
                         string secondTrigger = data.Properties["trigger2"];
                         string thirdTrigger = "";
-                        string text95;
-                        if (data.Properties.TryGetValue("trigger3", out text95))
+                        string trigger3Value;
+                        if (data.Properties.TryGetValue("trigger3", out trigger3Value))
                         {
-                            thirdTrigger = text95;
+                            thirdTrigger = trigger3Value;
                         }
                         string fourthTrigger = "";
-                        string text96;
-                        if (data.Properties.TryGetValue("trigger4", out text96))
+                        string trigger4Value;
+                        if (data.Properties.TryGetValue("trigger4", out trigger4Value))
                         {
-                            fourthTrigger = text96;
+                            fourthTrigger = trigger4Value;
                         }
-                        string text97 = data.Properties["successTriggerSent"];
+                        string successTrigger = data.Properties["successTriggerSent"];
                         string failureTrigger = data.Properties["failureTriggerSent"];
                         bool removesTriggersOnSuccess = true;
-                        string text98;
-                        if (data.Properties.TryGetValue("removeOnSuccess", out text98))
+                        string removeOnSuccessValue;
+                        if (data.Properties.TryGetValue("removeOnSuccess", out removeOnSuccessValue))
                         {
-                            removesTriggersOnSuccess = bool.Parse(text98);
+                            removesTriggersOnSuccess = bool.Parse(removeOnSuccessValue);
                         }
-                        return new OrderedTriggerSequencer(name45, bounds46, trigger7, secondTrigger, thirdTrigger, fourthTrigger, text97, failureTrigger, removesTriggersOnSuccess);
+                        return new OrderedTriggerSequencer(id, bounds, firstTrigger, secondTrigger, thirdTrigger, fourthTrigger, successTrigger, failureTrigger, removesTriggersOnSuccess);
                     }
                 // SwampMonster takes only the id and bounds.
                 case 53466785:
                     {
-                        string name46 = data.Properties["id"];
-                        Rectangle bounds47 = data.Bounds;
-                        return new SwampMonster(name46, bounds47);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new SwampMonster(id, bounds);
                     }
                 // SmallKey takes only the id and bounds.
                 case 53519411:
                     {
-                        string name47 = data.Properties["id"];
-                        Rectangle bounds48 = data.Bounds;
-                        return new SmallKey(name47, bounds48);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new SmallKey(id, bounds);
                     }
                 // ChestScripted takes no item properties, unlike Chest.
                 case 53757435:
                     {
-                        string name48 = data.Properties["id"];
-                        Rectangle bounds49 = data.Bounds;
-                        return new ChestScripted(name48, bounds49);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new ChestScripted(id, bounds);
                     }
                 // HuntersTrialLogic is built from the id alone; the record's bounds are never
                 // read.
                 case 21182772:
                     {
-                        string name49 = data.Properties["id"];
-                        return new HuntersTrialLogic(name49);
+                        string id = data.Properties["id"];
+                        return new HuntersTrialLogic(id);
                     }
                 // HiddenPathRoom takes only the id and bounds.
                 case 57208692:
                     {
-                        string name50 = data.Properties["id"];
-                        Rectangle bounds51 = data.Bounds;
-                        return new HiddenPathRoom(name50, bounds51);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new HiddenPathRoom(id, bounds);
                     }
                 // Snake requires "tileset", and its drop item defaults to DropItem.None.
                 case 57888243:
                     {
-                        string name51 = data.Properties["id"];
-                        Rectangle bounds52 = data.Bounds;
-                        string tileset10 = data.Properties["tileset"];
-                        DropItem item8 = DropItem.None;
-                        string text99;
-                        if (data.Properties.TryGetValue("item", out text99))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        DropItem item = DropItem.None;
+                        string itemValue;
+                        if (data.Properties.TryGetValue("item", out itemValue))
                         {
-                            item8 = (DropItem)Enum.Parse(typeof(DropItem), text99, true);
+                            item = (DropItem)Enum.Parse(typeof(DropItem), itemValue, true);
                         }
-                        return new Snake(name51, bounds52, tileset10, item8);
+                        return new Snake(id, bounds, tileset, item);
                     }
                 // ForcedRoomEntrance requires "triggerSent". distance defaults to 16, oneTime
                 // defaults to true, and removeTrigger defaults to the empty string.
                 case 59057370:
                     {
-                        string name52 = data.Properties["id"];
-                        Rectangle bounds53 = data.Bounds;
-                        Direction direction5 = Direction.Down;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        Direction direction = Direction.Down;
                         if (data.Properties.ContainsKey("direction"))
                         {
                             // Same direction rule as the other rotated objects. With no
                             // "direction" property and a rotation of 0, the entrance faces Down.
-                            direction5 = (Direction)Enum.Parse(typeof(Direction), data.Properties["direction"], true);
+                            direction = (Direction)Enum.Parse(typeof(Direction), data.Properties["direction"], true);
                         }
                         else if (data.Rotation == 0f)
                         {
-                            direction5 = Direction.Down;
+                            direction = Direction.Down;
                         }
-                        else if (Math.Abs(data.Rotation + 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation + MathHelper.PiOver2) <= 0.01f)
                         {
-                            direction5 = Direction.Right;
+                            direction = Direction.Right;
                         }
-                        else if (Math.Abs(data.Rotation - 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation - MathHelper.PiOver2) <= 0.01f)
                         {
-                            direction5 = Direction.Left;
+                            direction = Direction.Left;
                         }
                         else
                         {
-                            direction5 = Direction.Up;
+                            direction = Direction.Up;
                         }
-                        string triggerSent3 = data.Properties["triggerSent"];
+                        string triggerSent = data.Properties["triggerSent"];
                         int distance = 16;
-                        string text100;
-                        if (data.Properties.TryGetValue("distance", out text100))
+                        string distanceValue;
+                        if (data.Properties.TryGetValue("distance", out distanceValue))
                         {
-                            distance = int.Parse(text100, CultureInfo.InvariantCulture);
+                            distance = int.Parse(distanceValue, CultureInfo.InvariantCulture);
                         }
-                        bool oneTime10 = true;
-                        string text101;
-                        if (data.Properties.TryGetValue("oneTime", out text101))
+                        bool oneTime = true;
+                        string oneTimeValue;
+                        if (data.Properties.TryGetValue("oneTime", out oneTimeValue))
                         {
-                            oneTime10 = bool.Parse(text101);
+                            oneTime = bool.Parse(oneTimeValue);
                         }
                         string removeTrigger = "";
-                        string text102;
-                        if (data.Properties.TryGetValue("removeTrigger", out text102))
+                        string removeTriggerValue;
+                        if (data.Properties.TryGetValue("removeTrigger", out removeTriggerValue))
                         {
-                            removeTrigger = text102;
+                            removeTrigger = removeTriggerValue;
                         }
-                        return new ForcedRoomEntrance(name52, bounds53, direction5, triggerSent3, distance, oneTime10, removeTrigger);
+                        return new ForcedRoomEntrance(id, bounds, direction, triggerSent, distance, oneTime, removeTrigger);
                     }
                 // BossCrab takes only the id and bounds.
                 case 59742231:
                     {
-                        string name53 = data.Properties["id"];
-                        Rectangle bounds54 = data.Bounds;
-                        return new BossCrab(name53, bounds54);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new BossCrab(id, bounds);
                     }
                 // Torch. The map key "lit" feeds litByDefault. lit and litForever default to
                 // false, and both trigger names default to the empty string.
                 case 59977260:
                     {
-                        string name54 = data.Properties["id"];
-                        Rectangle bounds55 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         bool litByDefault = false;
-                        string text103;
-                        if (data.Properties.TryGetValue("lit", out text103))
+                        string litValue;
+                        if (data.Properties.TryGetValue("lit", out litValue))
                         {
-                            litByDefault = bool.Parse(text103);
+                            litByDefault = bool.Parse(litValue);
                         }
                         bool litForever = false;
-                        string text104;
-                        if (data.Properties.TryGetValue("litForever", out text104))
+                        string litForeverValue;
+                        if (data.Properties.TryGetValue("litForever", out litForeverValue))
                         {
-                            litForever = bool.Parse(text104);
+                            litForever = bool.Parse(litForeverValue);
                         }
                         string torchTrigger = "";
-                        string text105;
-                        if (data.Properties.TryGetValue("trigger", out text105))
+                        string triggerValue;
+                        if (data.Properties.TryGetValue("trigger", out triggerValue))
                         {
-                            torchTrigger = text105;
+                            torchTrigger = triggerValue;
                         }
                         string extinguishTrigger = "";
-                        string text106;
-                        if (data.Properties.TryGetValue("triggerExtinguish", out text106))
+                        string triggerExtinguishValue;
+                        if (data.Properties.TryGetValue("triggerExtinguish", out triggerExtinguishValue))
                         {
-                            extinguishTrigger = text106;
+                            extinguishTrigger = triggerExtinguishValue;
                         }
-                        return new Torch(name54, bounds55, litByDefault, litForever, torchTrigger, extinguishTrigger);
+                        return new Torch(id, bounds, litByDefault, litForever, torchTrigger, extinguishTrigger);
                     }
                 // CutableTile requires "tileset" and "tile". Its collision box defaults to x 0, y
                 // 0, width 16, height 16. isSolid defaults to false and low defaults to true.
                 case 63418217:
                     {
-                        string name55 = data.Properties["id"];
-                        Rectangle bounds56 = data.Bounds;
-                        string tileset11 = data.Properties["tileset"];
-                        int tile9 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
-                        bool isSolid2 = false;
-                        string text107;
-                        if (data.Properties.TryGetValue("isSolid", out text107))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        bool isSolid = false;
+                        string isSolidValue;
+                        if (data.Properties.TryGetValue("isSolid", out isSolidValue))
                         {
-                            isSolid2 = bool.Parse(text107);
+                            isSolid = bool.Parse(isSolidValue);
                         }
-                        int boundsX2 = 0;
-                        string text108;
-                        if (data.Properties.TryGetValue("boundsX", out text108))
+                        int boundsX = 0;
+                        string boundsXValue;
+                        if (data.Properties.TryGetValue("boundsX", out boundsXValue))
                         {
-                            boundsX2 = int.Parse(text108, CultureInfo.InvariantCulture);
+                            boundsX = int.Parse(boundsXValue, CultureInfo.InvariantCulture);
                         }
-                        int boundsY2 = 0;
-                        string text109;
-                        if (data.Properties.TryGetValue("boundsY", out text109))
+                        int boundsY = 0;
+                        string boundsYValue;
+                        if (data.Properties.TryGetValue("boundsY", out boundsYValue))
                         {
-                            boundsY2 = int.Parse(text109, CultureInfo.InvariantCulture);
+                            boundsY = int.Parse(boundsYValue, CultureInfo.InvariantCulture);
                         }
-                        int boundsWidth2 = 16;
-                        string text110;
-                        if (data.Properties.TryGetValue("boundsWidth", out text110))
+                        int boundsWidth = 16;
+                        string boundsWidthValue;
+                        if (data.Properties.TryGetValue("boundsWidth", out boundsWidthValue))
                         {
-                            boundsWidth2 = int.Parse(text110, CultureInfo.InvariantCulture);
+                            boundsWidth = int.Parse(boundsWidthValue, CultureInfo.InvariantCulture);
                         }
-                        int boundsHeight2 = 16;
-                        string text111;
-                        if (data.Properties.TryGetValue("boundsHeight", out text111))
+                        int boundsHeight = 16;
+                        string boundsHeightValue;
+                        if (data.Properties.TryGetValue("boundsHeight", out boundsHeightValue))
                         {
-                            boundsHeight2 = int.Parse(text111, CultureInfo.InvariantCulture);
+                            boundsHeight = int.Parse(boundsHeightValue, CultureInfo.InvariantCulture);
                         }
-                        bool low2 = true;
-                        string text112;
-                        if (data.Properties.TryGetValue("low", out text112))
+                        bool low = true;
+                        string lowValue;
+                        if (data.Properties.TryGetValue("low", out lowValue))
                         {
-                            low2 = bool.Parse(text112);
+                            low = bool.Parse(lowValue);
                         }
-                        return new CutableTile(name55, bounds56, tileset11, tile9, isSolid2, boundsX2, boundsY2, boundsWidth2, boundsHeight2, low2);
+                        return new CutableTile(id, bounds, tileset, tile, isSolid, boundsX, boundsY, boundsWidth, boundsHeight, low);
                     }
                 // Pot. Both items default to DropItem.None and both quantities default to 0.
                 // Nothing here checks that an item and its quantity are set together.
                 case 63856253:
                     {
-                        string name56 = data.Properties["id"];
-                        Rectangle bounds57 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         DropItem firstItem = DropItem.None;
-                        string text113;
-                        if (data.Properties.TryGetValue("firstItem", out text113))
+                        string firstItemValue;
+                        if (data.Properties.TryGetValue("firstItem", out firstItemValue))
                         {
-                            firstItem = (DropItem)Enum.Parse(typeof(DropItem), text113, true);
+                            firstItem = (DropItem)Enum.Parse(typeof(DropItem), firstItemValue, true);
                         }
                         int firstItemQuantity = 0;
-                        string text114;
-                        if (data.Properties.TryGetValue("firstItemQuantity", out text114))
+                        string firstItemQuantityValue;
+                        if (data.Properties.TryGetValue("firstItemQuantity", out firstItemQuantityValue))
                         {
-                            firstItemQuantity = int.Parse(text114, CultureInfo.InvariantCulture);
+                            firstItemQuantity = int.Parse(firstItemQuantityValue, CultureInfo.InvariantCulture);
                         }
                         DropItem repeatItem = DropItem.None;
-                        string text115;
-                        if (data.Properties.TryGetValue("repeatItem", out text115))
+                        string repeatItemValue;
+                        if (data.Properties.TryGetValue("repeatItem", out repeatItemValue))
                         {
-                            repeatItem = (DropItem)Enum.Parse(typeof(DropItem), text115, true);
+                            repeatItem = (DropItem)Enum.Parse(typeof(DropItem), repeatItemValue, true);
                         }
                         int repeatItemQuantity = 0;
-                        string text116;
-                        if (data.Properties.TryGetValue("repeatItemQuantity", out text116))
+                        string repeatItemQuantityValue;
+                        if (data.Properties.TryGetValue("repeatItemQuantity", out repeatItemQuantityValue))
                         {
-                            repeatItemQuantity = int.Parse(text116, CultureInfo.InvariantCulture);
+                            repeatItemQuantity = int.Parse(repeatItemQuantityValue, CultureInfo.InvariantCulture);
                         }
-                        return new Pot(name56, bounds57, firstItem, firstItemQuantity, repeatItem, repeatItemQuantity);
+                        return new Pot(id, bounds, firstItem, firstItemQuantity, repeatItem, repeatItemQuantity);
                     }
                 // RegionTrigger. Every trigger name defaults to the empty string. oneTime defaults
                 // to false, contain to true, padding to 0, and triggerMask to Masks.Player.
                 case 65625465:
                     {
-                        string name57 = data.Properties["id"];
-                        Rectangle bounds58 = data.Bounds;
-                        string removeTrigger2 = "";
-                        string text117;
-                        if (data.Properties.TryGetValue("triggerRemove", out text117))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string triggerRemove = "";
+                        string triggerRemoveValue;
+                        if (data.Properties.TryGetValue("triggerRemove", out triggerRemoveValue))
                         {
-                            removeTrigger2 = text117;
+                            triggerRemove = triggerRemoveValue;
                         }
                         string enterTriggerSent = "";
-                        string text118;
-                        if (data.Properties.TryGetValue("enterTriggerSent", out text118))
+                        string enterTriggerSentValue;
+                        if (data.Properties.TryGetValue("enterTriggerSent", out enterTriggerSentValue))
                         {
-                            enterTriggerSent = text118;
+                            enterTriggerSent = enterTriggerSentValue;
                         }
                         string exitTriggerSent = "";
-                        string text119;
-                        if (data.Properties.TryGetValue("exitTriggerSent", out text119))
+                        string exitTriggerSentValue;
+                        if (data.Properties.TryGetValue("exitTriggerSent", out exitTriggerSentValue))
                         {
-                            exitTriggerSent = text119;
+                            exitTriggerSent = exitTriggerSentValue;
                         }
                         string stayTriggerSent = "";
-                        string text120;
-                        if (data.Properties.TryGetValue("stayTriggerSent", out text120))
+                        string stayTriggerSentValue;
+                        if (data.Properties.TryGetValue("stayTriggerSent", out stayTriggerSentValue))
                         {
-                            stayTriggerSent = text120;
+                            stayTriggerSent = stayTriggerSentValue;
                         }
-                        bool oneTime11 = false;
-                        string text121;
-                        if (data.Properties.TryGetValue("oneTime", out text121))
+                        bool oneTime = false;
+                        string oneTimeValue;
+                        if (data.Properties.TryGetValue("oneTime", out oneTimeValue))
                         {
-                            oneTime11 = bool.Parse(text121);
+                            oneTime = bool.Parse(oneTimeValue);
                         }
                         bool contain = true;
-                        string text122;
-                        if (data.Properties.TryGetValue("contain", out text122))
+                        string containValue;
+                        if (data.Properties.TryGetValue("contain", out containValue))
                         {
-                            contain = bool.Parse(text122);
+                            contain = bool.Parse(containValue);
                         }
                         int padding = 0;
-                        string text123;
-                        if (data.Properties.TryGetValue("padding", out text123))
+                        string paddingValue;
+                        if (data.Properties.TryGetValue("padding", out paddingValue))
                         {
-                            padding = int.Parse(text123, CultureInfo.InvariantCulture);
+                            padding = int.Parse(paddingValue, CultureInfo.InvariantCulture);
                         }
                         Masks triggerMask = Masks.Player;
-                        string text124;
-                        if (data.Properties.TryGetValue("triggerMask", out text124))
+                        string triggerMaskValue;
+                        if (data.Properties.TryGetValue("triggerMask", out triggerMaskValue))
                         {
                             // Enum.Parse also accepts a comma-separated list of member names, such
                             // as "Player, Enemy", and combines them into one value. Names are
                             // matched ignoring case here.
-                            triggerMask = (Masks)Enum.Parse(typeof(Masks), text124, true);
+                            triggerMask = (Masks)Enum.Parse(typeof(Masks), triggerMaskValue, true);
                         }
-                        return new RegionTrigger(name57, bounds58, removeTrigger2, enterTriggerSent, exitTriggerSent, stayTriggerSent, oneTime11, contain, padding, triggerMask);
+                        return new RegionTrigger(id, bounds, triggerRemove, enterTriggerSent, exitTriggerSent, stayTriggerSent, oneTime, contain, padding, triggerMask);
                     }
                 // QuestItemPickup requires "itemName", "targetMap" and "targetMarker".
                 case 65949259:
                     {
-                        string name58 = data.Properties["id"];
-                        Rectangle bounds59 = data.Bounds;
-                        string itemName3 = data.Properties["itemName"];
-                        string targetMap4 = data.Properties["targetMap"];
-                        string targetMarker3 = data.Properties["targetMarker"];
-                        return new QuestItemPickup(name58, bounds59, itemName3, targetMap4, targetMarker3);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string itemName = data.Properties["itemName"];
+                        string targetMap = data.Properties["targetMap"];
+                        string targetMarker = data.Properties["targetMarker"];
+                        return new QuestItemPickup(id, bounds, itemName, targetMap, targetMarker);
                     }
                 // Bat reads an optional drop item, which defaults to DropItem.None.
                 case 68174239:
                     {
-                        string name59 = data.Properties["id"];
-                        Rectangle bounds60 = data.Bounds;
-                        DropItem item9 = DropItem.None;
-                        string text125;
-                        if (data.Properties.TryGetValue("item", out text125))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        DropItem item = DropItem.None;
+                        string itemValue;
+                        if (data.Properties.TryGetValue("item", out itemValue))
                         {
-                            item9 = (DropItem)Enum.Parse(typeof(DropItem), text125, true);
+                            item = (DropItem)Enum.Parse(typeof(DropItem), itemValue, true);
                         }
-                        return new Bat(name59, bounds60, item9);
+                        return new Bat(id, bounds, item);
                     }
                 case 77041364:
                     // HunterSwordChallengeLogic is built from the id alone; the record's bounds
@@ -1290,428 +1290,428 @@ namespace Shipwreck.Entities
                 // true.
                 case 78073128:
                     {
-                        string name60 = data.Properties["id"];
-                        Rectangle bounds61 = data.Bounds;
-                        string tileset12 = data.Properties["tileset"];
-                        int tile10 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
                         bool startOpen = false;
-                        string text126;
-                        if (data.Properties.TryGetValue("startOpen", out text126))
+                        string startOpenValue;
+                        if (data.Properties.TryGetValue("startOpen", out startOpenValue))
                         {
-                            startOpen = bool.Parse(text126);
+                            startOpen = bool.Parse(startOpenValue);
                         }
                         bool extendUp = false;
-                        string text127;
-                        if (data.Properties.TryGetValue("extendUp", out text127))
+                        string extendUpValue;
+                        if (data.Properties.TryGetValue("extendUp", out extendUpValue))
                         {
-                            extendUp = bool.Parse(text127);
+                            extendUp = bool.Parse(extendUpValue);
                         }
-                        bool state2 = true;
-                        string text128;
-                        if (data.Properties.TryGetValue("rememberState", out text128))
+                        bool rememberState = true;
+                        string rememberStateValue;
+                        if (data.Properties.TryGetValue("rememberState", out rememberStateValue))
                         {
-                            state2 = bool.Parse(text128);
+                            rememberState = bool.Parse(rememberStateValue);
                         }
-                        string trigger8 = "";
-                        string text129;
-                        if (data.Properties.TryGetValue("triggerOpen", out text129))
+                        string triggerOpen = "";
+                        string triggerOpenValue;
+                        if (data.Properties.TryGetValue("triggerOpen", out triggerOpenValue))
                         {
-                            trigger8 = text129;
+                            triggerOpen = triggerOpenValue;
                         }
-                        string trigger9 = "";
-                        string text130;
-                        if (data.Properties.TryGetValue("triggerClose", out text130))
+                        string triggerClose = "";
+                        string triggerCloseValue;
+                        if (data.Properties.TryGetValue("triggerClose", out triggerCloseValue))
                         {
-                            trigger9 = text130;
+                            triggerClose = triggerCloseValue;
                         }
-                        return new TriggeredDoor(name60, bounds61, tileset12, tile10, startOpen, extendUp, state2, trigger8, trigger9);
+                        return new TriggeredDoor(id, bounds, tileset, tile, startOpen, extendUp, rememberState, triggerOpen, triggerClose);
                     }
                 // Pedestal takes its arguments in a different order from the other constructors:
                 // id, then the "item" property, then bounds. "item" is a required plain string
                 // here, not a DropItem.
                 case 79547719:
                     {
-                        string item10 = data.Properties["id"];
-                        string item11 = data.Properties["item"];
-                        Rectangle bounds62 = data.Bounds;
-                        return new Pedestal(item10, item11, bounds62);
+                        string id = data.Properties["id"];
+                        string item = data.Properties["item"];
+                        Rectangle bounds = data.Bounds;
+                        return new Pedestal(id, item, bounds);
                     }
                 // Flame takes the raw rotation directly.
                 case 81538291:
                     {
-                        string name61 = data.Properties["id"];
-                        Rectangle bounds63 = data.Bounds;
-                        float rotation4 = data.Rotation;
-                        return new Flame(name61, bounds63, rotation4);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        float rotation = data.Rotation;
+                        return new Flame(id, bounds, rotation);
                     }
                 // MusicRegion requires "musicOnEnter". musicOnExit defaults to the empty string.
                 case 83746593:
                     {
-                        string name62 = data.Properties["id"];
-                        Rectangle bounds64 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string musicOnEnter = data.Properties["musicOnEnter"];
                         string musicOnExit = "";
-                        string text131;
-                        if (data.Properties.TryGetValue("musicOnExit", out text131))
+                        string musicOnExitValue;
+                        if (data.Properties.TryGetValue("musicOnExit", out musicOnExitValue))
                         {
-                            musicOnExit = text131;
+                            musicOnExit = musicOnExitValue;
                         }
-                        return new MusicRegion(name62, bounds64, musicOnEnter, musicOnExit);
+                        return new MusicRegion(id, bounds, musicOnEnter, musicOnExit);
                     }
                 // RockShooter reads an optional drop item, which defaults to DropItem.None.
                 case 86725475:
                     {
-                        string name63 = data.Properties["id"];
-                        Rectangle bounds65 = data.Bounds;
-                        DropItem item12 = DropItem.None;
-                        string text132;
-                        if (data.Properties.TryGetValue("item", out text132))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        DropItem item = DropItem.None;
+                        string itemValue;
+                        if (data.Properties.TryGetValue("item", out itemValue))
                         {
-                            item12 = (DropItem)Enum.Parse(typeof(DropItem), text132, true);
+                            item = (DropItem)Enum.Parse(typeof(DropItem), itemValue, true);
                         }
-                        return new RockShooter(name63, bounds65, item12);
+                        return new RockShooter(id, bounds, item);
                     }
                 // TriggerChainer requires "trigger" and "triggerSent". oneTime defaults to false.
                 case 86976893:
                     {
-                        string name64 = data.Properties["id"];
-                        Rectangle bounds66 = data.Bounds;
-                        bool oneTime12 = false;
-                        string text133;
-                        if (data.Properties.TryGetValue("oneTime", out text133))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        bool oneTime = false;
+                        string oneTimeValue;
+                        if (data.Properties.TryGetValue("oneTime", out oneTimeValue))
                         {
-                            oneTime12 = bool.Parse(text133);
+                            oneTime = bool.Parse(oneTimeValue);
                         }
                         string triggerActivate = data.Properties["trigger"];
-                        string text134 = data.Properties["triggerSent"];
-                        return new TriggerChainer(name64, bounds66, oneTime12, triggerActivate, text134);
+                        string triggerSent = data.Properties["triggerSent"];
+                        return new TriggerChainer(id, bounds, oneTime, triggerActivate, triggerSent);
                     }
                 // RoomReset. triggerRemove is optional and defaults to the empty string.
                 case 89755033:
                     {
-                        string name65 = data.Properties["id"];
-                        Rectangle bounds67 = data.Bounds;
-                        string triggerRemove2 = "";
-                        string text135;
-                        if (data.Properties.TryGetValue("triggerRemove", out text135))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string triggerRemove = "";
+                        string triggerRemoveValue;
+                        if (data.Properties.TryGetValue("triggerRemove", out triggerRemoveValue))
                         {
-                            triggerRemove2 = text135;
+                            triggerRemove = triggerRemoveValue;
                         }
-                        return new RoomReset(name65, bounds67, triggerRemove2);
+                        return new RoomReset(id, bounds, triggerRemove);
                     }
                 // MapRegion takes only the id and bounds.
                 case 90726288:
                     {
-                        string item13 = data.Properties["id"];
-                        Rectangle bounds68 = data.Bounds;
-                        return new MapRegion(item13, bounds68);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new MapRegion(id, bounds);
                     }
                 // TimeTrigger requires an integer "interval" and "intervalTriggerSent".
                 // initialTime defaults to -1 when absent, and triggerRemove defaults to the empty
                 // string.
                 case 91979143:
                     {
-                        string name66 = data.Properties["id"];
-                        Rectangle bounds69 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         int interval = int.Parse(data.Properties["interval"], CultureInfo.InvariantCulture);
                         string intervalTriggerSent = data.Properties["intervalTriggerSent"];
                         // -1 is passed when the key is absent, so it marks the unset case. A map
                         // that stores -1 explicitly gives the same result.
                         int initialTime = -1;
-                        string text136;
-                        if (data.Properties.TryGetValue("initialTime", out text136))
+                        string initialTimeValue;
+                        if (data.Properties.TryGetValue("initialTime", out initialTimeValue))
                         {
-                            initialTime = int.Parse(text136, CultureInfo.InvariantCulture);
+                            initialTime = int.Parse(initialTimeValue, CultureInfo.InvariantCulture);
                         }
-                        string triggerRemove3 = "";
-                        string text137;
-                        if (data.Properties.TryGetValue("triggerRemove", out text137))
+                        string triggerRemove = "";
+                        string triggerRemoveValue;
+                        if (data.Properties.TryGetValue("triggerRemove", out triggerRemoveValue))
                         {
-                            triggerRemove3 = text137;
+                            triggerRemove = triggerRemoveValue;
                         }
-                        return new TimeTrigger(name66, bounds69, interval, intervalTriggerSent, initialTime, triggerRemove3);
+                        return new TimeTrigger(id, bounds, interval, intervalTriggerSent, initialTime, triggerRemove);
                     }
                 // TriggerBoolean requires trigger1, trigger2 and triggerSent. The undo triggers
                 // and triggerReset default to the empty string.
                 case 92948841:
                     {
-                        string name67 = data.Properties["id"];
-                        Rectangle bounds70 = data.Bounds;
-                        string trigger10 = data.Properties["trigger1"];
-                        string undoTrigger = "";
-                        string text138;
-                        if (data.Properties.TryGetValue("undoTrigger1", out text138))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string trigger1 = data.Properties["trigger1"];
+                        string undoTrigger1 = "";
+                        string undoTrigger1Value;
+                        if (data.Properties.TryGetValue("undoTrigger1", out undoTrigger1Value))
                         {
-                            undoTrigger = text138;
+                            undoTrigger1 = undoTrigger1Value;
                         }
-                        string trigger11 = data.Properties["trigger2"];
+                        string trigger2 = data.Properties["trigger2"];
                         string undoTrigger2 = "";
-                        string text139;
-                        if (data.Properties.TryGetValue("undoTrigger2", out text139))
+                        string undoTrigger2Value;
+                        if (data.Properties.TryGetValue("undoTrigger2", out undoTrigger2Value))
                         {
-                            undoTrigger2 = text139;
+                            undoTrigger2 = undoTrigger2Value;
                         }
-                        string text140 = data.Properties["triggerSent"];
+                        string triggerSent = data.Properties["triggerSent"];
                         string undoTriggerSent = "";
-                        string text141;
-                        if (data.Properties.TryGetValue("undoTriggerSent", out text141))
+                        string undoTriggerSentValue;
+                        if (data.Properties.TryGetValue("undoTriggerSent", out undoTriggerSentValue))
                         {
-                            undoTriggerSent = text141;
+                            undoTriggerSent = undoTriggerSentValue;
                         }
-                        string triggerReset3 = "";
-                        string text142;
-                        if (data.Properties.TryGetValue("triggerReset", out text142))
+                        string triggerReset = "";
+                        string triggerResetValue;
+                        if (data.Properties.TryGetValue("triggerReset", out triggerResetValue))
                         {
-                            triggerReset3 = text142;
+                            triggerReset = triggerResetValue;
                         }
-                        return new TriggerBoolean(name67, bounds70, trigger10, undoTrigger, trigger11, undoTrigger2, text140, undoTriggerSent, triggerReset3);
+                        return new TriggerBoolean(id, bounds, trigger1, undoTrigger1, trigger2, undoTrigger2, triggerSent, undoTriggerSent, triggerReset);
                     }
                 // LockedDoor requires "tileset" and "tile". The direction comes from "direction"
                 // or from the rotation. extendUp defaults to false, and unlockedTriggerSent
                 // defaults to the empty string.
                 case 94411460:
                     {
-                        string name68 = data.Properties["id"];
-                        Rectangle bounds71 = data.Bounds;
-                        string tileset13 = data.Properties["tileset"];
-                        int tile11 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
-                        Direction direction6 = Direction.Down;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        Direction direction = Direction.Down;
                         if (data.Properties.ContainsKey("direction"))
                         {
                             // Same direction rule as the other rotated objects. This branch
                             // derives only the Direction; the raw rotation is not passed on.
-                            direction6 = (Direction)Enum.Parse(typeof(Direction), data.Properties["direction"], true);
+                            direction = (Direction)Enum.Parse(typeof(Direction), data.Properties["direction"], true);
                         }
                         else if (data.Rotation == 0f)
                         {
-                            direction6 = Direction.Down;
+                            direction = Direction.Down;
                         }
-                        else if (Math.Abs(data.Rotation + 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation + MathHelper.PiOver2) <= 0.01f)
                         {
-                            direction6 = Direction.Right;
+                            direction = Direction.Right;
                         }
-                        else if (Math.Abs(data.Rotation - 1.57079637f) <= 0.01f)
+                        else if (Math.Abs(data.Rotation - MathHelper.PiOver2) <= 0.01f)
                         {
-                            direction6 = Direction.Left;
+                            direction = Direction.Left;
                         }
                         else
                         {
-                            direction6 = Direction.Up;
+                            direction = Direction.Up;
                         }
-                        bool extendUp2 = false;
-                        string text143;
-                        if (data.Properties.TryGetValue("extendUp", out text143))
+                        bool extendUp = false;
+                        string extendUpValue;
+                        if (data.Properties.TryGetValue("extendUp", out extendUpValue))
                         {
-                            extendUp2 = bool.Parse(text143);
+                            extendUp = bool.Parse(extendUpValue);
                         }
                         string unlockedTriggerSent = "";
-                        string text144;
-                        if (data.Properties.TryGetValue("unlockedTriggerSent", out text144))
+                        string unlockedTriggerSentValue;
+                        if (data.Properties.TryGetValue("unlockedTriggerSent", out unlockedTriggerSentValue))
                         {
-                            unlockedTriggerSent = text144;
+                            unlockedTriggerSent = unlockedTriggerSentValue;
                         }
-                        return new LockedDoor(name68, bounds71, tileset13, tile11, direction6, extendUp2, unlockedTriggerSent);
+                        return new LockedDoor(id, bounds, tileset, tile, direction, extendUp, unlockedTriggerSent);
                     }
                 // MovableBlock requires "tileset" and "tile". storePosition defaults to false.
                 case 94439675:
                     {
-                        string name69 = data.Properties["id"];
-                        Rectangle bounds72 = data.Bounds;
-                        string tileset14 = data.Properties["tileset"];
-                        int tile12 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
                         bool storePosition = false;
-                        string text145;
-                        if (data.Properties.TryGetValue("storePosition", out text145))
+                        string storePositionValue;
+                        if (data.Properties.TryGetValue("storePosition", out storePositionValue))
                         {
-                            storePosition = bool.Parse(text145);
+                            storePosition = bool.Parse(storePositionValue);
                         }
-                        return new MovableBlock(name69, bounds72, tileset14, tile12, storePosition);
+                        return new MovableBlock(id, bounds, tileset, tile, storePosition);
                     }
                 // StaticObject requires its whole collision box and "low", unlike CutableTile,
                 // which defaults them. Only drawOrder is optional, defaulting to 0.
                 case 95162652:
                     {
-                        string name70 = data.Properties["id"];
-                        Rectangle bounds73 = data.Bounds;
-                        string tileset15 = data.Properties["tileset"];
-                        int tile13 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
-                        int boundsX3 = int.Parse(data.Properties["boundsX"], CultureInfo.InvariantCulture);
-                        int boundsY3 = int.Parse(data.Properties["boundsY"], CultureInfo.InvariantCulture);
-                        int boundsWidth3 = int.Parse(data.Properties["boundsWidth"], CultureInfo.InvariantCulture);
-                        int boundsHeight3 = int.Parse(data.Properties["boundsHeight"], CultureInfo.InvariantCulture);
-                        bool low3 = bool.Parse(data.Properties["low"]);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        int boundsX = int.Parse(data.Properties["boundsX"], CultureInfo.InvariantCulture);
+                        int boundsY = int.Parse(data.Properties["boundsY"], CultureInfo.InvariantCulture);
+                        int boundsWidth = int.Parse(data.Properties["boundsWidth"], CultureInfo.InvariantCulture);
+                        int boundsHeight = int.Parse(data.Properties["boundsHeight"], CultureInfo.InvariantCulture);
+                        bool low = bool.Parse(data.Properties["low"]);
                         int drawOrder = 0;
-                        string text146;
-                        if (data.Properties.TryGetValue("drawOrder", out text146))
+                        string drawOrderValue;
+                        if (data.Properties.TryGetValue("drawOrder", out drawOrderValue))
                         {
-                            drawOrder = int.Parse(text146, CultureInfo.InvariantCulture);
+                            drawOrder = int.Parse(drawOrderValue, CultureInfo.InvariantCulture);
                         }
-                        return new StaticObject(name70, bounds73, tileset15, tile13, boundsX3, boundsY3, boundsWidth3, boundsHeight3, low3, drawOrder);
+                        return new StaticObject(id, bounds, tileset, tile, boundsX, boundsY, boundsWidth, boundsHeight, low, drawOrder);
                     }
                 // TripWire requires "layer" and "trigger".
                 case 95488968:
                     {
-                        string name71 = data.Properties["id"];
-                        Rectangle bounds74 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string layer = data.Properties["layer"];
-                        string trigger12 = data.Properties["trigger"];
-                        return new TripWire(name71, bounds74, layer, trigger12);
+                        string trigger = data.Properties["trigger"];
+                        return new TripWire(id, bounds, layer, trigger);
                     }
                 // SimpleDoor requires "tileset" and "tile". extendUp defaults to false, and both
                 // locked flags default to true.
                 case 8687134:
                     {
-                        string name73 = data.Properties["id"];
-                        Rectangle bounds76 = data.Bounds;
-                        string tileset16 = data.Properties["tileset"];
-                        int tile14 = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
-                        bool extendUp3 = false;
-                        string text152;
-                        if (data.Properties.TryGetValue("extendUp", out text152))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string tileset = data.Properties["tileset"];
+                        int tile = int.Parse(data.Properties["tile"], CultureInfo.InvariantCulture);
+                        bool extendUp = false;
+                        string extendUpValue;
+                        if (data.Properties.TryGetValue("extendUp", out extendUpValue))
                         {
-                            extendUp3 = bool.Parse(text152);
+                            extendUp = bool.Parse(extendUpValue);
                         }
                         bool lockedDuringStorm = true;
-                        string text153;
-                        if (data.Properties.TryGetValue("lockedDuringStorm", out text153))
+                        string lockedDuringStormValue;
+                        if (data.Properties.TryGetValue("lockedDuringStorm", out lockedDuringStormValue))
                         {
-                            lockedDuringStorm = bool.Parse(text153);
+                            lockedDuringStorm = bool.Parse(lockedDuringStormValue);
                         }
                         bool lockedDuringLighthouse = true;
-                        string text154;
-                        if (data.Properties.TryGetValue("lockedDuringLighthouse", out text154))
+                        string lockedDuringLighthouseValue;
+                        if (data.Properties.TryGetValue("lockedDuringLighthouse", out lockedDuringLighthouseValue))
                         {
-                            lockedDuringLighthouse = bool.Parse(text154);
+                            lockedDuringLighthouse = bool.Parse(lockedDuringLighthouseValue);
                         }
-                        return new SimpleDoor(name73, bounds76, tileset16, tile14, extendUp3, lockedDuringStorm, lockedDuringLighthouse);
+                        return new SimpleDoor(id, bounds, tileset, tile, extendUp, lockedDuringStorm, lockedDuringLighthouse);
                     }
                 // Spikes. Trigger names default to the empty string, and startHidden and
                 // storeState default to true. triggerHide2 is read last but is still passed as the
                 // final argument.
                 case 14230532:
                     {
-                        string name74 = data.Properties["id"];
-                        Rectangle bounds77 = data.Bounds;
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
                         string triggerShow = "";
-                        string text155;
-                        if (data.Properties.TryGetValue("triggerShow", out text155))
+                        string triggerShowValue;
+                        if (data.Properties.TryGetValue("triggerShow", out triggerShowValue))
                         {
-                            triggerShow = text155;
+                            triggerShow = triggerShowValue;
                         }
                         string triggerHide = "";
-                        string text156;
-                        if (data.Properties.TryGetValue("triggerHide", out text156))
+                        string triggerHideValue;
+                        if (data.Properties.TryGetValue("triggerHide", out triggerHideValue))
                         {
-                            triggerHide = text156;
+                            triggerHide = triggerHideValue;
                         }
                         bool startHidden = true;
-                        string text157;
-                        if (data.Properties.TryGetValue("startHidden", out text157))
+                        string startHiddenValue;
+                        if (data.Properties.TryGetValue("startHidden", out startHiddenValue))
                         {
-                            startHidden = bool.Parse(text157);
+                            startHidden = bool.Parse(startHiddenValue);
                         }
-                        bool storeState4 = true;
-                        string text158;
-                        if (data.Properties.TryGetValue("storeState", out text158))
+                        bool storeState = true;
+                        string storeStateValue;
+                        if (data.Properties.TryGetValue("storeState", out storeStateValue))
                         {
-                            storeState4 = bool.Parse(text158);
+                            storeState = bool.Parse(storeStateValue);
                         }
                         string triggerHide2 = "";
-                        string text159;
-                        if (data.Properties.TryGetValue("triggerHide2", out text159))
+                        string triggerHide2Value;
+                        if (data.Properties.TryGetValue("triggerHide2", out triggerHide2Value))
                         {
-                            triggerHide2 = text159;
+                            triggerHide2 = triggerHide2Value;
                         }
-                        return new Spikes(name74, bounds77, triggerShow, triggerHide, startHidden, storeState4, triggerHide2);
+                        return new Spikes(id, bounds, triggerShow, triggerHide, startHidden, storeState, triggerHide2);
                     }
                 // Pillar takes only the id and bounds.
                 case 45582589:
                     {
-                        string name75 = data.Properties["id"];
-                        Rectangle bounds78 = data.Bounds;
-                        return new Pillar(name75, bounds78);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new Pillar(id, bounds);
                     }
                 // Sign requires "text".
                 case 96143445:
                     {
-                        string name76 = data.Properties["id"];
-                        Rectangle bounds79 = data.Bounds;
-                        string text160 = data.Properties["text"];
-                        return new Sign(name76, bounds79, text160);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string text = data.Properties["text"];
+                        return new Sign(id, bounds, text);
                     }
                 // MovingPathRoom takes only the id and bounds.
                 case 31025957:
                     {
-                        string name77 = data.Properties["id"];
-                        Rectangle bounds80 = data.Bounds;
-                        return new MovingPathRoom(name77, bounds80);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new MovingPathRoom(id, bounds);
                     }
                 // TriggerCycler requires "trigger", "triggerSent1" and "triggerSent2".
                 // triggerSent3 through triggerSent10 default to the empty string, so a cycle has 2
                 // to 10 entries. The keys are read separately and are never checked for gaps.
                 case 11202721:
                     {
-                        string name78 = data.Properties["id"];
-                        Rectangle bounds81 = data.Bounds;
-                        string trigger13 = data.Properties["trigger"];
-                        string triggerSent4 = data.Properties["triggerSent1"];
-                        string triggerSent5 = data.Properties["triggerSent2"];
-                        string triggerSent6 = "";
-                        string text161;
-                        if (data.Properties.TryGetValue("triggerSent3", out text161))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string trigger = data.Properties["trigger"];
+                        string triggerSent1 = data.Properties["triggerSent1"];
+                        string triggerSent2 = data.Properties["triggerSent2"];
+                        string triggerSent3 = "";
+                        string triggerSent3Value;
+                        if (data.Properties.TryGetValue("triggerSent3", out triggerSent3Value))
                         {
-                            triggerSent6 = text161;
+                            triggerSent3 = triggerSent3Value;
+                        }
+                        string triggerSent4 = "";
+                        string triggerSent4Value;
+                        if (data.Properties.TryGetValue("triggerSent4", out triggerSent4Value))
+                        {
+                            triggerSent4 = triggerSent4Value;
+                        }
+                        string triggerSent5 = "";
+                        string triggerSent5Value;
+                        if (data.Properties.TryGetValue("triggerSent5", out triggerSent5Value))
+                        {
+                            triggerSent5 = triggerSent5Value;
+                        }
+                        string triggerSent6 = "";
+                        string triggerSent6Value;
+                        if (data.Properties.TryGetValue("triggerSent6", out triggerSent6Value))
+                        {
+                            triggerSent6 = triggerSent6Value;
                         }
                         string triggerSent7 = "";
-                        string text162;
-                        if (data.Properties.TryGetValue("triggerSent4", out text162))
+                        string triggerSent7Value;
+                        if (data.Properties.TryGetValue("triggerSent7", out triggerSent7Value))
                         {
-                            triggerSent7 = text162;
+                            triggerSent7 = triggerSent7Value;
                         }
                         string triggerSent8 = "";
-                        string text163;
-                        if (data.Properties.TryGetValue("triggerSent5", out text163))
+                        string triggerSent8Value;
+                        if (data.Properties.TryGetValue("triggerSent8", out triggerSent8Value))
                         {
-                            triggerSent8 = text163;
+                            triggerSent8 = triggerSent8Value;
                         }
                         string triggerSent9 = "";
-                        string text164;
-                        if (data.Properties.TryGetValue("triggerSent6", out text164))
+                        string triggerSent9Value;
+                        if (data.Properties.TryGetValue("triggerSent9", out triggerSent9Value))
                         {
-                            triggerSent9 = text164;
+                            triggerSent9 = triggerSent9Value;
                         }
                         string triggerSent10 = "";
-                        string text165;
-                        if (data.Properties.TryGetValue("triggerSent7", out text165))
+                        string triggerSent10Value;
+                        if (data.Properties.TryGetValue("triggerSent10", out triggerSent10Value))
                         {
-                            triggerSent10 = text165;
+                            triggerSent10 = triggerSent10Value;
                         }
-                        string triggerSent11 = "";
-                        string text166;
-                        if (data.Properties.TryGetValue("triggerSent8", out text166))
-                        {
-                            triggerSent11 = text166;
-                        }
-                        string triggerSent12 = "";
-                        string text167;
-                        if (data.Properties.TryGetValue("triggerSent9", out text167))
-                        {
-                            triggerSent12 = text167;
-                        }
-                        string triggerSent13 = "";
-                        string text168;
-                        if (data.Properties.TryGetValue("triggerSent10", out text168))
-                        {
-                            triggerSent13 = text168;
-                        }
-                        return new TriggerCycler(name78, bounds81, trigger13, triggerSent4, triggerSent5, triggerSent6, triggerSent7, triggerSent8, triggerSent9, triggerSent10, triggerSent11, triggerSent12, triggerSent13);
+                        return new TriggerCycler(id, bounds, trigger, triggerSent1, triggerSent2, triggerSent3, triggerSent4, triggerSent5, triggerSent6, triggerSent7, triggerSent8, triggerSent9, triggerSent10);
                     }
                 // BossBird takes only the id and bounds.
                 case 13684206:
                     {
-                        string name79 = data.Properties["id"];
-                        Rectangle bounds82 = data.Bounds;
-                        return new BossBird(name79, bounds82);
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        return new BossBird(id, bounds);
                     }
                 default:
                     // Unknown type numbers are logged and give null instead of throwing, so one
@@ -1723,40 +1723,40 @@ namespace Shipwreck.Entities
                 // string, and defaultState defaults to true.
                 case 11090248:
                     {
-                        string name72 = data.Properties["id"];
-                        Rectangle bounds75 = data.Bounds;
-                        string layer2 = data.Properties["layer"];
-                        string triggerOn2 = "";
-                        string text147;
-                        if (data.Properties.TryGetValue("triggerOn", out text147))
+                        string id = data.Properties["id"];
+                        Rectangle bounds = data.Bounds;
+                        string layer = data.Properties["layer"];
+                        string triggerOn = "";
+                        string triggerOnValue;
+                        if (data.Properties.TryGetValue("triggerOn", out triggerOnValue))
                         {
-                            triggerOn2 = text147;
+                            triggerOn = triggerOnValue;
                         }
-                        string triggerOff2 = "";
-                        string text148;
-                        if (data.Properties.TryGetValue("triggerOff", out text148))
+                        string triggerOff = "";
+                        string triggerOffValue;
+                        if (data.Properties.TryGetValue("triggerOff", out triggerOffValue))
                         {
-                            triggerOff2 = text148;
+                            triggerOff = triggerOffValue;
                         }
                         string markerOn = "";
-                        string text149;
-                        if (data.Properties.TryGetValue("markerOn", out text149))
+                        string markerOnValue;
+                        if (data.Properties.TryGetValue("markerOn", out markerOnValue))
                         {
-                            markerOn = text149;
+                            markerOn = markerOnValue;
                         }
                         string markerOff = "";
-                        string text150;
-                        if (data.Properties.TryGetValue("markerOff", out text150))
+                        string markerOffValue;
+                        if (data.Properties.TryGetValue("markerOff", out markerOffValue))
                         {
-                            markerOff = text150;
+                            markerOff = markerOffValue;
                         }
                         bool defaultState = true;
-                        string text151;
-                        if (data.Properties.TryGetValue("defaultState", out text151))
+                        string defaultStateValue;
+                        if (data.Properties.TryGetValue("defaultState", out defaultStateValue))
                         {
-                            defaultState = bool.Parse(text151);
+                            defaultState = bool.Parse(defaultStateValue);
                         }
-                        return new TileToggle(name72, bounds75, layer2, triggerOn2, triggerOff2, markerOn, markerOff, defaultState);
+                        return new TileToggle(id, bounds, layer, triggerOn, triggerOff, markerOn, markerOff, defaultState);
                     }
             }
         }
