@@ -161,7 +161,7 @@ namespace Shipwreck.Entities
 		{
 			// Message 2 is damage. It is ignored while the boss is invulnerable or already dead,
 			// so one defeat cannot run twice.
-			if (damageCooldown <= 0 && health > 0 && messageId == 2)
+			if (damageCooldown <= 0 && health > 0 && messageId == Messages.Damage)
 			{
 				DamageData data = (DamageData)messageData;
 				health -= data.DamageAmount;
@@ -175,7 +175,7 @@ namespace Shipwreck.Entities
 					GameStateManager.SaveCurrentState();
 					// The boss stays in the world until the poof sequence finishes. Only then does
 					// it send "boss_clear" and remove itself.
-					ScriptLayer.Instance.RunSequence(new BossPoofSequence(Collider.WorldBounds, 15f, () => { SendMessage(1, "boss_clear"); World.Remove(this); }));
+					ScriptLayer.Instance.RunSequence(new BossPoofSequence(Collider.WorldBounds, 15f, () => { SendMessage(Messages.Trigger, "boss_clear"); World.Remove(this); }));
 				}
 				else
 				{
@@ -215,7 +215,7 @@ namespace Shipwreck.Entities
 				// player's own handling decides how often it lands.
 				if (Collider.Collide(Collider, Player.Instance.SpriteCollider))
 				{
-					Player.Instance.OnMessageReceived(this, 2, new DamageData { DamageAmount = 1, Knockback = true });
+					Player.Instance.OnMessageReceived(this, Messages.Damage, new DamageData { DamageAmount = 1, Knockback = true });
 				}
 
 				stateMachine.Update();

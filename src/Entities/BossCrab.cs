@@ -88,7 +88,7 @@ namespace Shipwreck.Entities {
         public override void OnMessageReceived(Entity sender, int messageId, object messageData) {
             // Damage is ignored while the cooldown runs or once the crab is dead, so one strike
             // cannot subtract health twice.
-            if (damageCooldown <= 0 && health > 0 && messageId == (int)Messages.Damage) {
+            if (damageCooldown <= 0 && health > 0 && messageId == Messages.Damage) {
                 DamageData damageData = (DamageData)messageData;
                 health -= damageData.DamageAmount;
                 Sfx.Play("damage");
@@ -142,7 +142,7 @@ namespace Shipwreck.Entities {
 
             // Check player collision.
             if (health > 0 && Collider.Collide(Collider, Player.Instance.SpriteCollider)) {
-                Player.Instance.OnMessageReceived(this, (int)Messages.Damage, new DamageData() { DamageAmount = 1, Knockback = true } );
+                Player.Instance.OnMessageReceived(this, Messages.Damage, new DamageData() { DamageAmount = 1, Knockback = true } );
             }
 
             stateMachine.Update();

@@ -82,7 +82,7 @@ namespace Shipwreck.Entities
             Mask = (int)(Masks.Enemy | Masks.Boss);
 
             AtlasTexture texture = TextureDB.GetTexture("boss_ghost");
-            AnimatedSprite s = new AnimatedSprite(texture.Texture)
+            sprite = new AnimatedSprite(texture.Texture)
                                    {
                                        SourceRect =
                                            new
@@ -97,8 +97,7 @@ namespace Shipwreck.Entities
                                        Color =
                                            Color.White.ColorWithAlpha(0.8f)
                                    };
-            sprite = s;
-            Graphic = s;
+            Graphic = sprite;
             Collider = new SpriteCollider(Graphic as Sprite);
             AnimationHelper.AddStandardHumanAnimations(sprite, texture);
             bow = new Bow<BossGhost>(true)
@@ -136,7 +135,7 @@ namespace Shipwreck.Entities
                 // Only a hit that starts at 6 or more health and ends below 6 arms the mid-fight
                 // taunt, so it can fire once. Example: health 7 hit for 2 leaves 5 and arms it;
                 // health 5 hit again does not.
-                bool didTaunt = health >= 6;
+                bool canTaunt = health >= 6;
 
                 health -= data.DamageAmount;
                 Sfx.Play("damage");
@@ -161,7 +160,7 @@ namespace Shipwreck.Entities
                 }
                 else
                 {
-                    if (didTaunt && health < 6)
+                    if (canTaunt && health < 6)
                     {
                         doMidTaunt = true;
                     }
@@ -685,7 +684,7 @@ namespace Shipwreck.Entities
                                                                  Owner
                                                                      .roomBottomRight
                                                                      .X),
-                                                ((float)Owner.World
+                                                (Owner.World
                                                            .Camera.GameBounds
                                                            .Top -
                                                  7));
@@ -699,7 +698,7 @@ namespace Shipwreck.Entities
                                                                  Owner
                                                                      .roomBottomRight
                                                                      .X),
-                                                ((float)Owner.World
+                                                (Owner.World
                                                            .Camera.GameBounds
                                                            .Bottom + 7));
                                 break;
@@ -786,9 +785,9 @@ namespace Shipwreck.Entities
                 sprite.SetAnimation("move");
                 Graphic = sprite;
 
-                ColliderList spr = new ColliderList();
-                Collider = spr;
-                spr.Add(
+                ColliderList colliders = new ColliderList();
+                Collider = colliders;
+                colliders.Add(
                     new
                         SpriteCollider(Graphic as AnimatedSprite));
 

@@ -14,8 +14,6 @@ using Shipwreck.Audio;
 using Shipwreck.Utility;
 
 using Random = Shipwreck.Utility.Random;
-using BlendState = Microsoft.Xna.Framework.Graphics.BlendState;
-using PrimitiveType = Microsoft.Xna.Framework.Graphics.PrimitiveType;
 using Shipwreck.Entities.EntityItems;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -25,91 +23,91 @@ namespace Shipwreck.Entities
     {
         #region Vector2 Constants
 
-        static readonly Microsoft.Xna.Framework.Vector2 assembledBodyOffset = Microsoft.Xna.Framework.Vector2.Zero;
-        static readonly Microsoft.Xna.Framework.Vector2 assembledHeadOffset = new Microsoft.Xna.Framework.Vector2(0, -18);
-        static readonly Microsoft.Xna.Framework.Vector2[] assembledLeftArmOffsets = new Microsoft.Xna.Framework.Vector2[]
+        static readonly Vector2 assembledBodyOffset = Vector2.Zero;
+        static readonly Vector2 assembledHeadOffset = new Vector2(0, -18);
+        static readonly Vector2[] assembledLeftArmOffsets = new Vector2[]
         {
-            new Microsoft.Xna.Framework.Vector2(-15, -5),
-            new Microsoft.Xna.Framework.Vector2(-17, -1),
-            new Microsoft.Xna.Framework.Vector2(-15, 3)
+            new Vector2(-15, -5),
+            new Vector2(-17, -1),
+            new Vector2(-15, 3)
         };
-        static readonly Microsoft.Xna.Framework.Vector2 assembledLeftFootOffset = new Microsoft.Xna.Framework.Vector2(-10, 16);
-        static readonly Microsoft.Xna.Framework.Vector2[] assembledRightArmOffsets = new Microsoft.Xna.Framework.Vector2[]
+        static readonly Vector2 assembledLeftFootOffset = new Vector2(-10, 16);
+        static readonly Vector2[] assembledRightArmOffsets = new Vector2[]
         {
-            new Microsoft.Xna.Framework.Vector2(15, -5),
-            new Microsoft.Xna.Framework.Vector2(17, -1),
-            new Microsoft.Xna.Framework.Vector2(15, 3)
+            new Vector2(15, -5),
+            new Vector2(17, -1),
+            new Vector2(15, 3)
         };
-        static readonly Microsoft.Xna.Framework.Vector2 assembledRightFootOffset = new Microsoft.Xna.Framework.Vector2(10, 16);
-        static readonly Microsoft.Xna.Framework.Vector2[] clapLeftArmOffsets = new Microsoft.Xna.Framework.Vector2[]
+        static readonly Vector2 assembledRightFootOffset = new Vector2(10, 16);
+        static readonly Vector2[] clapLeftArmOffsets = new Vector2[]
         {
-            new Microsoft.Xna.Framework.Vector2(-14, -5),
-            new Microsoft.Xna.Framework.Vector2(-11, -1),
-            new Microsoft.Xna.Framework.Vector2(-6, 3)
+            new Vector2(-14, -5),
+            new Vector2(-11, -1),
+            new Vector2(-6, 3)
         };
-        static readonly Microsoft.Xna.Framework.Vector2[] clapRightArmOffsets = new Microsoft.Xna.Framework.Vector2[]
+        static readonly Vector2[] clapRightArmOffsets = new Vector2[]
         {
-            new Microsoft.Xna.Framework.Vector2(14, -5),
-            new Microsoft.Xna.Framework.Vector2(12, -1),
-            new Microsoft.Xna.Framework.Vector2(6, 3)
-        };
-
-        static readonly Microsoft.Xna.Framework.Vector2 smashDownBodyOffset = new Microsoft.Xna.Framework.Vector2(0, 5);
-        static readonly Microsoft.Xna.Framework.Vector2 smashDownHeadOffset = new Microsoft.Xna.Framework.Vector2(0, -13);
-        static readonly Microsoft.Xna.Framework.Vector2[] smashDownLeftArmOffsets = new Microsoft.Xna.Framework.Vector2[]
-        {
-            new Microsoft.Xna.Framework.Vector2(-15, 2),
-            new Microsoft.Xna.Framework.Vector2(-17, 6),
-            new Microsoft.Xna.Framework.Vector2(-15, 10)
-        };
-        static readonly Microsoft.Xna.Framework.Vector2[] smashDownRightArmOffsets = new Microsoft.Xna.Framework.Vector2[]
-        {
-            new Microsoft.Xna.Framework.Vector2(15, 2),
-            new Microsoft.Xna.Framework.Vector2(17, 6),
-            new Microsoft.Xna.Framework.Vector2(15, 10)
-        };
-        static readonly Microsoft.Xna.Framework.Vector2[] smashUpLeftArmOffsets = new Microsoft.Xna.Framework.Vector2[]
-        {
-            new Microsoft.Xna.Framework.Vector2(-15, -6),
-            new Microsoft.Xna.Framework.Vector2(-17, -10),
-            new Microsoft.Xna.Framework.Vector2(-15, -14)
-        };
-        static readonly Microsoft.Xna.Framework.Vector2[] smashUpRightArmOffsets = new Microsoft.Xna.Framework.Vector2[]
-        {
-            new Microsoft.Xna.Framework.Vector2(15, -6),
-            new Microsoft.Xna.Framework.Vector2(17, -10),
-            new Microsoft.Xna.Framework.Vector2(15, -14)
+            new Vector2(14, -5),
+            new Vector2(12, -1),
+            new Vector2(6, 3)
         };
 
-        static readonly Microsoft.Xna.Framework.Vector2[] throwBackLeftArmOffsets = new Microsoft.Xna.Framework.Vector2[]
+        static readonly Vector2 smashDownBodyOffset = new Vector2(0, 5);
+        static readonly Vector2 smashDownHeadOffset = new Vector2(0, -13);
+        static readonly Vector2[] smashDownLeftArmOffsets = new Vector2[]
         {
-            new Microsoft.Xna.Framework.Vector2(-14, -5),
-            new Microsoft.Xna.Framework.Vector2(-11, -1),
-            new Microsoft.Xna.Framework.Vector2(-6, 3)
+            new Vector2(-15, 2),
+            new Vector2(-17, 6),
+            new Vector2(-15, 10)
         };
-        static readonly Microsoft.Xna.Framework.Vector2[] throwBackRightArmOffsets = new Microsoft.Xna.Framework.Vector2[]
+        static readonly Vector2[] smashDownRightArmOffsets = new Vector2[]
         {
-            new Microsoft.Xna.Framework.Vector2(14, -5),
-            new Microsoft.Xna.Framework.Vector2(12, -1),
-            new Microsoft.Xna.Framework.Vector2(6, 3)
+            new Vector2(15, 2),
+            new Vector2(17, 6),
+            new Vector2(15, 10)
+        };
+        static readonly Vector2[] smashUpLeftArmOffsets = new Vector2[]
+        {
+            new Vector2(-15, -6),
+            new Vector2(-17, -10),
+            new Vector2(-15, -14)
+        };
+        static readonly Vector2[] smashUpRightArmOffsets = new Vector2[]
+        {
+            new Vector2(15, -6),
+            new Vector2(17, -10),
+            new Vector2(15, -14)
+        };
+
+        static readonly Vector2[] throwBackLeftArmOffsets = new Vector2[]
+        {
+            new Vector2(-14, -5),
+            new Vector2(-11, -1),
+            new Vector2(-6, 3)
+        };
+        static readonly Vector2[] throwBackRightArmOffsets = new Vector2[]
+        {
+            new Vector2(14, -5),
+            new Vector2(12, -1),
+            new Vector2(6, 3)
         };
 
         #endregion
 
         [MapConstructor]
-        public BossRockMan(string id, Microsoft.Xna.Framework.Rectangle bounds)
+        public BossRockMan(string id, Rectangle bounds)
         {
             Name = id;
             // The boss is centred on the map rectangle. The rectangle's size is not used beyond
             // that.
             Position = bounds.Center.ToVector2();
 
-            Mask = 0x1002;
+            Mask = (int)(Masks.Enemy | Masks.Boss);
 
             // The wander area is 96 by 32, centred on the spawn point: 48 each side horizontally
             // and 16 above and below. For example, a spawn at (200, 100) gives the rectangle x
             // 152..248, y 84..116.
-            wanderBounds = new Microsoft.Xna.Framework.Rectangle((int)Position.X - 24 * 2, (int)Position.Y - 16, 24 * 2 * 2, 32);
+            wanderBounds = new Rectangle((int)Position.X - 24 * 2, (int)Position.Y - 16, 24 * 2 * 2, 32);
 
             #region Init Sprites
 
@@ -125,72 +123,72 @@ namespace Shipwreck.Entities
             // tweens each piece from here to its assembled offset.
             body = new Sprite(bodyTexture.Texture)
             {
-                Origin = new Microsoft.Xna.Framework.Point(bodyTexture.SourceRectangle.Width / 2, bodyTexture.SourceRectangle.Height / 2),
+                Origin = new Point(bodyTexture.SourceRectangle.Width / 2, bodyTexture.SourceRectangle.Height / 2),
                 SourceRect = bodyTexture.SourceRectangle,
-                Offset = new Microsoft.Xna.Framework.Vector2(0, 5)
+                Offset = new Vector2(0, 5)
             };
 
             head = new Sprite(headTexture.Texture)
             {
-                Origin = new Microsoft.Xna.Framework.Point(headTexture.SourceRectangle.Width / 2, headTexture.SourceRectangle.Height / 2),
+                Origin = new Point(headTexture.SourceRectangle.Width / 2, headTexture.SourceRectangle.Height / 2),
                 SourceRect = headTexture.SourceRectangle,
-                Offset = new Microsoft.Xna.Framework.Vector2(-8, 5)
+                Offset = new Vector2(-8, 5)
             };
 
             leftFoot = new Sprite(leftFootTexture.Texture)
             {
-                Origin = new Microsoft.Xna.Framework.Point(leftFootTexture.SourceRectangle.Width / 2, leftFootTexture.SourceRectangle.Height / 2),
+                Origin = new Point(leftFootTexture.SourceRectangle.Width / 2, leftFootTexture.SourceRectangle.Height / 2),
                 SourceRect = leftFootTexture.SourceRectangle,
-                Offset = new Microsoft.Xna.Framework.Vector2(-3, 16)
+                Offset = new Vector2(-3, 16)
             };
 
             rightFoot = new Sprite(rightFootTexture.Texture)
             {
-                Origin = new Microsoft.Xna.Framework.Point(rightFootTexture.SourceRectangle.Width / 2, rightFootTexture.SourceRectangle.Height / 2),
+                Origin = new Point(rightFootTexture.SourceRectangle.Width / 2, rightFootTexture.SourceRectangle.Height / 2),
                 SourceRect = rightFootTexture.SourceRectangle,
-                Offset = new Microsoft.Xna.Framework.Vector2(7, 16)
+                Offset = new Vector2(7, 16)
             };
 
             leftArm[0] = new Sprite(rockTexture.Texture)
             {
-                Origin = new Microsoft.Xna.Framework.Point(rockTexture.SourceRectangle.Width / 2, rockTexture.SourceRectangle.Height / 2),
+                Origin = new Point(rockTexture.SourceRectangle.Width / 2, rockTexture.SourceRectangle.Height / 2),
                 SourceRect = rockTexture.SourceRectangle,
-                Offset = new Microsoft.Xna.Framework.Vector2(-10, 10)
+                Offset = new Vector2(-10, 10)
             };
             
             leftArm[1] = new Sprite(rockTexture.Texture)
             {
-                Origin = new Microsoft.Xna.Framework.Point(rockTexture.SourceRectangle.Width / 2, rockTexture.SourceRectangle.Height / 2),
+                Origin = new Point(rockTexture.SourceRectangle.Width / 2, rockTexture.SourceRectangle.Height / 2),
                 SourceRect = rockTexture.SourceRectangle,
-                Offset = new Microsoft.Xna.Framework.Vector2(-12, 13)
+                Offset = new Vector2(-12, 13)
             };
 
             leftArm[2] = new Sprite(leftHandTexture.Texture)
             {
-                Origin = new Microsoft.Xna.Framework.Point(leftHandTexture.SourceRectangle.Width / 2, leftHandTexture.SourceRectangle.Height / 2),
+                Origin = new Point(leftHandTexture.SourceRectangle.Width / 2, leftHandTexture.SourceRectangle.Height / 2),
                 SourceRect = leftHandTexture.SourceRectangle,
-                Offset = new Microsoft.Xna.Framework.Vector2(-9, 17)
+                Offset = new Vector2(-9, 17)
             };
 
             rightArm[0] = new Sprite(rockTexture.Texture)
             {
-                Origin = new Microsoft.Xna.Framework.Point(rockTexture.SourceRectangle.Width / 2, rockTexture.SourceRectangle.Height / 2),
+                Origin = new Point(rockTexture.SourceRectangle.Width / 2, rockTexture.SourceRectangle.Height / 2),
                 SourceRect = rockTexture.SourceRectangle,
-                Offset = new Microsoft.Xna.Framework.Vector2(15, 13)
+                Offset = new Vector2(15, 13)
             };
 
             rightArm[1] = new Sprite(rockTexture.Texture)
             {
-                Origin = new Microsoft.Xna.Framework.Point(rockTexture.SourceRectangle.Width / 2, rockTexture.SourceRectangle.Height / 2),
+                Origin = new Point(rockTexture.SourceRectangle.Width / 2, rockTexture.SourceRectangle.Height / 2),
                 SourceRect = rockTexture.SourceRectangle,
-                Offset = new Microsoft.Xna.Framework.Vector2(9, 16)
+                Offset = new Vector2(9, 16)
             };
 
             rightArm[2] = new Sprite(rightHandTexture.Texture)
             {
-                Origin = new Microsoft.Xna.Framework.Point(rightHandTexture.SourceRectangle.Width / 2, rightHandTexture.SourceRectangle.Height / 2),
+                Origin = new Point(rightHandTexture.SourceRectangle.Width / 2, rightHandTexture.SourceRectangle.Height / 2),
                 SourceRect = rightHandTexture.SourceRectangle,
-                Offset = new Microsoft.Xna.Framework.Vector2(9, 20)
+                Offset = new Vector2(9, 20)
             };
 
             // Each sprite is listed once in the graphic and once as a collider, so every visible
@@ -230,7 +228,7 @@ namespace Shipwreck.Entities
         {
             base.DebugDraw(drawer, camera);
 
-            drawer.FillRectangle(wanderBounds.Translate((-camera.Position).ToPoint()), Microsoft.Xna.Framework.Color.CadetBlue.ColorWithAlpha(0.25f));
+            drawer.FillRectangle(wanderBounds.Translate((-camera.Position).ToPoint()), Color.CadetBlue.ColorWithAlpha(0.25f));
         }
         
         public override void OnMessageReceived(Entity sender, int messageId, object messageData)
@@ -238,13 +236,13 @@ namespace Shipwreck.Entities
             // Message 1 carrying "player_enter" starts assembly once. isBuilt latches, so repeated
             // enter messages are ignored, and damage (message 2) is ignored until the boss is
             // built.
-            if (messageId == 1 && (string)messageData == "player_enter" && !isBuilt)
+            if (messageId == Messages.Trigger && (string)messageData == "player_enter" && !isBuilt)
             {
                 stateMachine.ChangeState("assemble");
 
                 isBuilt = true;
             }
-            else if (isBuilt && messageId == 2 && health > 0)
+            else if (isBuilt && messageId == Messages.Damage && health > 0)
             {
                 var data = (DamageData)messageData;
 
@@ -300,7 +298,7 @@ namespace Shipwreck.Entities
                 {
                     Sfx.Play("sword_hit_rock");
 
-                    (sender as Player).OnMessageReceived(this, 2, new DamageData()
+                    (sender as Player).OnMessageReceived(this, Messages.Damage, new DamageData()
                     {
                         DamageAmount = 0,
                         Knockback = true,
@@ -373,9 +371,9 @@ namespace Shipwreck.Entities
                 {
                     // Contact damage is checked every frame while alive. The player's own damage
                     // handling decides how often it actually lands.
-                    if (Shipwreck.Physics.Collider.Collide(Collider, Player.Instance.SpriteCollider))
+                    if (Collider.Collide(Collider, Player.Instance.SpriteCollider))
                     {
-                        Player.Instance.OnMessageReceived(this, 2, new DamageData()
+                        Player.Instance.OnMessageReceived(this, Messages.Damage, new DamageData()
                         {
                             DamageAmount = 1,
                             Knockback = true
@@ -626,7 +624,7 @@ namespace Shipwreck.Entities
 
                 // Movement is a unit direction times a small scalar, so the boss drifts slowly.
                 // Facing changes come only from PickDirection and the bound checks below.
-                Owner.Position += direction * 00.1f;
+                Owner.Position += direction * 0.1f;
 
                 wanderTime++;
 
@@ -670,7 +668,7 @@ namespace Shipwreck.Entities
 
                     direction.X *= -1;
 
-                    directionAngle = Shipwreck.Utility.Vector2Ex.Angle(direction);
+                    directionAngle = Vector2Ex.Angle(direction);
 
                     PickDirection();
                 }
@@ -680,7 +678,7 @@ namespace Shipwreck.Entities
 
                     direction.X *= -1;
 
-                    directionAngle = Shipwreck.Utility.Vector2Ex.Angle(direction);
+                    directionAngle = Vector2Ex.Angle(direction);
 
                     PickDirection();
                 }
@@ -691,7 +689,7 @@ namespace Shipwreck.Entities
 
                     direction.Y *= -1;
 
-                    directionAngle = Shipwreck.Utility.Vector2Ex.Angle(direction);
+                    directionAngle = Vector2Ex.Angle(direction);
 
                     PickDirection();
                 }
@@ -701,7 +699,7 @@ namespace Shipwreck.Entities
 
                     direction.Y *= -1;
 
-                    directionAngle = Shipwreck.Utility.Vector2Ex.Angle(direction);
+                    directionAngle = Vector2Ex.Angle(direction);
 
                     PickDirection();
                 }
@@ -817,7 +815,7 @@ namespace Shipwreck.Entities
                     // This is the same radius and point used to trigger the smash in Wander.
                     if (Vector2.Distance(Owner.Position + new Vector2(0, 10), Player.Instance.Position) <= 24 * 2)
                     {
-                        Player.Instance.OnMessageReceived(Owner, 2, new DamageData()
+                        Player.Instance.OnMessageReceived(Owner, Messages.Damage, new DamageData()
                         {
                             DamageAmount = 2,
                             Knockback = true,
@@ -885,14 +883,14 @@ namespace Shipwreck.Entities
 
                 var rockTexture = TextureDB.GetTexture("boss_rockman_piece");
 
-                Graphic = new Shipwreck.Graphics.Sprite(rockTexture.Texture)
+                Graphic = new Sprite(rockTexture.Texture)
                 {
-                    Origin = new Microsoft.Xna.Framework.Point(rockTexture.SourceRectangle.Width / 2, rockTexture.SourceRectangle.Height / 2),
+                    Origin = new Point(rockTexture.SourceRectangle.Width / 2, rockTexture.SourceRectangle.Height / 2),
                     SourceRect = rockTexture.SourceRectangle
                 };
 
-                Collider = new ColliderList(new SpriteCollider((Graphic as Shipwreck.Graphics.Sprite)),
-                    new RectangleCollider(new Microsoft.Xna.Framework.Rectangle(-6, -6, 12, 12)));
+                Collider = new ColliderList(new SpriteCollider(Graphic as Sprite),
+                    new RectangleCollider(new Rectangle(-6, -6, 12, 12)));
 
                 // The direction is fixed at spawn. The zero check avoids normalizing a zero vector
                 // when the rock spawns exactly on the player.
@@ -911,7 +909,7 @@ namespace Shipwreck.Entities
 
             public override void Update()
             {
-                Sweep(velocity * 1.5f, 0xE82D);
+                Sweep(velocity * 1.5f, (int)(Masks.Player | Masks.Tiles | Masks.CollidableObject | Masks.ScreenBarrier | Masks.WorldEdge | Masks.Shield | Masks.Door));
             }
 
             protected override bool OnSweepCollideX(Collider collider, int sign)
@@ -934,7 +932,7 @@ namespace Shipwreck.Entities
                 // breaks either way.
                 if (collider.Entity is Shield)
                 {
-                    (collider.Entity as Shield).Owner.OnMessageReceived(this, 2, new DamageData()
+                    (collider.Entity as Shield).Owner.OnMessageReceived(this, Messages.Damage, new DamageData()
                     {
                         DamageAmount = 0,
                         Knockback = true,
@@ -946,7 +944,7 @@ namespace Shipwreck.Entities
                 // A direct hit on the player deals 2 damage with strong knockback.
                 if (collider.Entity is Player)
                 {
-                    collider.Entity.OnMessageReceived(this, 2, new DamageData()
+                    collider.Entity.OnMessageReceived(this, Messages.Damage, new DamageData()
                     {
                         DamageAmount = 2,
                         KnockbackPlus = true,
@@ -982,13 +980,13 @@ namespace Shipwreck.Entities
                 };
 
                 sprite.AddAnimations(TextureDB.GetSpriteAnimations("boss_rockman_smash_impact"),
-                    new Microsoft.Xna.Framework.Point(smashTexture.SourceRectangle.X, smashTexture.SourceRectangle.Y));
+                    new Point(smashTexture.SourceRectangle.X, smashTexture.SourceRectangle.Y));
 
                 sprite.SetAnimation("default");
 
                 // The origin is set after the animation is chosen, because it comes from the
                 // current frame's size.
-                sprite.Origin = new Microsoft.Xna.Framework.Point(sprite.CurrentAnimation.CurrentFrame.SourceRect.Width / 2, sprite.CurrentAnimation.CurrentFrame.SourceRect.Height / 2);
+                sprite.Origin = new Point(sprite.CurrentAnimation.CurrentFrame.SourceRect.Width / 2, sprite.CurrentAnimation.CurrentFrame.SourceRect.Height / 2);
             }
 
             public override void OnStart()
@@ -1031,7 +1029,7 @@ namespace Shipwreck.Entities
                 Graphic = new Sprite(shadowTexture.Texture)
                 {
                     SourceRect = shadowTexture.SourceRectangle,
-                    Origin = new Microsoft.Xna.Framework.Point(shadowTexture.SourceRectangle.Width / 2, shadowTexture.SourceRectangle.Height / 2) 
+                    Origin = new Point(shadowTexture.SourceRectangle.Width / 2, shadowTexture.SourceRectangle.Height / 2) 
                 };
             }
 
@@ -1048,7 +1046,7 @@ namespace Shipwreck.Entities
             }
         }
 
-        readonly Microsoft.Xna.Framework.Rectangle wanderBounds;
+        readonly Rectangle wanderBounds;
 
         readonly Sprite body,
             head,

@@ -49,7 +49,7 @@ internal class BossSnake : Entity
         public override void OnUpdate()
         {
             timer++;
-            if (timer >= 60)
+            if (timer >= WaitTime)
             {
                 Owner.StopMoveSound();
                 ChangeState("do-strikes");
@@ -93,7 +93,7 @@ internal class BossSnake : Entity
             // quarter turn because a rotation of 0 faces down.
             Owner.head.Rotation = (float)Math.Round(Vector2Ex.Angle(Player.Instance.Position - Owner.Position) / MathHelper.PiOver2 - 1f) * MathHelper.PiOver2;
             timer++;
-            if (timer >= 20)
+            if (timer >= PauseDuration)
             {
                 timer = 0;
                 strikeCount--;
@@ -136,16 +136,16 @@ internal class BossSnake : Entity
             headingOut = true;
             basePosition = Owner.Position;
             baseRotation = Owner.head.Rotation;
-            Vector2 vector = Player.Instance.Position;
+            Vector2 target = Player.Instance.Position;
             // Clamps the target: a player 100 units away is struck at 56 units along the same
             // line.
-            if (Vector2.Distance(vector, basePosition) > 56f)
+            if (Vector2.Distance(target, basePosition) > MaxDistance)
             {
-                vector = basePosition + Vector2Ex.NormalizedCopy(vector - basePosition) * 56f;
+                target = basePosition + Vector2Ex.NormalizedCopy(target - basePosition) * MaxDistance;
             }
             // Both tweens start here so the return leg begins exactly at the lunge end point.
-            tweenOut.Start(basePosition, vector, 15, ScaleFuncs.QuadraticEaseIn);
-            tweenBack.Start(vector, basePosition, 20, ScaleFuncs.QuadraticEaseOut);
+            tweenOut.Start(basePosition, target, DurationOut, ScaleFuncs.QuadraticEaseIn);
+            tweenBack.Start(target, basePosition, DurationBack, ScaleFuncs.QuadraticEaseOut);
             base.OnEnter();
         }
 
@@ -184,11 +184,11 @@ internal class BossSnake : Entity
         /// </summary>
         private void AdjustBodyPartSpacing()
         {
-            List<BodySegment> list = Owner.bodyPieces;
-            int count = list.Count;
+            List<BodySegment> pieces = Owner.bodyPieces;
+            int count = pieces.Count;
             for (int i = 0; i < count; i++)
             {
-                list[i].Position = Vector2.Lerp(Owner.Position, basePosition, (float)(i + 1) / (float)count);
+                pieces[i].Position = Vector2.Lerp(Owner.Position, basePosition, (float)(i + 1) / count);
             }
         }
     }
@@ -226,25 +226,25 @@ internal class BossSnake : Entity
             switch (direction)
             {
                 case Direction.Down:
-                    if (Owner.Position.Y >= (float)Owner.moveBounds.Bottom)
+                    if (Owner.Position.Y >= Owner.moveBounds.Bottom)
                     {
                         direction = Direction.Left;
                     }
                     break;
                 case Direction.Up:
-                    if (Owner.Position.Y <= (float)Owner.moveBounds.Top)
+                    if (Owner.Position.Y <= Owner.moveBounds.Top)
                     {
                         direction = Direction.Right;
                     }
                     break;
                 case Direction.Right:
-                    if (Owner.Position.X >= (float)Owner.moveBounds.Right)
+                    if (Owner.Position.X >= Owner.moveBounds.Right)
                     {
                         direction = Direction.Down;
                     }
                     break;
                 case Direction.Left:
-                    if (Owner.Position.X <= (float)Owner.moveBounds.Left)
+                    if (Owner.Position.X <= Owner.moveBounds.Left)
                     {
                         direction = Direction.Up;
                     }
@@ -267,7 +267,7 @@ internal class BossSnake : Entity
         public BodySegment(BossSnake snake)
         {
             this.snake = snake;
-            Mask = 4096;
+            Mask = (int)Masks.Boss;
             Position = snake.Position;
             AtlasTexture texture = TextureDB.GetTexture("boss_snake_body");
             Graphic = (Sprite = new Sprite(texture.Texture)
@@ -291,7 +291,7 @@ internal class BossSnake : Entity
     /// <summary>
     /// One breadcrumb per frame for 8 pieces spaced 7 frames apart: 56 entries.
     /// </summary>
-    private readonly BreadCrumb[] breadCrumbs = new BreadCrumb[8 * 7];
+    private readonly BreadCrumb[] breadCrumbs = new BreadCrumb[bodyPieceCount * pieceSpacing];
 
     private readonly StateMachine<BossSnake> stateMachine = new StateMachine<BossSnake>();
 
@@ -319,24 +319,24 @@ internal class BossSnake : Entity
     public BossSnake(string id, Rectangle bounds)
     {
         Name = id;
-        Mask = 4096;
+        Mask = (int)Masks.Boss;
         Position = bounds.Center.ToVector2();
         AtlasTexture texture = TextureDB.GetTexture("boss_snake_head");
-        Sprite item = new Sprite(texture.Texture)
+        Sprite headSprite = new Sprite(texture.Texture)
         {
             SourceRect = texture.SourceRectangle,
             Origin = new Point(texture.SourceRectangle.Width / 2, texture.SourceRectangle.Height / 2)
         };
-        head = item;
-        Graphic = item;
-        Collider = new SpriteCollider(item);
+        head = headSprite;
+        Graphic = headSprite;
+        Collider = new SpriteCollider(headSprite);
         colliders.Add(Collider);
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < bodyPieceCount; i++)
         {
-            BodySegment item2 = new BodySegment(this);
-            item2.Position = Position;
-            bodyPieces.Add(item2);
-            colliders.Add(item2.Collider);
+            BodySegment segment = new BodySegment(this);
+            segment.Position = Position;
+            bodyPieces.Add(segment);
+            colliders.Add(segment.Collider);
             // Each segment draws below the one in front of it, and all below the head.
             bodyPieces[i].DrawOrder = DrawOrder - (i + 1);
         }
@@ -350,7 +350,7 @@ internal class BossSnake : Entity
 
     public override void OnMessageReceived(Entity sender, int messageId, object messageData)
     {
-        if (messageId != 2)
+        if (messageId != Messages.Damage)
         {
             return;
         }
@@ -376,9 +376,9 @@ internal class BossSnake : Entity
                 }
                 ScriptLayer.Instance.RunSequence(new BossPoofSequence(bounds, 10f, delegate
                 {
-                    foreach (BodySegment bodyPiece2 in bodyPieces)
+                    foreach (BodySegment bodyPiece in bodyPieces)
                     {
-                        World.Remove(bodyPiece2);
+                        World.Remove(bodyPiece);
                     }
                     World.Remove(this);
                 }));
@@ -449,9 +449,9 @@ internal class BossSnake : Entity
             else if (damageCooldown % 3 == 0)
             {
                 Graphic.IsVisible = !Graphic.IsVisible;
-                foreach (BodySegment bodyPiece2 in bodyPieces)
+                foreach (BodySegment bodyPiece in bodyPieces)
                 {
-                    bodyPiece2.Graphic.IsVisible = Graphic.IsVisible;
+                    bodyPiece.Graphic.IsVisible = Graphic.IsVisible;
                 }
             }
         }
@@ -461,7 +461,7 @@ internal class BossSnake : Entity
             {
                 if (Collider.Collide(collider, Player.Instance.SpriteCollider))
                 {
-                    Player.Instance.OnMessageReceived(collider.Entity, 2, new DamageData
+                    Player.Instance.OnMessageReceived(collider.Entity, Messages.Damage, new DamageData
                     {
                         DamageAmount = 2,
                         Knockback = true
@@ -476,7 +476,7 @@ internal class BossSnake : Entity
             {
                 // Perpendicular wobble of amplitude 0.3 whose phase advances by 1/5 radian per
                 // frame, added to the 1.25 units per frame of forward movement.
-                Vector2 sum = new Vector2(0f - movement.Y, movement.X) * (float)Math.Sin((double)((float)ShipwreckGame.Instance.FrameCount / 5f)) * 0.3f;
+                Vector2 sum = new Vector2(0f - movement.Y, movement.X) * (float)Math.Sin(ShipwreckGame.Instance.FrameCount / 5f) * 0.3f;
                 Position += movement * 1.25f + sum;
                 switch (movement.GetDirectionFromVector())
                 {
@@ -487,10 +487,10 @@ internal class BossSnake : Entity
                         head.Rotation = (float)Math.PI;
                         break;
                     case Direction.Right:
-                        head.Rotation = -1.5707964f;
+                        head.Rotation = -MathHelper.PiOver2;
                         break;
                     case Direction.Left:
-                        head.Rotation = 1.5707964f;
+                        head.Rotation = MathHelper.PiOver2;
                         break;
                 }
             }
@@ -498,21 +498,21 @@ internal class BossSnake : Entity
             {
                 // Shifts the trail back one slot from the end so no entry is overwritten before it
                 // is copied.
-                for (int num = breadCrumbs.Length - 2; num >= 0; num--)
+                for (int i = breadCrumbs.Length - 2; i >= 0; i--)
                 {
-                    breadCrumbs[num + 1] = breadCrumbs[num];
+                    breadCrumbs[i + 1] = breadCrumbs[i];
                 }
                 breadCrumbs[0] = new BreadCrumb
                 {
                     Position = Position,
                     Rotation = head.Rotation
                 };
-                for (int i = 0; i < 8; i++)
+                for (int i = 0; i < bodyPieceCount; i++)
                 {
                     // Piece i follows the head pose from (i+1)*7-1 frames ago; the last piece uses
                     // the last slot.
-                    bodyPieces[i].Position = breadCrumbs[(i + 1) * 7 - 1].Position;
-                    bodyPieces[i].Sprite.Rotation = breadCrumbs[(i + 1) * 7 - 1].Rotation;
+                    bodyPieces[i].Position = breadCrumbs[(i + 1) * pieceSpacing - 1].Position;
+                    bodyPieces[i].Sprite.Rotation = breadCrumbs[(i + 1) * pieceSpacing - 1].Rotation;
                 }
             }
         }

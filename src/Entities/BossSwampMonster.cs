@@ -36,7 +36,7 @@ internal class BossSwampMonster : Entity
             Owner.Collider.IsEnabled = false;
             speed = 0f;
             moveTime = Random.Next(90, 150);
-            direction = (Random.Chance() ? 1 : (-1));
+            direction = Random.Chance() ? 1 : -1;
         }
 
         public override void OnExit()
@@ -52,21 +52,21 @@ internal class BossSwampMonster : Entity
             }
             // Accelerates by 0.05 per frame up to about 2, bouncing within 48 units either side of
             // the start X.
-            Owner.Position.X += speed * (float)direction;
-            if (Owner.Position.X < Owner.startingX - 48f && direction == -1)
+            Owner.Position.X += speed * direction;
+            if (Owner.Position.X < Owner.startingX - movementExtent && direction == -1)
             {
-                Owner.Position.X = Owner.startingX - 48f;
+                Owner.Position.X = Owner.startingX - movementExtent;
                 direction = 1;
             }
-            if (Owner.Position.X > Owner.startingX + 48f && direction == 1)
+            if (Owner.Position.X > Owner.startingX + movementExtent && direction == 1)
             {
-                Owner.Position.X = Owner.startingX + 48f;
+                Owner.Position.X = Owner.startingX + movementExtent;
                 direction = -1;
             }
             entities.Clear();
             // The move timer is paused while any jelly remains in view, so the next attack waits
             // for the player to clear them.
-            Owner.World.FindEntitiesInArea(Owner.World.Camera.GameBounds, 2, entities);
+            Owner.World.FindEntitiesInArea(Owner.World.Camera.GameBounds, (int)Masks.Enemy, entities);
             foreach (Entity entity in entities)
             {
                 if (entity is BigJelly || entity is SmallJelly)
@@ -113,13 +113,13 @@ internal class BossSwampMonster : Entity
             {
                 // Random.Next(2, 4) releases 2 or 3 big jellies, each landing at a random height
                 // in jellyLandRegion.
-                int num = Random.Next(2, 4);
-                for (int i = 0; i < num; i++)
+                int jellyCount = Random.Next(2, 4);
+                for (int i = 0; i < jellyCount; i++)
                 {
-                    Vector2 vector = Owner.Position + Random.NextUnitVector() * 8f;
-                    Vector2 toPosition = new Vector2(vector.X + (float)Random.Next(-8, 8), Random.Next(Owner.jellyLandRegion.Top, Owner.jellyLandRegion.Bottom));
-                    BigJelly bigJelly = new BigJelly(vector, DropItem.Coin);
-                    bigJelly.JumpFromBossSwampMonster(vector, toPosition);
+                    Vector2 fromPosition = Owner.Position + Random.NextUnitVector() * 8f;
+                    Vector2 toPosition = new Vector2(fromPosition.X + Random.Next(-8, 8), Random.Next(Owner.jellyLandRegion.Top, Owner.jellyLandRegion.Bottom));
+                    BigJelly bigJelly = new BigJelly(fromPosition, DropItem.Coin);
+                    bigJelly.JumpFromBossSwampMonster(fromPosition, toPosition);
                     Owner.World.Add(bigJelly);
                 }
                 ChangeState("move");
@@ -184,16 +184,16 @@ internal class BossSwampMonster : Entity
     {
         DrawOrder = 1;
         Name = id;
-        Mask = 4098;
+        Mask = (int)(Masks.Enemy | Masks.Boss);
         Position = bounds.Center.ToVector2();
         startingX = Position.X;
         AtlasTexture texture = TextureDB.GetTexture("boss_swamp_monster");
-        AnimatedSprite item = new AnimatedSprite(texture.Texture)
+        sprite = new AnimatedSprite(texture.Texture)
         {
             Origin = new Point(24, 16),
             SourceRect = new Rectangle(texture.SourceRectangle.X, texture.SourceRectangle.Y, 48, 32)
         };
-        Graphic = (sprite = item);
+        Graphic = sprite;
         sprite.AddAnimations(TextureDB.GetSpriteAnimations("boss_swamp_monster"), new Point(texture.SourceRectangle.X, texture.SourceRectangle.Y));
         sprite.SetAnimation("idle");
         Collider = new SpriteCollider(sprite);
@@ -207,7 +207,7 @@ internal class BossSwampMonster : Entity
 
     public override void OnMessageReceived(Entity sender, int messageId, object messageData)
     {
-        if (damageCooldown <= 0 && health > 0 && messageId == 2)
+        if (damageCooldown <= 0 && health > 0 && messageId == Messages.Damage)
         {
             DamageData damageData = (DamageData)messageData;
             health -= damageData.DamageAmount;
@@ -258,7 +258,7 @@ internal class BossSwampMonster : Entity
             stateMachine.Update();
             if (Collider.Collide(Player.Instance.SpriteCollider))
             {
-                Player.Instance.OnMessageReceived(this, 2, new DamageData
+                Player.Instance.OnMessageReceived(this, Messages.Damage, new DamageData
                 {
                     DamageAmount = 1,
                     Knockback = true
