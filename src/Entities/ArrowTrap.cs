@@ -67,17 +67,17 @@ namespace Shipwreck.Entities
 
                     // arrow trap faces up
                     case Direction.Up:
-                        this.arrowSpawn = this.Position + new Vector2(0, 16); // fire arrow below the tile
+                        this.arrowSpawn = this.Position + new Vector2(0, Maps.MapConstants.TileSize); // fire arrow below the tile
                         break;
 
                     // arrow trap faces right
                     case Direction.Right:
-                        this.arrowSpawn = this.Position - new Vector2(16, 0); // fire arrow to the left of the tile
+                        this.arrowSpawn = this.Position - new Vector2(Maps.MapConstants.TileSize, 0); // fire arrow to the left of the tile
                         break;
 
                     // arrow trap faces left
                     case Direction.Left:
-                        this.arrowSpawn = this.Position + new Vector2(16, 0); // fire arrow to the right of the tile
+                        this.arrowSpawn = this.Position + new Vector2(Maps.MapConstants.TileSize, 0); // fire arrow to the right of the tile
                         break;
 
                     default:
@@ -110,8 +110,8 @@ namespace Shipwreck.Entities
 			if((string)messageData == this.triggerId)
 			{
 				Sfx.Play("fire_crossbow");
-                // The 3 is passed as the attack mask for the arrow, deciding what it damages.
-                this.World.SpawnArrow(this, this.arrowSpawn, this.direction, 3);
+                // Player and Enemy form the arrow's attack mask, deciding what it damages.
+                this.World.SpawnArrow(this, this.arrowSpawn, this.direction, (int)(Masks.Player | Masks.Enemy));
                 this.cooldown = cooldownLength;
 			    this.firedThisFrame = true;
 			}

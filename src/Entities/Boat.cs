@@ -114,19 +114,19 @@ namespace Shipwreck.Entities
 
         public override void Update()
         {
-            float angle;
+            float bobOffset;
             if (this.SailingAway)
             {
                 // Sailing away halves the period, rocking twice as fast; either way the hull moves
                 // up to 1 pixel.
-                angle = (float) Math.Sin(ShipwreckGame.Instance.FrameCount/15f);
+                bobOffset = (float) Math.Sin(ShipwreckGame.Instance.FrameCount/15f);
             }
             else
             {
-                angle = (float)Math.Sin(ShipwreckGame.Instance.FrameCount / 30f);
+                bobOffset = (float)Math.Sin(ShipwreckGame.Instance.FrameCount / 30f);
             }
 
-            this.bottom.Position = this.top.Position = this.Position + new Vector2(0, angle);
+            this.bottom.Position = this.top.Position = this.Position + new Vector2(0, bobOffset);
             // The waves stay level while the hull bobs.
             this.waves.Position = this.Position;
 

@@ -22,7 +22,7 @@ internal class BreakableTile : Entity
     public BreakableTile(string id, Rectangle bounds, string tileset, int tile, [Optional("")] string triggerSent, [Optional("")] string triggerRemove, [Optional(false)] bool isDoor)
     {
         Name = id;
-        Mask = 32840;
+        Mask = (int)(Masks.BreakableObject | Masks.CollidableObject);
         Position = bounds.Center.ToVector2();
         this.triggerSent = triggerSent;
         this.triggerRemove = triggerRemove;
@@ -39,7 +39,7 @@ internal class BreakableTile : Entity
     public override void OnMessageReceived(Entity sender, int messageId, object messageData)
     {
         // Only pickaxe damage breaks the tile; door tiles never drop loot.
-        if (messageId == 2 && ((DamageData)messageData).Weapon is Pickaxe)
+        if (messageId == Messages.Damage && ((DamageData)messageData).Weapon is Pickaxe)
         {
             if (!isDoor)
             {
@@ -48,20 +48,20 @@ internal class BreakableTile : Entity
                 {
                     Vector2 position = Position;
                     // Loot pops upward, within 45 degrees either side of straight up.
-                    Vector2 original = new Vector2(0f, -1f);
-                    int num = 4;
-                    Vector2 vector;
+                    Vector2 up = new Vector2(0f, -1f);
+                    int throwHeight = 4;
+                    Vector2 velocity;
                     switch (dropInfo.Value.Item)
                     {
                         case DropItem.Apple:
-                            vector = Vector2.Rotate(original, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
-                            World.SpawnApple(position, num, vector, fromChest: false);
+                            velocity = Vector2.Rotate(up, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+                            World.SpawnApple(position, throwHeight, velocity, fromChest: false);
                             break;
                         case DropItem.Coin:
                             for (int i = 0; i < dropInfo.Value.Count; i++)
                             {
-                                vector = Vector2.Rotate(original, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
-                                World.SpawnCoin(position, num, vector, fromChest: false);
+                                velocity = Vector2.Rotate(up, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+                                World.SpawnCoin(position, throwHeight, velocity, fromChest: false);
                             }
                             break;
                     }
@@ -72,11 +72,11 @@ internal class BreakableTile : Entity
             Remove();
             if (!string.IsNullOrEmpty(triggerSent))
             {
-                SendMessage(1, triggerSent);
+                SendMessage(Messages.Trigger, triggerSent);
             }
         }
         // A broadcast trigger matching triggerRemove removes the tile without a drop or effect.
-        if (messageId == 1 && (string)messageData == triggerRemove)
+        if (messageId == Messages.Trigger && (string)messageData == triggerRemove)
         {
             Remove();
         }
@@ -88,14 +88,14 @@ internal class BreakableTile : Entity
         World.Remove(this);
         // Door tiles also hide the four orthogonally adjacent tiles of the doorway layer, in
         // 16-pixel tile units.
-        if (isDoor && GameLayer.Instance.TileLayers.TryGetValue("BREAKABLE DOORWAYS", out TileLayer value))
+        if (isDoor && GameLayer.Instance.TileLayers.TryGetValue("BREAKABLE DOORWAYS", out TileLayer doorways))
         {
-            int col = (int)Position.X / 16;
-            int row = (int)Position.Y / 16;
-            value.HideTile(col - 1, row);
-            value.HideTile(col + 1, row);
-            value.HideTile(col, row - 1);
-            value.HideTile(col, row + 1);
+            int col = (int)Position.X / Maps.MapConstants.TileSize;
+            int row = (int)Position.Y / Maps.MapConstants.TileSize;
+            doorways.HideTile(col - 1, row);
+            doorways.HideTile(col + 1, row);
+            doorways.HideTile(col, row - 1);
+            doorways.HideTile(col, row + 1);
         }
     }
 }

@@ -31,7 +31,7 @@ internal class Butterfly : Entity, IAlwaysUpdate
         Name = id;
         Position = bounds.Center.ToVector2();
         DrawOrder = 10;
-        Mask = 2;
+        Mask = (int)Masks.Enemy;
         AtlasTexture texture = TextureDB.GetTexture(tileset);
         sprite = new AnimatedSprite(texture.Texture)
         {
@@ -48,7 +48,7 @@ internal class Butterfly : Entity, IAlwaysUpdate
 
     public override void OnMessageReceived(Entity sender, int messageId, object messageData)
     {
-        if (messageId == 2)
+        if (messageId == Messages.Damage)
         {
             World.SpawnPoof(Position);
             World.Remove(this);
@@ -72,7 +72,7 @@ internal class Butterfly : Entity, IAlwaysUpdate
         {
             sprite.Mirror = Mirror.Horizontal;
         }
-        Sweep(direction * 0.3f, 32);
+        Sweep(direction * 0.3f, (int)Masks.ScreenBarrier);
         base.Update();
     }
 
@@ -80,7 +80,7 @@ internal class Butterfly : Entity, IAlwaysUpdate
     {
         // Flips horizontally only when actually heading into the wall hit, so a stale collision
         // cannot reverse it twice.
-        if ((sign > 0 && directionAngle > -1.5707964f && directionAngle < 1.5707964f) || (sign < 0 && (directionAngle < -1.5707964f || directionAngle > 1.5707964f)))
+        if ((sign > 0 && directionAngle > -MathHelper.PiOver2 && directionAngle < MathHelper.PiOver2) || (sign < 0 && (directionAngle < -MathHelper.PiOver2 || directionAngle > MathHelper.PiOver2)))
         {
             direction.X *= -1f;
             directionAngle = Vector2Ex.Angle(direction);
@@ -104,7 +104,7 @@ internal class Butterfly : Entity, IAlwaysUpdate
     private void PickDirection()
     {
         // Wraps to [-pi, pi], the range the collision checks assume.
-        directionAngle = MathHelper.WrapAngle(directionAngle + Random.NextFloat(-0.39269909f, 0.39269909f));
+        directionAngle = MathHelper.WrapAngle(directionAngle + Random.NextFloat(-turn, turn));
         direction = Vector2Ex.FromAngle(directionAngle);
         directionTime = Random.Next(15, 30);
     }

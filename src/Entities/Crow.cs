@@ -31,7 +31,7 @@ namespace Shipwreck.Entities
         /// <summary>
         /// Used when a crow is spawned from code rather than placed on the map; it carries no drop.
         /// </summary>
-        public Crow() : base("crow", new Rectangle(0, 0, 16, 16), 0)
+        public Crow() : base("crow", new Rectangle(0, 0, 16, 16), DropItem.None)
         {
             Init();
         }
@@ -154,11 +154,11 @@ namespace Shipwreck.Entities
                 var deltaPos = Player.Instance.Position - Owner.Position;
                 if (deltaPos.X > 0)
                 {
-                    Owner.sprite.Mirror = Graphics.Mirror.None;
+                    Owner.sprite.Mirror = Mirror.None;
                 }
                 else if (deltaPos.X < 0)
                 {
-                    Owner.sprite.Mirror = Graphics.Mirror.Horizontal;
+                    Owner.sprite.Mirror = Mirror.Horizontal;
                 }
             }
 
@@ -191,11 +191,11 @@ namespace Shipwreck.Entities
                 var deltaPos = Player.Instance.Position - Owner.Position;
                 if (deltaPos.X > 0)
                 {
-                    Owner.sprite.Mirror = Graphics.Mirror.None;
+                    Owner.sprite.Mirror = Mirror.None;
                 }
                 else if (deltaPos.X < 0)
                 {
-                    Owner.sprite.Mirror = Graphics.Mirror.Horizontal;
+                    Owner.sprite.Mirror = Mirror.Horizontal;
                 }
             }
 
@@ -241,11 +241,11 @@ namespace Shipwreck.Entities
 
                 if (deltaPos.X > 0)
                 {
-                    Owner.sprite.Mirror = Graphics.Mirror.None;
+                    Owner.sprite.Mirror = Mirror.None;
                 }
                 else if (deltaPos.X < 0)
                 {
-                    Owner.sprite.Mirror = Graphics.Mirror.Horizontal;
+                    Owner.sprite.Mirror = Mirror.Horizontal;
                 }
 
                 Owner.Sweep(deltaPos * 1.5f, (int)Masks.FlyingMobMovementBarriers);
@@ -327,11 +327,11 @@ namespace Shipwreck.Entities
 
                 if (direction.X > 0)
                 {
-                    Owner.sprite.Mirror = Graphics.Mirror.None;
+                    Owner.sprite.Mirror = Mirror.None;
                 }
                 else if (direction.X < 0)
                 {
-                    Owner.sprite.Mirror = Graphics.Mirror.Horizontal;
+                    Owner.sprite.Mirror = Mirror.Horizontal;
                 }
 
                 Owner.Sweep(direction, (int)Masks.FlyingMobMovementBarriers);

@@ -19,7 +19,7 @@ namespace Shipwreck.Entities
             Position = bounds.Center.ToVector2();
             // Converts pixel bounds to tile coordinates with 16-pixel tiles; e.g. (32, 48, 40, 16)
             // becomes (2, 3, 2, 1), and partial tiles are dropped.
-            this.bounds = new Rectangle(bounds.X / 16, bounds.Y / 16, bounds.Width / 16, bounds.Height / 16);
+            this.bounds = new Rectangle(bounds.X / Maps.MapConstants.TileSize, bounds.Y / Maps.MapConstants.TileSize, bounds.Width / Maps.MapConstants.TileSize, bounds.Height / Maps.MapConstants.TileSize);
             this.trigger = trigger;
         }
 

@@ -88,16 +88,16 @@ namespace Shipwreck.Entities
                     // Collision is tested with the collider forced on, because an open door may
                     // have it disabled; the prior state is restored right after so the test leaves
                     // no trace.
-                    var c = Collider.IsEnabled;
+                    var wasEnabled = Collider.IsEnabled;
                     Collider.IsEnabled = true;
 
-                    // Named "collides" but true when no player overlaps; the door only shuts once
-                    // the player is clear, otherwise it stays open and retries every Update.
-                    bool collides = Collide((int)Masks.Player) == null;
+                    // True when no player overlaps; the door only shuts once the player is clear,
+                    // otherwise it stays open and retries every Update.
+                    bool playerClear = Collide((int)Masks.Player) == null;
 
-                    Collider.IsEnabled = c;
+                    Collider.IsEnabled = wasEnabled;
 
-                    if (collides)
+                    if (playerClear)
                     {
                         isOpen = false;
                         OnDoorClosed();

@@ -53,7 +53,7 @@ namespace Shipwreck.Entities
         public override void OnMessageReceived(Entity sender, int messageId, object messageData)
         {
             // Hits are dropped while faded so the base handler never counts them.
-            if (messageId == (int)Messages.Damage &&
+            if (messageId == Messages.Damage &&
                 (sender is Spikes ||
                  this.sprite.Color.A < 255))
             {
@@ -232,7 +232,7 @@ namespace Shipwreck.Entities
                     }
                 }
 
-                Owner.Sweep(this.direction * this.speed, 108588);
+                Owner.Sweep(this.direction * this.speed, (int)Masks.MobSweepBarriers);
 
                 this.moveTimer--;
                 if (this.moveTimer <= 0)

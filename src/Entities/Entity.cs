@@ -482,7 +482,7 @@ namespace Shipwreck.Entities
 
                 // The obstacle is told it was hit before the mover's callback decides whether to
                 // block.
-                other.Entity.OnMessageReceived(collider.Entity, (int)Messages.Collided, null);
+                other.Entity.OnMessageReceived(collider.Entity, Messages.Collided, null);
 
                 // allow entity to stop collisions in the event they've changed on contact 
                 if (callback && this.OnSweepCollideX(other, Math.Sign(amount)))
@@ -540,7 +540,7 @@ namespace Shipwreck.Entities
                     this.Position.X = x;
                 }
 
-                other.Entity.OnMessageReceived(collider.Entity, (int)Messages.Collided, null);
+                other.Entity.OnMessageReceived(collider.Entity, Messages.Collided, null);
 
                 // allow entity to stop collisions in the event they've changed on contact 
                 if (callback && this.OnSweepCollideY(other, Math.Sign(amount)))

@@ -34,7 +34,7 @@ namespace Shipwreck.Entities
 			// A null target means the name was not found at start, so this trigger never fires.
 			if( target != null && target.World == null )
 			{
-				SendMessage( 1, triggerSent );
+				SendMessage( Messages.Trigger, triggerSent );
 				// Recording the removal in map state stops this trigger from coming back when the
 				// map reloads.
 				GameStateManager.CurrentState.MapState.EntityRemoved( Name );

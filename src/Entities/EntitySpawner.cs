@@ -49,7 +49,7 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived( Entity sender, int messageId, object messageData )
 		{
-			if( messageId == 1 )
+			if( messageId == Messages.Trigger )
 			{
 				var message = (string) messageData;
 

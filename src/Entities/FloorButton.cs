@@ -10,7 +10,7 @@ using Microsoft.Xna.Framework.Graphics;
 namespace Shipwreck.Entities
 {
 	/// <summary>
-	/// Pressure plate pressed by anything matching collision mask 129. It sends a trigger when
+	/// Pressure plate pressed by a player or movable object. It sends a trigger when
 	/// pressed and another when released. With oneTime, triggers go out only until the first one
 	/// fires, and that first firing is saved per map.
 	/// </summary>
@@ -40,8 +40,8 @@ namespace Shipwreck.Entities
 			Position = bounds.Center.ToVector2();
 
 			Texture2D texture;
-			Rectangle internalBounds;
-			TextureDB.Get(tileset, tile, out texture, out internalBounds);
+			Rectangle sourceRect;
+			TextureDB.Get(tileset, tile, out texture, out sourceRect);
 
 			sprite = new Sprite(texture)
 			{
@@ -57,8 +57,8 @@ namespace Shipwreck.Entities
 			Collider = new RectangleCollider(bounds);
 
 			// The tileset holds the up frame followed by the down frame 16px to its right.
-			upRect = new Rectangle(internalBounds.X, internalBounds.Y, 16, 16);
-			downRect = new Rectangle(internalBounds.X + 16, internalBounds.Y, 16, 16);
+			upRect = new Rectangle(sourceRect.X, sourceRect.Y, 16, 16);
+			downRect = new Rectangle(sourceRect.X + 16, sourceRect.Y, 16, 16);
 
 			sprite.SourceRect = upRect;
 
@@ -74,7 +74,7 @@ namespace Shipwreck.Entities
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
 			// A stayDown button can only come back up through this release trigger.
-			if (isDown && messageId == 1 && !String.IsNullOrEmpty(triggerRelease) && (string) messageData == triggerRelease)
+			if (isDown && messageId == Messages.Trigger && !String.IsNullOrEmpty(triggerRelease) && (string) messageData == triggerRelease)
 			{
 				isDown = false;
 
@@ -112,7 +112,7 @@ namespace Shipwreck.Entities
 
 		private void CheckForObject(bool playSound)
 		{
-			if (Collide(129) != null)
+			if (Collide((int)(Masks.Player | Masks.MovableObject)) != null)
 			{
 				if (!isDown)
 				{
@@ -142,7 +142,7 @@ namespace Shipwreck.Entities
 			// used up by a real trigger.
 			if (!String.IsNullOrEmpty(triggerName))
 			{
-				SendMessage(1, triggerName);
+				SendMessage(Messages.Trigger, triggerName);
 				GameStateManager.CurrentState.MapState.SetEntityState(Id, true);
 
 				hasFired = true;

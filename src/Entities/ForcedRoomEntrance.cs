@@ -33,7 +33,7 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId == 1)
+			if (messageId == Messages.Trigger)
 			{
 				// Because && binds tighter than ||, an empty removeTrigger never matches and only
 				// triggerSent counts.
@@ -54,7 +54,7 @@ namespace Shipwreck.Entities
 			// entity may already be removed.
 			var world = World;
 
-			ScriptLayer.Instance.RunSequence(new EnterRoom(walkDirection, walkDistance, () => world.SendMessage(this, 1, triggerSent, 0, true)));
+			ScriptLayer.Instance.RunSequence(new EnterRoom(walkDirection, walkDistance, () => world.SendMessage(this, Messages.Trigger, triggerSent, 0, true)));
 		}
 	}
 }

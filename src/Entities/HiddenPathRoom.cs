@@ -27,7 +27,7 @@ namespace Shipwreck.Entities
 
 			// There is one cell per 16px tile; any part of a tile left over at the edge is
 			// dropped.
-			path = new Pillar[bounds.Width / 16, bounds.Height / 16];
+			path = new Pillar[bounds.Width / Maps.MapConstants.TileSize, bounds.Height / Maps.MapConstants.TileSize];
 		}
 
 		public override void OnStart()
@@ -38,9 +38,9 @@ namespace Shipwreck.Entities
 
 			World.FindEntitiesInArea(bounds, typeof (DeadlyHole), holes);
 
-			for (var x = bounds.Left; x + 16 <= bounds.Right; x += 16)
+			for (var x = bounds.Left; x + Maps.MapConstants.TileSize <= bounds.Right; x += Maps.MapConstants.TileSize)
 			{
-				for (var y = bounds.Top; y + 16 <= bounds.Bottom; y += 16)
+				for (var y = bounds.Top; y + Maps.MapConstants.TileSize <= bounds.Bottom; y += Maps.MapConstants.TileSize)
 				{
 					var inHole = false;
 
@@ -56,11 +56,11 @@ namespace Shipwreck.Entities
 
 					// A TileIndex of -1 on the Base layer means no floor there, so only gaps get a
 					// pillar.
-					if (!inHole && GameLayer.Instance.TileLayers["Base"].GetTile(x/16, y/16).TileIndex == -1)
+					if (!inHole && GameLayer.Instance.TileLayers["Base"].GetTile(x/Maps.MapConstants.TileSize, y/Maps.MapConstants.TileSize).TileIndex == -1)
 					{
-						var pillar = new Pillar("hprp", new Rectangle(x, y, 16, 16));
+						var pillar = new Pillar("hprp", new Rectangle(x, y, Maps.MapConstants.TileSize, Maps.MapConstants.TileSize));
 						World.Add(pillar);
-						path[(x - bounds.Left)/16, (y - bounds.Top)/16] = pillar;
+						path[(x - bounds.Left)/Maps.MapConstants.TileSize, (y - bounds.Top)/Maps.MapConstants.TileSize] = pillar;
 					}
 				}
 			}
@@ -70,9 +70,9 @@ namespace Shipwreck.Entities
 		{
 			var showThreshold = 48;
 
-			for (var x = 0; x < bounds.Width / 16; x++)
+			for (var x = 0; x < bounds.Width / Maps.MapConstants.TileSize; x++)
 			{
-				for (var y = 0; y < bounds.Height / 16; y++)
+				for (var y = 0; y < bounds.Height / Maps.MapConstants.TileSize; y++)
 				{
 					if (path[x, y] != null)
 					{

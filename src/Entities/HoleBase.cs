@@ -23,7 +23,7 @@ namespace Shipwreck.Entities
 			DrawOrder = -1000;
 
 			Name = id;
-			Mask = 512;
+			Mask = (int)Masks.Hole;
 
 			Position = bounds.Center.ToVector2();
 

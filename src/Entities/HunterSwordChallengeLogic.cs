@@ -29,7 +29,7 @@ namespace Shipwreck.Entities
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
 			// target is hit
-			if (messageId == 1 && (string) messageData == "hunter_challenge_dummy")
+			if (messageId == Messages.Trigger && (string) messageData == "hunter_challenge_dummy")
 			{
 				targetCount--;
 				GameLayer.Instance.HunterChallengeTargetsRemaining = targetCount;
@@ -51,7 +51,7 @@ namespace Shipwreck.Entities
 				}
 			}
 
-			else if (messageId == 2 && !hitThisFrame)
+			else if (messageId == Messages.Damage && !hitThisFrame)
 			{
 				// shouldn't be able to hit multiple dummies per frame
 				hitThisFrame = true;

@@ -31,7 +31,7 @@ namespace Shipwreck.Entities
 		{
 			// target is hit
 			// triggered from the ArrowTarget entities
-			if (messageId == 1 && (string) messageData == "lakeside_target_hit")
+			if (messageId == Messages.Trigger && (string) messageData == "lakeside_target_hit")
 			{
 				targetCount--;
 				GameLayer.Instance.HunterChallengeTargetsRemaining = targetCount;

@@ -29,8 +29,7 @@ namespace Shipwreck.Entities
             string unlockedTriggerSent)
             : base(id, bounds, tileset, tile, extendUp)
         {
-            // Uses a raw mask value rather than a named constant from Masks.
-            this.Mask = 32776;
+            this.Mask = (int)Masks.CollidableObject;
 
             this.triggerSent = unlockedTriggerSent;
 

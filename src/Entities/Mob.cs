@@ -334,7 +334,7 @@ namespace Shipwreck.Entities
 
         private void DropLoot(Entity sender)
         {
-            var offset = (this.Position - sender.Position).NormalizedCopy();
+            var awayFromSender = (this.Position - sender.Position).NormalizedCopy();
 
             // With no fixed drop, a random drop is chosen; a null result leaves None and nothing
             // spawns.
@@ -356,8 +356,8 @@ namespace Shipwreck.Entities
                     break;
 
                 case DropItem.Apple:
-                    Vector2 appleOffset = Vector2.Rotate(offset, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
-                    this.World.SpawnApple(this.Position, this.itemDropHeight, appleOffset, false);
+                    Vector2 appleVelocity = Vector2.Rotate(awayFromSender, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+                    this.World.SpawnApple(this.Position, this.itemDropHeight, appleVelocity, false);
                     break;
 
                 case DropItem.Bread:
@@ -367,8 +367,8 @@ namespace Shipwreck.Entities
                 case DropItem.Coin:
                     for (int i = 0; i < this.itemDropCount; i++)
                     {
-                        Vector2 coinOffset = Vector2.Rotate(offset, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
-                        this.World.SpawnCoin(this.Position, this.itemDropHeight, coinOffset, false);
+                        Vector2 coinVelocity = Vector2.Rotate(awayFromSender, Random.NextFloat(-MathHelper.PiOver4, MathHelper.PiOver4));
+                        this.World.SpawnCoin(this.Position, this.itemDropHeight, coinVelocity, false);
                     }
 
                     break;

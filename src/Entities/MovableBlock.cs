@@ -58,10 +58,9 @@ namespace Shipwreck.Entities
             {
                 var data = (PlayerPushData)messageData;
 
-                int tiles;
-                // Uses a raw blocking mask; a blocked sweep that moved other than exactly one tile
-                // stops the sound.
-                if (this.Sweep(new Vector2(data.SignX, data.SignY), 559149, out tiles) && tiles != 1)
+                int hitMask;
+                // A blocked sweep that hit anything other than the player alone stops the sound.
+                if (this.Sweep(new Vector2(data.SignX, data.SignY), (int)(Masks.Player | Masks.Tiles | Masks.CollidableObject | Masks.ScreenBarrier | Masks.WorldEdge | Masks.MovableObjectBarrier), out hitMask) && hitMask != (int)Masks.Player)
                 {
                     if (this.moveSound != null)
                     {

@@ -67,12 +67,12 @@ namespace Shipwreck.Entities
                     hole.IsActive = false;
                     // Within range the hole is disabled and its tiles shown; otherwise it is
                     // active and hidden, every frame.
-                    Layers.GameLayer.Instance.TileLayers["Base"].ShowTiles(hole.Bounds.ToTileBounds());
+                    GameLayer.Instance.TileLayers["Base"].ShowTiles(hole.Bounds.ToTileBounds());
                 }
                 else
                 {
                     hole.IsActive = true;
-                    Layers.GameLayer.Instance.TileLayers["Base"].HideTiles(hole.Bounds.ToTileBounds());
+                    GameLayer.Instance.TileLayers["Base"].HideTiles(hole.Bounds.ToTileBounds());
                 }
             }
         }

@@ -279,7 +279,7 @@ namespace Shipwreck.Entities
             // same axis and reports no block.
             if (collider.Entity == Player.Instance)
             {
-                Player.Instance.Sweep(new Vector2(sign, 0), 182284);
+                Player.Instance.Sweep(new Vector2(sign, 0), Player.SweepMask);
                 return false;
             }
 
@@ -290,7 +290,7 @@ namespace Shipwreck.Entities
         {
             if (collider.Entity == Player.Instance)
             {
-                Player.Instance.Sweep(new Vector2(0, sign), 182284);
+                Player.Instance.Sweep(new Vector2(0, sign), Player.SweepMask);
                 return false;
             }
 

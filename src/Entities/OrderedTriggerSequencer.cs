@@ -50,9 +50,9 @@ namespace Shipwreck.Entities
         {
             if (messageId == Messages.Trigger)
             {
-                string triggerRecieved = (string)messageData;
+                string triggerReceived = (string)messageData;
 
-                if (triggerRecieved == triggers[nextTriggerRequired])
+                if (triggerReceived == triggers[nextTriggerRequired])
                 {
                     nextTriggerRequired++;
                     // Progress is saved after every correct trigger.
@@ -82,7 +82,7 @@ namespace Shipwreck.Entities
                     // of turn counts as failure and resets progress.
                     for (int i = 0; i < triggers.Length; ++i)
                     {
-                        if (!string.IsNullOrEmpty(triggers[i]) && triggers[i] == triggerRecieved)
+                        if (!string.IsNullOrEmpty(triggers[i]) && triggers[i] == triggerReceived)
                         {
                             SendMessage(Messages.Trigger, failureTriggerSent);
                             this.nextTriggerRequired = 0;

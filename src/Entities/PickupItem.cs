@@ -73,7 +73,7 @@ namespace Shipwreck.Entities
                 }
                 else
                 {
-                    Sweep(velocity, 34860);
+                    Sweep(velocity, (int)(Masks.Tiles | Masks.CollidableObject | Masks.ScreenBarrier | Masks.WorldEdge));
                 }
             }
             else

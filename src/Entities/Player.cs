@@ -23,8 +23,8 @@ namespace Shipwreck.Entities
 		/// Masks of entities that block knockback movement. It differs from SweepMask by bit 5 in
 		/// place of bit 17.
 		/// </summary>
-		public const int KnockBackMask = (1 << 2) | (1 << 3) | (1 << 5) | (1 << 11) | (1 << 14) | (1 << 15);
-		public const int SweepMask = (1 << 2) | (1 << 3) | (1 << 11) | (1 << 14) | (1 << 15) | (1 << 17);
+		public const int KnockBackMask = (int)(Masks.Tiles | Masks.CollidableObjectHigh | Masks.ScreenBarrier | Masks.WorldEdge | Masks.Door | Masks.CollidableObjectLow);
+		public const int SweepMask = (int)(Masks.Tiles | Masks.CollidableObjectHigh | Masks.WorldEdge | Masks.Door | Masks.CollidableObjectLow | Masks.DamagingHazard);
 
 		public readonly AnimatedSprite AnimatedSprite;
 		public readonly GraphicList GraphicsList;
@@ -84,7 +84,7 @@ namespace Shipwreck.Entities
 			// that only filters in entities whose mask is exactly 32.
 			KnockbackCollider = new ColliderList(new RectangleCollider(new Rectangle(-8, -8, 16, 16))
 			{
-				ManualFilter = o => o.Entity.Mask == 32
+				ManualFilter = o => o.Entity.Mask == (int)Masks.ScreenBarrier
 			}, SpriteCollider, RectangleCollider) {Entity = this};
 		}
 
@@ -313,7 +313,7 @@ namespace Shipwreck.Entities
 			{
 				return;
 			}
-			if (messageId == (int) Messages.Damage)
+			if (messageId == Messages.Damage)
 			{
 				// The cast assumes every TakeDamage sender passes DamageData.
 				var damageData = (DamageData) messageData;
@@ -322,7 +322,7 @@ namespace Shipwreck.Entities
 				if (GameLayer.Instance.SwordChallenge != null)
 				{
 					// ReSharper disable once PossibleInvalidCastException
-					GameLayer.Instance.SwordChallenge.OnMessageReceived(this, (int) Messages.Damage, damageData);
+					GameLayer.Instance.SwordChallenge.OnMessageReceived(this, Messages.Damage, damageData);
 					Sfx.Play("player_damage");
 				}
 				else if (damageCooldown <= 0 && damageData.DamageAmount > 0)
@@ -330,7 +330,7 @@ namespace Shipwreck.Entities
 					GameStateManager.CurrentState.Health -= damageData.DamageAmount;
 					if (IsDead)
 					{
-						OnDeadz();
+						OnDeath();
 					}
 					else
 					{
@@ -361,7 +361,7 @@ namespace Shipwreck.Entities
 					}
 				}
 			}
-			else if (messageId == (int) Messages.SpikeDamage)
+			else if (messageId == Messages.SpikeDamage)
 			{
 				var damageData = (DamageData) messageData;
 				if (damageData.Knockback)
@@ -377,7 +377,7 @@ namespace Shipwreck.Entities
 					GameStateManager.CurrentState.Health -= damageData.DamageAmount;
 					if (IsDead)
 					{
-						OnDeadz();
+						OnDeath();
 						return;
 					}
 					Sfx.Play("player_damage");
@@ -457,7 +457,7 @@ namespace Shipwreck.Entities
 							GameStateManager.CurrentState.Health--;
 							if (IsDead)
 							{
-								OnDeadz();
+								OnDeath();
 							}
 							else
 							{
@@ -540,8 +540,7 @@ namespace Shipwreck.Entities
 						{
 							if (movement.X == 0.0f || movement.Y == 0.0f)
 							{
-								Vector2 norm = movement.NormalizedCopy();
-								Sweep(norm, SweepMask, RectangleCollider);
+								Sweep(movement.NormalizedCopy(), SweepMask, RectangleCollider);
 								moveFrame = 0;
 								wasDiagonal = false;
 							}
@@ -559,8 +558,7 @@ namespace Shipwreck.Entities
 								moveFrame = (moveFrame + 1)%3;
 								if (moveFrame > 0)
 								{
-									Vector2 speed = movement;
-									Sweep(speed, SweepMask, RectangleCollider);
+									Sweep(movement, SweepMask, RectangleCollider);
 								}
 							}
 						}
@@ -616,10 +614,10 @@ namespace Shipwreck.Entities
 		{
 			// Mask bit 7 marks pushable entities. The sprite collider is turned off during the
 			// push message, presumably so the receiver's checks ignore the player's sprite.
-			if ((collider.Entity.Mask & 128) != 0)
+			if ((collider.Entity.Mask & (int)Masks.MovableObject) != 0)
 			{
 				SpriteCollider.IsEnabled = false;
-				collider.Entity.OnMessageReceived(this, (int) Messages.PlayerPushed, new PlayerPushData {SignX = sign});
+				collider.Entity.OnMessageReceived(this, Messages.PlayerPushed, new PlayerPushData {SignX = sign});
 				SpriteCollider.IsEnabled = true;
 			}
 			return base.OnSweepCollideX(collider, sign);
@@ -627,10 +625,10 @@ namespace Shipwreck.Entities
 
 		protected override bool OnSweepCollideY(Collider collider, int sign)
 		{
-			if ((collider.Entity.Mask & 128) != 0)
+			if ((collider.Entity.Mask & (int)Masks.MovableObject) != 0)
 			{
 				SpriteCollider.IsEnabled = false;
-				collider.Entity.OnMessageReceived(this, (int) Messages.PlayerPushed, new PlayerPushData {SignY = sign});
+				collider.Entity.OnMessageReceived(this, Messages.PlayerPushed, new PlayerPushData {SignY = sign});
 				SpriteCollider.IsEnabled = true;
 			}
 			return base.OnSweepCollideY(collider, sign);
@@ -649,10 +647,10 @@ namespace Shipwreck.Entities
 			return false;
 		}
 
-		private void OnDeadz()
+		private void OnDeath()
 		{
 			// The Die message is sent before the death animation and item stops run.
-			SendMessage((int) Messages.PlayerDied, this);
+			SendMessage(Messages.PlayerDied, this);
 			Sfx.Play("player_death");
 			Music.FadeOut();
 			AnimatedSprite.SetAnimation("death", AnimationResetOption.ResetAlways);

@@ -27,7 +27,7 @@ namespace Shipwreck.Entities
 		{
 			// Its mask bits let the player's sweeps collide with it, since bit 15 is in both
 			// KnockBackMask and SweepMask.
-			Mask = (1 << 6) | (1 << 15);
+			Mask = (int)(Masks.BreakableObject | Masks.CollidableObjectLow);
 			Name = id;
 			Position = bounds.Center.ToVector2();
 			AtlasTexture texture = TextureDB.GetTexture("pot");
@@ -44,7 +44,7 @@ namespace Shipwreck.Entities
 
 		public override void OnMessageReceived(Entity sender, int messageId, object messageData)
 		{
-			if (messageId == (int) Messages.Damage)
+			if (messageId == Messages.Damage)
 			{
 				Sfx.Play("pot_broken");
 				World.SpawnPotBreak(Position);

@@ -160,7 +160,7 @@ namespace Shipwreck.Entities
 
             while (possibleMoveVectors.Count > 0)
             {
-                var vector = possibleMoveVectors.Dequeue();
+                var direction = possibleMoveVectors.Dequeue();
 
                 if (World != null)
                 {
@@ -168,22 +168,22 @@ namespace Shipwreck.Entities
 
                     // The trial sweep moves the body, so a free direction keeps that one-pixel
                     // step.
-                    bool success = Sweep(vector, (int)Masks.All & ~(1 | 2 | 64 | 16384));
+                    bool hit = Sweep(direction, (int)Masks.All & ~(int)(Masks.Player | Masks.Enemy | Masks.BreakableObject | Masks.Door));
 
                     testingNewDirection = false;
 
-                    if (success)
+                    if (hit)
                     {
                         continue;
                     }
                     else
                     {
                         // A blocked trial is undone by stepping back the same amount.
-                        Position -= vector; // You can just smash yourself into a corner and not move I guess!
+                        Position -= direction; // You can just smash yourself into a corner and not move I guess!
                     }
                 }
 
-                moveDirection = vector;
+                moveDirection = direction;
                 break;
             }
 
@@ -223,7 +223,7 @@ namespace Shipwreck.Entities
             {
                 // Moves half a pixel per frame, with the same ignored mask bits as the trial
                 // sweeps in Turn.
-                Owner.Sweep(Owner.moveDirection * 0.5f, (int)Masks.All & ~(1 | 2 | 64 | 16384));
+                Owner.Sweep(Owner.moveDirection * 0.5f, (int)Masks.All & ~(int)(Masks.Player | Masks.Enemy | Masks.BreakableObject | Masks.Door));
 
                 Owner.moveDistance--;
 
@@ -279,7 +279,7 @@ namespace Shipwreck.Entities
                     fireCount--;
                     var v = Vector2Ex.FromAngle(direction);
                     // Attack mask 1 is the layer these rocks damage; speed is 2.5 per frame.
-                    Owner.World!.Add(new RockProjectile(Owner, Owner.Position, v * 2.5f, 1));
+                    Owner.World!.Add(new RockProjectile(Owner, Owner.Position, v * 2.5f, (int)Masks.Player));
                     fireTimer = 20;
                     direction = MathHelper.WrapAngle(direction + MathHelper.PiOver2);
 

@@ -159,7 +159,7 @@ namespace Shipwreck.Entities
                 // Sweeping by the step to the tween target lets walls stop the jelly; the tween
                 // still runs its full 30 updates.
                 var delta = this.posTween.CurrentValue - this.Owner.Position;
-                this.Owner.Sweep(delta, 108588);
+                this.Owner.Sweep(delta, (int)Masks.MobSweepBarriers);
 
                 if (this.posTween.State == TweenState.Stopped)
                 {

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Shipwreck.Graphics;
 using Shipwreck.Physics;
 using Shipwreck.Utility;
-using Content = Shipwreck.Content;
 using Random = Shipwreck.Utility.Random;
 
 namespace Shipwreck.Entities
@@ -17,7 +16,7 @@ namespace Shipwreck.Entities
         int moveDistance;
 
         [MapConstructor]
-        public Snake(string id, Rectangle bounds, string tileset, Content::DropItem item = Content::DropItem.None)
+        public Snake(string id, Rectangle bounds, string tileset, Content.DropItem item = Content.DropItem.None)
             : base(id, bounds, item)
         {
             var atlasTexture = TextureDB.GetTexture(tileset);
@@ -62,11 +61,11 @@ namespace Shipwreck.Entities
                 if (swallow)
                 {
                     // Moves at full speed toward an in-line player, half speed otherwise.
-                    this.Sweep(this.move, 108588);
+                    this.Sweep(this.move, (int)Masks.MobSweepBarriers);
                 }
                 else
                 {
-                    this.Sweep(this.move / 2, 108588);
+                    this.Sweep(this.move / 2, (int)Masks.MobSweepBarriers);
                 }
 
                 // The turn countdown is frozen while lunging, so a snake never turns away
@@ -89,7 +88,7 @@ namespace Shipwreck.Entities
             this.sprite.EnableAnimation = false;
         }
 
-        protected override bool OnSweepCollideX(Shipwreck.Physics.Collider collider, int sign)
+        protected override bool OnSweepCollideX(Collider collider, int sign)
         {
             // Turns only when hitting on the axis it moves along; a side brush does not change
             // course.
@@ -100,7 +99,7 @@ namespace Shipwreck.Entities
             return base.OnSweepCollideX(collider, sign);
         }
 
-        protected override bool OnSweepCollideY(Shipwreck.Physics.Collider collider, int sign)
+        protected override bool OnSweepCollideY(Collider collider, int sign)
         {
             if (this.move.Y != 0)
             {

@@ -32,7 +32,7 @@ namespace Shipwreck.Entities
         public override void OnMessageReceived(Entity sender, int messageId, object messageData)
         {
             // Message 1 carries a trigger name; the cast assumes that payload is a string.
-            if (messageId == 1 && ((string)messageData == this.triggerPlay))
+            if (messageId == Messages.Trigger && ((string)messageData == this.triggerPlay))
             {
                 if (this.delay <= 0)
                 {

@@ -32,7 +32,7 @@ namespace Shipwreck.Entities
             : base()
         {
             this.DrawOrder = -1;
-            this.Mask = 655360;
+            this.Mask = (int)(Masks.DamagingHazard | Masks.MovableObjectBarrier);
             this.Position = bounds.Center.ToVector2();
             this.bounds = bounds;
 
@@ -81,7 +81,7 @@ namespace Shipwreck.Entities
             {
                 // Hide triggers are checked only when triggerHide is set, so triggerHide2 on its
                 // own never fires.
-                if (messageId == 1 && !string.IsNullOrEmpty(this.triggerHide))
+                if (messageId == Messages.Trigger && !string.IsNullOrEmpty(this.triggerHide))
                 {
                     if ((string)messageData == this.triggerHide || (string)messageData == this.triggerHide2)
                     {
@@ -89,13 +89,13 @@ namespace Shipwreck.Entities
                         return;
                     }
                 }
-                else if (messageId == 7)
+                else if (messageId == Messages.Collided)
                 {
-                    var id = (sender is Player) ? 6 : 2;
-                    sender.OnMessageReceived(this, id, new DamageData() { Knockback = true, KnockbackPlus = true, DamageAmount = 2 });
+                    var damageMessageId = (sender is Player) ? Messages.SpikeDamage : Messages.Damage;
+                    sender.OnMessageReceived(this, damageMessageId, new DamageData() { Knockback = true, KnockbackPlus = true, DamageAmount = 2 });
                 }
             }
-            else if (messageId == 1 && !string.IsNullOrEmpty(this.triggerShow) && (string)messageData == this.triggerShow)
+            else if (messageId == Messages.Trigger && !string.IsNullOrEmpty(this.triggerShow) && (string)messageData == this.triggerShow)
             {
                 this.Show();
             }

@@ -13,7 +13,7 @@ namespace Shipwreck.Entities
         {
             // Low objects get a different collision mask than tall ones, so they block a different
             // set of entities.
-            this.Mask = low ? 32768 : 8;
+            this.Mask = low ? (int)Masks.CollidableObjectLow : (int)Masks.CollidableObjectHigh;
 
             this.Name = id;
             this.Position = bounds.Center.ToVector2();

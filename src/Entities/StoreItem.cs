@@ -55,7 +55,7 @@ namespace Shipwreck.Entities
                 this.itemTextShort = this.itemText + "_short";
             }
 
-            this.Mask = 256;
+            this.Mask = (int)Masks.Pickup;
 
             var atlasTexture = TextureDB.GetTexture(item);
             this.Graphic = new Sprite(atlasTexture.Texture)
@@ -84,7 +84,7 @@ namespace Shipwreck.Entities
 
         public void Interact()
         {
-            ScriptLayer.Instance.RunSequence(this as IScriptedSequence);
+            ScriptLayer.Instance.RunSequence(this);
         }
 
         /// <summary>

@@ -96,7 +96,7 @@ namespace Shipwreck.Entities
                     Sfx.Play("swampmonster_shoot");
                     // Fires once the open animation ends, aimed at where the player is then, with
                     // speed 2 per update.
-                    Owner.World.Add(new SwampMonsterProjectile(Owner, Owner.Position, (Player.Instance.Position - Owner.Position).NormalizedCopy() * 2, 1, false));
+                    Owner.World.Add(new SwampMonsterProjectile(Owner, Owner.Position, (Player.Instance.Position - Owner.Position).NormalizedCopy() * 2, (int)Masks.Player, false));
                     this.ChangeState("disappear");
                 }
             }

@@ -1,4 +1,4 @@
-using Microsoft.Xna.Framework; using Vector2 = Microsoft.Xna.Framework.Vector2;
+using Microsoft.Xna.Framework;
 using Shipwreck.Graphics;
 using Shipwreck.Physics;
 
@@ -25,11 +25,9 @@ namespace Shipwreck.Entities
 			DrawOrder = 2;
 
 			var atlasTexture = TextureDB.GetTexture(boss ? "boss_swamp_monster_projectile" : "swamp_monster_projectile");
-			AnimatedSprite sprite;
 			// Origin (8, 8) centres a 16x16 frame on Position, so the collider rectangles below
 			// are relative to the centre.
 			Graphic = sprite = new AnimatedSprite(atlasTexture.Texture) { Origin = new Point(8, 8) };
-			this.sprite = sprite;
 			sprite.AddAnimations(TextureDB.GetSpriteAnimations(boss ? "boss_swamp_monster_projectile" : "swamp_monster_projectile"), new Point(atlasTexture.SourceRectangle.X, atlasTexture.SourceRectangle.Y));
 			sprite.SetAnimation("default");
 
@@ -53,8 +51,8 @@ namespace Shipwreck.Entities
 		{
 			// Tiles and solid objects always stop the projectile; the constructor mask adds
 			// whatever targets this shot can damage.
-			var attackMask = Masks.Tiles | Masks.CollidableObjectHigh | Masks.BreakableObject | Masks.Shield | Masks.CollidableObjectLow | Masks.ImpactSwitch;
-			Sweep(velocity, (int)attackMask | this.attackMask);
+			var mask = Masks.Tiles | Masks.CollidableObjectHigh | Masks.BreakableObject | Masks.Shield | Masks.CollidableObjectLow | Masks.ImpactSwitch;
+			Sweep(velocity, (int)mask | this.attackMask);
 			base.Update();
 		}
 

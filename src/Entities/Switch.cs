@@ -3,7 +3,7 @@ using Shipwreck.Physics;
 using Shipwreck.Graphics;
 using Shipwreck.State;
 using Shipwreck.Audio; using Shipwreck.Utility;
-using Microsoft.Xna.Framework; using Vector2 = Microsoft.Xna.Framework.Vector2; using Point = Microsoft.Xna.Framework.Point; using Rectangle = Microsoft.Xna.Framework.Rectangle; using Color = Microsoft.Xna.Framework.Color;
+using Microsoft.Xna.Framework;
 using Texture2D = Microsoft.Xna.Framework.Graphics.Texture2D;
 
 namespace Shipwreck.Entities

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Xna.Framework; using Vector2 = Microsoft.Xna.Framework.Vector2;
+using Microsoft.Xna.Framework;
 using Texture2D = Microsoft.Xna.Framework.Graphics.Texture2D;
 using Shipwreck.Graphics;
 using Shipwreck.Maps;
@@ -43,12 +43,12 @@ namespace Shipwreck.Entities
 
 		public bool CheckRectangle(Entity e, Rectangle r)
 		{
-			var x1 = Math.Max(r.Left / 16, 0);
-			var y1 = Math.Max(r.Top / 16, 0);
+			var x1 = Math.Max(r.Left / MapConstants.TileSize, 0);
+			var y1 = Math.Max(r.Top / MapConstants.TileSize, 0);
 			// Right and Bottom are exclusive, so the minus 1 keeps an edge-aligned rectangle out
 			// of the next cell; e.g. X 0, width 16 gives only column 0.
-			var x2 = Math.Min((r.Right - 1) / 16, width - 1);
-			var y2 = Math.Min((r.Bottom - 1) / 16, height - 1);
+			var x2 = Math.Min((r.Right - 1) / MapConstants.TileSize, width - 1);
+			var y2 = Math.Min((r.Bottom - 1) / MapConstants.TileSize, height - 1);
 			var isFlying = e is ICanFly;
 			var isMovable = e is MovableBlock;
 			for (int x = x1; x <= x2; x++)
@@ -82,8 +82,8 @@ namespace Shipwreck.Entities
 		public override void DebugDraw(IDrawer drawer, Camera camera)
 		{
 			var camPos = camera.Position;
-			var startX = (int)Math.Max(camPos.X / 16f - 1, 0);
-			var startY = (int)Math.Max(camPos.Y / 16f - 1, 0);
+			var startX = (int)Math.Max(camPos.X / MapConstants.TileSize - 1, 0);
+			var startY = (int)Math.Max(camPos.Y / MapConstants.TileSize - 1, 0);
 			// Draws a fixed window of about 14x13 tiles starting one tile before the camera,
 			// clipped to the map.
 			var endX = Math.Min(startX + 11 + 3, width);
@@ -100,12 +100,12 @@ namespace Shipwreck.Entities
 					Texture2D texture;
 					Rectangle sourceRect;
 					TextureDB.Get(map.TileSets[ct.TileSetIndex].TextureName, ct.TileIndex, out texture, out sourceRect);
-					var spriteEffects = Mirror.None;
+					var mirror = Mirror.None;
 					if (ct.MirrorX)
-						spriteEffects |= Mirror.Horizontal;
+						mirror |= Mirror.Horizontal;
 					if (ct.MirrorY)
-						spriteEffects |= Mirror.Vertical;
-					drawer.DrawTexture(texture, (new Vector2(x + 0.5f, y + 0.5f)) * 16 - camera.Position, sourceRect, Color.White, Origin.Center, ct.Rotation, 1, spriteEffects);
+						mirror |= Mirror.Vertical;
+					drawer.DrawTexture(texture, (new Vector2(x + 0.5f, y + 0.5f)) * MapConstants.TileSize - camera.Position, sourceRect, Color.White, Origin.Center, ct.Rotation, 1, mirror);
 				}
 			}
 		}

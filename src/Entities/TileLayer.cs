@@ -3,7 +3,7 @@ using Shipwreck.Graphics;
 using Shipwreck.State;
 using System.Collections.Generic;using System; using System.Linq;
 using System.IO; using Shipwreck.Utility;
-using Microsoft.Xna.Framework; using Vector2 = Microsoft.Xna.Framework.Vector2; using Point = Microsoft.Xna.Framework.Point; using Rectangle = Microsoft.Xna.Framework.Rectangle; using Color = Microsoft.Xna.Framework.Color;
+using Microsoft.Xna.Framework;
 
 namespace Shipwreck.Entities
 {
@@ -53,12 +53,12 @@ namespace Shipwreck.Entities
 		public override void Draw(IDrawer drawer, Camera camera)
 		{
 			var bounds = camera.GameBounds;
-			var startX = Math.Max(bounds.Left / 16, 0);
-			var startY = Math.Max(bounds.Top / 16, 0);
+			var startX = Math.Max(bounds.Left / MapConstants.TileSize, 0);
+			var startY = Math.Max(bounds.Top / MapConstants.TileSize, 0);
 			// Plus 1 takes in the partly visible tile on the right and bottom edges; the Min keeps
 			// the range inside the map.
-			var endX = Math.Min((bounds.Right / 16) + 1, mapData.Width);
-			var endY = Math.Min((bounds.Bottom / 16) + 1, mapData.Height);
+			var endX = Math.Min((bounds.Right / MapConstants.TileSize) + 1, mapData.Width);
+			var endY = Math.Min((bounds.Bottom / MapConstants.TileSize) + 1, mapData.Height);
 			for (int x = startX; x < endX; x++)
 			{
 				for (int y = startY; y < endY; y++)
@@ -82,12 +82,12 @@ namespace Shipwreck.Entities
 						SaveTile(x, y, tileData);
 					}
 
-					var spriteEffects = Mirror.None;
+					var mirror = Mirror.None;
 					if (tileData.MirrorX)
-						spriteEffects |= Mirror.Horizontal;
+						mirror |= Mirror.Horizontal;
 					if (tileData.MirrorY)
-						spriteEffects |= Mirror.Vertical;
-					drawer.DrawTexture(texture, (new Vector2(x + 0.5f, y + 0.5f)) * 16 - camera.Position, sourceRect, Color.White, Origin.Center, tileData.Rotation, 1, spriteEffects);
+						mirror |= Mirror.Vertical;
+					drawer.DrawTexture(texture, (new Vector2(x + 0.5f, y + 0.5f)) * MapConstants.TileSize - camera.Position, sourceRect, Color.White, Origin.Center, tileData.Rotation, 1, mirror);
 				}
 			}
 		}

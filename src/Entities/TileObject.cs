@@ -1,7 +1,7 @@
 using Shipwreck.Maps;
 using Shipwreck.Physics;
 using Shipwreck.Graphics;
-using Microsoft.Xna.Framework; using Vector2 = Microsoft.Xna.Framework.Vector2; using Point = Microsoft.Xna.Framework.Point; using Rectangle = Microsoft.Xna.Framework.Rectangle; using Color = Microsoft.Xna.Framework.Color;
+using Microsoft.Xna.Framework;
 
 namespace Shipwreck.Entities
 {

@@ -2,7 +2,7 @@ using Shipwreck.Maps;
 using Shipwreck.Physics;
 using Shipwreck.State;
 using Shipwreck.Utility;
-using Microsoft.Xna.Framework; using Vector2 = Microsoft.Xna.Framework.Vector2; using Point = Microsoft.Xna.Framework.Point; using Rectangle = Microsoft.Xna.Framework.Rectangle; using Color = Microsoft.Xna.Framework.Color;
+using Microsoft.Xna.Framework;
 
 namespace Shipwreck.Entities
 {
@@ -34,7 +34,7 @@ namespace Shipwreck.Entities
 			this.markerOn = markerOn;
 			this.markerOff = markerOff;
 			// Pixel bounds become tile cells; e.g. X 40, width 40 gives cell 2, width 2.
-			tileBounds = new Rectangle(bounds.X / 16, bounds.Y / 16, bounds.Width / 16, bounds.Height / 16);
+			tileBounds = new Rectangle(bounds.X / MapConstants.TileSize, bounds.Y / MapConstants.TileSize, bounds.Width / MapConstants.TileSize, bounds.Height / MapConstants.TileSize);
 			Position = bounds.Center.ToVector2();
 			Collider = new RectangleCollider(new Rectangle(bounds.X - (int)Position.X, bounds.Y - (int)Position.Y, bounds.Width, bounds.Height));
 

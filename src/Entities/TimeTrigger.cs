@@ -1,4 +1,4 @@
-using Microsoft.Xna.Framework; using Vector2 = Microsoft.Xna.Framework.Vector2; using Point = Microsoft.Xna.Framework.Point; using Rectangle = Microsoft.Xna.Framework.Rectangle; using Color = Microsoft.Xna.Framework.Color;
+using Microsoft.Xna.Framework;
 using Shipwreck.Utility;
 using Shipwreck.Maps;
 using Shipwreck.State;

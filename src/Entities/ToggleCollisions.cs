@@ -1,4 +1,4 @@
-using Microsoft.Xna.Framework; using Vector2 = Microsoft.Xna.Framework.Vector2;
+using Microsoft.Xna.Framework;
 using Shipwreck.Utility;
 using Shipwreck.Maps;
 using Shipwreck.State;
@@ -24,10 +24,10 @@ namespace Shipwreck.Entities
 			Position = bounds.Center.ToVector2();
 			// Pixel bounds are stored as tile cells, 16 pixels each, rounded down.
 			this.bounds = new Rectangle( 
-				bounds.X / 16,
-				bounds.Y / 16,
-				bounds.Width / 16,
-				bounds.Height / 16);
+				bounds.X / MapConstants.TileSize,
+				bounds.Y / MapConstants.TileSize,
+				bounds.Width / MapConstants.TileSize,
+				bounds.Height / MapConstants.TileSize);
 			this.triggerOn = triggerOn;
 			this.triggerOff = triggerOff;
 			this.disableOnStart = disableOnStart;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using Shipwreck.Maps;
 using Shipwreck.Utility;
 
 namespace Shipwreck.Entities
@@ -29,7 +30,7 @@ namespace Shipwreck.Entities
 			this.bounds = bounds;
 			// Tile coordinates assume 16-pixel tiles; for example bounds at 48,32 of 32x16 cover
 			// tiles 3,2 across 2x1.
-			this.tileBounds = new Rectangle(bounds.X / 16, bounds.Y / 16, bounds.Width / 16, bounds.Height / 16);
+			this.tileBounds = new Rectangle(bounds.X / MapConstants.TileSize, bounds.Y / MapConstants.TileSize, bounds.Width / MapConstants.TileSize, bounds.Height / MapConstants.TileSize);
 			Position = bounds.Center.ToVector2();
 			triggerMask = (int)Masks.Player;
 

@@ -70,8 +70,7 @@ namespace Shipwreck.Entities
 			DrawOrder = -1;
 			Name = id;
 			Position = bounds.Center.ToVector2();
-			// Collision mask given directly as a number rather than a CollisionLayer value.
-			Mask = 64;
+			Mask = (int)Masks.BreakableObject;
 
 			// The button sits 2 pixels towards the direction it faces, and the player must stand
 			// in an 8x2 or 2x8 strip just beyond that edge, facing back at it.

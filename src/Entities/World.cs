@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Shipwreck.Graphics;
+using Shipwreck.Maps;
 using Shipwreck.Physics;
 using Shipwreck.Utility;
 
@@ -152,7 +153,7 @@ namespace Shipwreck.Entities
 
             // Needs screenBounds to be set whenever the mask includes bit 32, or this dereferences
             // null.
-            if ((mask & 32) != 0 && Collider.Collide(collider, screenBounds.Collider, out other, out result))
+            if ((mask & (int)Masks.ScreenBarrier) != 0 && Collider.Collide(collider, screenBounds.Collider, out other, out result))
                 return result;
 
             foreach (var entity in collisionList)
@@ -524,7 +525,7 @@ namespace Shipwreck.Entities
             }
 
             // special case: sweeping against screenBounds
-            if ((mask & 32) != 0 &&
+            if ((mask & (int)Masks.ScreenBarrier) != 0 &&
                 GetEntityCollisionHash(new Vector2(movementBounds.Left, movementBounds.Top)) !=
                 GetEntityCollisionHash(new Vector2(movementBounds.Right, movementBounds.Bottom)))
                 return true;
@@ -584,7 +585,7 @@ namespace Shipwreck.Entities
             {
                 if (entity.Collider is TileCollider)
                     tileColliders.Add(entity.Collider as TileCollider);
-                else if (entity.Mask == 32)
+                else if (entity.Mask == (int)Masks.ScreenBarrier)
                     screenBounds = entity;
                 else
                 {
@@ -648,8 +649,8 @@ namespace Shipwreck.Entities
         {
             // Floor keeps negative positions in negative rooms instead of truncating them toward
             // zero.
-            int roomX = (int)Math.Floor(position.X / 16 / 11);
-            int roomY = (int)Math.Floor(position.Y / 16 / 9);
+            int roomX = (int)Math.Floor(position.X / MapConstants.TileSize / MapConstants.ScreenWidth);
+            int roomY = (int)Math.Floor(position.Y / MapConstants.TileSize / MapConstants.ScreenHeight);
 
             return (roomY * widthInScreens + roomX).GetHashCode();
         }

@@ -22,7 +22,7 @@ namespace Shipwreck.Entities.EntityItems
         /// <summary>
         /// Targets passed to each spawned arrow.
         /// </summary>
-        public int AttackMask = 4098;
+        public int AttackMask = (int)(Masks.Enemy | Masks.Boss);
         private readonly bool isGhost;
         private readonly AnimatedSprite sprite;
 

@@ -100,7 +100,7 @@ namespace Shipwreck.Entities.EntityItems
             {
                 // ignore player so he doesn't get hurt
                 if (entity != Owner)
-                    entity.OnMessageReceived(Owner, 2, data);
+                    entity.OnMessageReceived(Owner, Messages.Damage, data);
             }
 
             return true;

@@ -16,7 +16,7 @@ namespace Shipwreck.Entities.EntityItems
     {
         private readonly AnimatedSprite collisionSprite;
         private readonly AnimatedSprite sprite;
-        public int AttackMask = 2;
+        public int AttackMask = (int)Masks.Enemy;
 
         // so we can't hit the same rock with one swing
         private readonly HashSet<Collider> collidersHitThisSwing = new HashSet<Collider>();
@@ -57,7 +57,7 @@ namespace Shipwreck.Entities.EntityItems
             if (collider != null && !collidersHitThisSwing.Contains(collider))
             {
                 collidersHitThisSwing.Add(collider);
-                collider.Entity.OnMessageReceived(Owner, 2, new DamageData
+                collider.Entity.OnMessageReceived(Owner, Messages.Damage, new DamageData
                 {
                     DamageAmount = 1,
                     Knockback = true,
@@ -66,11 +66,11 @@ namespace Shipwreck.Entities.EntityItems
             }
 
             // check pots
-            collider = Collide(4160);
+            collider = Collide((int)Masks.Boss | (int)Masks.BreakableObject);
             if (collider != null && !collidersHitThisSwing.Contains(collider))
             {
                 collidersHitThisSwing.Add(collider);
-                collider.Entity.OnMessageReceived(Owner, 2, new DamageData
+                collider.Entity.OnMessageReceived(Owner, Messages.Damage, new DamageData
                 {
                     DamageAmount = 1,
                     Knockback = true,
@@ -79,12 +79,12 @@ namespace Shipwreck.Entities.EntityItems
             }
 
             // check rocks
-            collider = Collide(262144);
+            collider = Collide((int)Masks.ImpactSwitch);
             if (collider != null && !collidersHitThisSwing.Contains(collider))
             {
                 collidersHitThisSwing.Add(collider);
                 // Rocks receive null data instead of DamageData.
-                collider.Entity.OnMessageReceived(Owner, 2, null);
+                collider.Entity.OnMessageReceived(Owner, Messages.Damage, null);
             }
 
             if (sprite.CurrentAnimation.IsComplete)

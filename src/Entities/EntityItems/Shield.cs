@@ -139,12 +139,12 @@ namespace Shipwreck.Entities.EntityItems
 			// player.
 			if (enemy == null || enemy.CanStunPlayer)
 			{
-				Owner.OnMessageReceived(collider.Entity, (int)Messages.Damage, damageData);
+				Owner.OnMessageReceived(collider.Entity, Messages.Damage, damageData);
 			}
 
 			if (enemy == null || enemy.CanBeStunned)
 			{
-				collider.Entity.OnMessageReceived(this, (int)Messages.Stun, damageData);
+				collider.Entity.OnMessageReceived(this, Messages.Stun, damageData);
 			}
 		}
 

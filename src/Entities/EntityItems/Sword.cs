@@ -71,14 +71,14 @@ namespace Shipwreck.Entities.EntityItems
 			if (col != null && !collidersHitThisSwing.Contains(col))
 			{
 				collidersHitThisSwing.Add(col);
-				col.Entity.OnMessageReceived(Owner, (int)Messages.Damage, new DamageData { DamageAmount = 1, Knockback = true, Weapon = this });
+				col.Entity.OnMessageReceived(Owner, Messages.Damage, new DamageData { DamageAmount = 1, Knockback = true, Weapon = this });
 			}
 
 			col = Collide((int)Masks.Boss | (int)Masks.BreakableObject);
 			if (col != null && !collidersHitThisSwing.Contains(col))
 			{
 				collidersHitThisSwing.Add(col);
-				col.Entity.OnMessageReceived(Owner, (int)Messages.Damage, new DamageData { DamageAmount = 1, Knockback = true, Weapon = this });
+				col.Entity.OnMessageReceived(Owner, Messages.Damage, new DamageData { DamageAmount = 1, Knockback = true, Weapon = this });
 			}
 
 			col = Collide((int)Masks.ImpactSwitch);
@@ -86,7 +86,7 @@ namespace Shipwreck.Entities.EntityItems
 			{
 				collidersHitThisSwing.Add(col);
 				// Impact switches get a message with no damage data.
-				col.Entity.OnMessageReceived(Owner, (int)Messages.Damage, null);
+				col.Entity.OnMessageReceived(Owner, Messages.Damage, null);
 			}
 
 			// The swing ends when the drawn animation completes, so the two sprites must share
