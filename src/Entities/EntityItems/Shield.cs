@@ -207,7 +207,7 @@ namespace Shipwreck.Entities.EntityItems
 
 		#endregion
 
-		#region IUseableItem Methods
+		#region IEntityItem Methods
 
 		public override Boolean Use()
 		{

@@ -48,7 +48,7 @@ namespace Shipwreck.Entities.EntityItems
 
 		#endregion
 
-		#region IUseableItem Methods
+		#region IEntityItem Methods
 
 		public override void ForceStop()
 		{
@@ -105,7 +105,7 @@ namespace Shipwreck.Entities.EntityItems
 
 		#endregion
 
-		#region IUseableItem Methods
+		#region IEntityItem Methods
 
 		public override bool Use()
 		{
