@@ -10,7 +10,7 @@ namespace Shipwreck.Entities
 	class TriggerBoolean : Entity, IAlwaysUpdate
 	{
 		/// <summary>
-		/// Trigger names are matched against ScriptTrigger message data; triggerSent fires only
+		/// Trigger names are matched against Trigger message data; triggerSent fires only
 		/// when both inputs have been received.
 		/// </summary>
 		private readonly string trigger1, trigger2, triggerSent, triggerReset;
